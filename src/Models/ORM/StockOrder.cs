@@ -1,0 +1,17 @@
+using BraneTro.Models.Response;
+using BraneTro.Services;
+using Newtonsoft.Json;
+using Plugin.Connectivity;
+
+namespace BraneTro.Models.ORM
+{
+    /// <summary>
+    /// Has only an empty constructor; it maps no table and stores no data.
+    /// </summary>
+    public class StockOrder
+    {
+        public StockOrder()
+        {
+        }
+    }
+}

@@ -1,0 +1,123 @@
+using BraneTro.Models.ORM;
+using SQLite;
+using System;
+using System.Threading.Tasks;
+
+namespace BraneTro.Service.Storage
+{
+    /// <summary>
+    /// Every operation opens a connection, uses it once and closes it in finally, so each call
+    /// starts with a fresh connection.
+    /// </summary>
+    public abstract class BaseDatabase
+    {
+        /// <summary>
+        /// The table check uses this name for every T, so it must match the mapped table name of
+        /// the stored type.
+        /// </summary>
+        protected string eip = "";
+
+        private SQLiteConnection _db;
+
+        public async Task<T> Get<T>(String key) where T : new()
+        {
+            // A new lock object is made on each call, so the lock never excludes other callers and
+            // concurrent calls share the one _db field.
+            object locker = new object();
+            await EnsureConnection();
+
+            lock (locker)
+            {
+                CheckTable<T>();
+                try
+                {
+                    // Any exception, including a missing key, comes back as default(T), which is
+                    // null for reference types.
+                    return _db.Get<T>(key);
+                }
+                catch (Exception)
+                {
+                    return default(T);
+                }
+                finally
+                {
+                    _db.Close();
+                    _db = null;
+                }
+            }
+        }
+
+        public async Task<Boolean> Set<T>(T entity)
+        {
+            object locker = new object();
+            await EnsureConnection();
+
+            lock (locker)
+            {
+                CheckTable<T>();
+                try
+                {
+                    _db.InsertOrReplace(entity);
+                    return true;
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+                finally
+                {
+                    _db.Close();
+                    _db = null;
+                }
+            }
+        }
+
+        public async Task<Boolean> Remove<T>(String key)
+        {
+            object locker = new object();
+            await EnsureConnection();
+
+            lock (locker)
+            {
+                CheckTable<T>();
+                try
+                {
+                    _db.Delete<T>(key);
+                    return true;
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+                finally
+                {
+                    _db.Close();
+                    _db = null;
+                }
+            }
+        }
+
+        protected void CheckTable<T>()
+        {
+            object locker = new object();
+            lock (locker)
+            {
+                // Creates the table only when no columns are found under the eip name.
+                if (_db.GetTableInfo(eip).Count == 0)
+                {
+                    _db.CreateTable<T>();
+                }
+            }
+        }
+
+        protected async Task EnsureConnection()
+        {
+            if (_db == null)
+            {
+                String filepath = await LocalData.GetFilePath();
+                // The second argument tells SQLite-net to store DateTime values as ticks.
+                _db = new SQLiteConnection(filepath, true);
+            }
+        }
+    }
+}
