@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BraneTro.Interfaces;
 using BraneTro.Models;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
@@ -9,7 +8,7 @@ using Xamarin.Forms.Xaml;
 using Xam.Plugin.WebView.Abstractions;
 
 
-using static BraneTro.Repositories.StockPendingRepository;
+using static BraneTro.StockPendingRepository;
 using System.Linq;
 using BraneTro.Models.Response;
 using BraneTro.Repositories;

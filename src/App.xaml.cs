@@ -17,6 +17,7 @@ using WebClient = BraneTro.Service.WebClient;
 using Microsoft.AppCenter;
 using Microsoft.AppCenter.Analytics;
 using System.Threading.Tasks;
+using Routing = BraneTro.Service.Routing;
 
 namespace BraneTro
 {

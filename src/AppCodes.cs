@@ -9,6 +9,7 @@ namespace BraneTro
     {
         LORRIRIA = 0,
         DTP,
-        IR
+        IR,
+        LM
     }
 }

@@ -1,3 +1,4 @@
+using BraneTro.ViewModels;
 using System.Linq;
 using BraneTro.Models.Request;
 using BraneTro.Models.Response;

@@ -72,7 +72,7 @@ namespace BraneTro
             Toaster.Log("2");
             // Only one reconnect action runs per order; an unknown action, or SaveAndSend with
             // shouldSendEmail false, uploads nothing and returns 0.
-            if (order.ReconnectAction == OrderReconnectAction.SaveNormally)
+            if (order.ReconnectAction == OrderReconnectAction.Save)
             {
                 // The callback runs only on a successful save, so newOrderId stays 0 and
                 // saveSuccess stays false when the server rejects the order.
@@ -137,7 +137,7 @@ namespace BraneTro
                 await StockOrderRepository.UpdateMultiSupplierOrderStatus(newOrderId, async () =>
                 {
                     await OfflineStockOrderRepository.Instance.DeleteOfflineOrder(order.StockOrderId);
-                });
+                }, null);
             }
             else if (order.ReconnectAction == OrderReconnectAction.SendRequisition)
             {

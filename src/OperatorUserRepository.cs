@@ -11,6 +11,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
 using BraneTro.Repositories;
+using Routing = BraneTro.Service.Routing;
+using WebClient = BraneTro.Service.WebClient;
 
 namespace BraneTro
 {
@@ -57,7 +59,7 @@ namespace BraneTro
                     Toaster.Toast("Internet Connection Interrupted. Please try again", ToastType.Error);
 					Repositories.SendEmailRepository.SendError(1303, "Internet exception: " + e, "GetRegistrationInfo");
                 }
-			}, nonStandardTimeout: 15);
+			}, timeOut: 15);
 
 			return result;
 		}

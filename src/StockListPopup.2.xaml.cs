@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using BraneTro.Helpers;
 using BraneTro.Repositories;
-using BraneTro.Services;
 using BraneTro.ViewModels;
 using XLabs.Forms.Controls;
 using Xamarin.Forms;
@@ -14,8 +12,6 @@ using Acr.UserDialogs;
 using System.Collections.ObjectModel;
 using Debug = System.Diagnostics.Debug;
 using System.Diagnostics;
-using XLabs.Forms.Exceptions;
-using BraneTro.WebServices;
 
 namespace BraneTro
 {

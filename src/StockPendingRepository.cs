@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using BraneTro.Models.Request;
+using WebClient = BraneTro.Service.WebClient;
 
 namespace BraneTro
 {

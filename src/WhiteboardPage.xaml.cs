@@ -2,23 +2,19 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using BraneTro.Extensions;
 using BraneTro.Forms;
 using BraneTro.Service;
-using Xam.Plugin.WebView.Abstractions.Delegates;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ZXing.Net.Mobile.Forms;
 using BraneTro.Models.Response;
-using BraneTro.Helpers;
 using Toasts.Forms.Plugin.Abstractions;
 using System.Collections.ObjectModel;
 using BraneTro.ViewModels;
 using System.Net.Http;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
-using BraneTro.Models.Data;
 using BraneTro.Views;
+using Routing = BraneTro.Service.Routing;
 
 namespace BraneTro
 {
@@ -330,7 +326,7 @@ namespace BraneTro
 
                     if( supplierId > 0 )
                     {
-                        var warning = await page.GoToOrderPage( supplierId:supplierId );
+                        var warning = await page.GoToOrderPage( WhiteboardSupplierId:supplierId );
                         if( ! string.IsNullOrEmpty( warning ) )
                         {
                             Toaster.Toast( warning, ToastType.Warning );

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using BraneTro.Models.Request;
 using BraneTro.Models.Response;
 using BraneTro.Service;
-using BraneTro.Service.LocalData;
+using static BraneTro.Service.LocalData;
 using BraneTro.ViewModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -88,7 +88,7 @@ namespace BraneTro.Repositories
                             SendEmailRepository.SendError(4303, "Internet exception: " + e, "GetOrdersToLinkWithPDF");
                     }
                     },
-                    timeOutInSeconds: 15
+                    timeOut: 15
                 );
             // The result is empty on failure and on an empty page alike.
             return orders;
@@ -137,7 +137,7 @@ namespace BraneTro.Repositories
                             SendEmailRepository.SendError(3033335, "Internet exception: " + e, "GetStockByCategory");
                         }
                     },
-                    timeOutInSeconds: timeOut
+                    timeOut: timeOut
                 );
             return items;
         }
@@ -253,7 +253,7 @@ namespace BraneTro.Repositories
                             SendEmailRepository.SendError(303333, "Internet exception: " + e, "GetOrderItems");
                     }
                     },
-                    timeOutInSeconds: 15
+                    timeOut: 15
                 );
             return items;
         }
@@ -320,7 +320,7 @@ namespace BraneTro.Repositories
                             SendEmailRepository.SendError(5303, "Internet exception: " + e, "GetParLevelOrderItems");
                     }
                     },
-                    timeOutInSeconds: 15
+                    timeOut: 15
                 );
             return items;
         }
@@ -538,7 +538,7 @@ namespace BraneTro.Repositories
                      {
                          failAction?.Invoke();
                      },
-                     timeOutInSeconds: 15
+                     timeOut: 15
                 );
 
             // When offline mode is enabled, local orders are put ahead of the server results on
@@ -610,7 +610,7 @@ namespace BraneTro.Repositories
                     {
                         Toaster.Toast(response.ReasonPhrase, ToastType.Error);
                     },
-                    timeOutInSeconds: 15
+                    timeOut: 15
                 );
 
             return templates;

@@ -1,7 +1,7 @@
 using BraneTro.Models.Request;
 using BraneTro.Models.Response;
 using BraneTro.Service;
-using BraneTro.Service.Routing;
+using static BraneTro.Service.Routing;
 using BraneTro.ViewModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -11,6 +11,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
+using WebClient = BraneTro.Service.WebClient;
 
 namespace BraneTro.Repositories {
 	public static class StockReceiveRepository {
@@ -35,12 +36,12 @@ namespace BraneTro.Repositories {
 			queryString.Add( new KeyValuePair( "searchType", "-1" ) );
 
 			await WebClient.Get(
-				endpoint: WebEndpoint.ProformaInvoiceDetail,
-				queryString: queryString,
-				success: ( responseBody ) => {
+				url: WebEndpoint.ProformaInvoiceDetail,
+				queryData: queryString,
+				successAction: ( responseBody ) => {
 					success?.Invoke( responseBody );
 				},
-				failure: ( response ) => {
+				failureAction: ( response ) => {
 					// This failure path reports only a toast, and callers receive no failure
 					// callback.
 					try {
@@ -66,12 +67,12 @@ namespace BraneTro.Repositories {
 			var queryString = new List<KeyValuePair>();
 			queryString.Add( new KeyValuePair( "proformaInvoiceId", proformaInvoiceId.ToString() ) );
 			await WebClient.Get(
-				endpoint: WebEndpoint.InvoiceDetailFromProforma,
-				queryString: queryString,
-				success: ( responseBody ) => {
+				url: WebEndpoint.InvoiceDetailFromProforma,
+				queryData: queryString,
+				successAction: ( responseBody ) => {
 					success?.Invoke( responseBody );
 				},
-				failure: ( response ) => {
+				failureAction: ( response ) => {
 					try {
 						Toaster.Toast( response.StatusCode.ToString() );
 						// The callback comes after the toast inside the try. If reading the status
@@ -99,17 +100,17 @@ namespace BraneTro.Repositories {
 			queryString.Add( new KeyValuePair( "proformaInvoiceMetaDataJSON", JsonConvert.SerializeObject( metadata ) ) );
 
 			await WebClient.PostJSONWithQueryString(
-				endpoint: WebEndpoint.ProformaInvoiceSave,
-				queryString: queryString,
-				data: JsonConvert.SerializeObject( requestData ),
-				success: ( responseBody ) => {
+				url: WebEndpoint.ProformaInvoiceSave,
+				queryStringData: queryString,
+				jsonData: JsonConvert.SerializeObject( requestData ),
+				successAction: ( responseBody ) => {
 					// saveSuccessed runs only when IsSuccess is true. A false flag gives no
 					// callback and no toast.
 					if( (bool)JObject.Parse( responseBody )["message"]["IsSuccess"] ) {
 						saveSuccessed?.Invoke();
 					}
 				},
-				failure: async ( response ) => {
+				failureAction: async ( response ) => {
 					try {
 						// Error bodies are expected to be JSON objects. A Message field is shown
 						// when present, and a non-JSON body falls through to the catch.
@@ -138,13 +139,13 @@ namespace BraneTro.Repositories {
 			// This method returns null unless the success callback below has assigned this value.
 			StockReceiveMetadataResponse metadata = null;
 			await WebClient.Get(
-				endpoint: WebEndpoint.ProformaInvoiceMeta,
-				queryString: queryString,
-				success: ( responseBody ) => {
+				url: WebEndpoint.ProformaInvoiceMeta,
+				queryData: queryString,
+				successAction: ( responseBody ) => {
 					var data = ( JObject.Parse( responseBody )["data"] ).ToString();
 					metadata = JsonConvert.DeserializeObject<StockReceiveMetadataResponse>( data );
 				},
-				failure: async ( response ) => {
+				failureAction: async ( response ) => {
 					try {
 						JToken token = null;
 						JObject.Parse(
@@ -185,9 +186,9 @@ namespace BraneTro.Repositories {
 			queryString.Add( new KeyValuePair( "proformaInvoiceId", proformaInvoiceId.ToString() ) );
 			var items = new List<StockReceiveComparingItemViewModel>();
 			await WebClient.Get(
-				endpoint: WebEndpoint.ProformaInvoiceCompare,
-				queryString: queryString,
-				success: async ( responseBody ) => {
+				url: WebEndpoint.ProformaInvoiceCompare,
+				queryData: queryString,
+				successAction: async ( responseBody ) => {
 					var responseData = JObject.Parse( responseBody );
 					// On an unsuccessful reply the screen stack is popped to the root and success
 					// is not invoked, so callers get no items.
@@ -268,7 +269,7 @@ namespace BraneTro.Repositories {
 					);
 
 				},
-				failure: async ( response ) => {
+				failureAction: async ( response ) => {
 					try {
 						JToken token = null;
 						JObject.Parse(
@@ -301,9 +302,9 @@ namespace BraneTro.Repositories {
 			queryString.Add( new KeyValuePair( "proformaInvoiceId", proformaInvoiceId.ToString() ) );
 			queryString.Add( new KeyValuePair( "businessDepartmentId", "-1" ) );
 			await WebClient.Get(
-				endpoint: WebEndpoint.ProformaInvoiceTransfer,
-				queryString: queryString,
-				success: ( responseBody ) => {
+				url: WebEndpoint.ProformaInvoiceTransfer,
+				queryData: queryString,
+				successAction: ( responseBody ) => {
 					var responseData = JObject.Parse( responseBody );
 					// Both a false IsSuccess and an HTTP failure lead to the failure callback.
 					if( (bool)responseData["message"]["IsSuccess"] ) {
@@ -318,7 +319,7 @@ namespace BraneTro.Repositories {
 						failure?.Invoke();
 					}
 				},
-				failure: async ( response ) => {
+				failureAction: async ( response ) => {
 					try {
 						JToken token = null;
 						JObject.Parse(
@@ -349,9 +350,9 @@ namespace BraneTro.Repositories {
 			// must treat "" as no link.
 			string pdfLink = "";
 			await WebClient.Get(
-				endpoint: WebEndpoint.ProformaInvoicePDF,
-				queryString: queryString,
-				success: ( responseBody ) => {
+				url: WebEndpoint.ProformaInvoicePDF,
+				queryData: queryString,
+				successAction: ( responseBody ) => {
 					var responseData = JObject.Parse( responseBody );
 					if( (bool)responseData["message"]["IsSuccess"] && !string.IsNullOrEmpty(responseData["data"].ToString())) {
 						pdfLink = responseData["data"].ToString();
@@ -363,7 +364,7 @@ namespace BraneTro.Repositories {
 						}
 					}
 				},
-				failure: async ( response ) => {
+				failureAction: async ( response ) => {
 					try {
 						JToken token = null;
 						JObject.Parse(
@@ -396,9 +397,9 @@ namespace BraneTro.Repositories {
 			queryString.Add( new KeyValuePair( "proformaInvoiceId", proformaInvoiceId.ToString() ) );
 			queryString.Add( new KeyValuePair( "stockOrderId", stockOrderId.ToString() ) );
 			await WebClient.Get(
-				endpoint: WebEndpoint.ProformaInvoiceLinkPDFToOrder,
-				queryString: queryString,
-				success: ( responseBody ) => {
+				url: WebEndpoint.ProformaInvoiceLinkPDFToOrder,
+				queryData: queryString,
+				successAction: ( responseBody ) => {
 					var responseData = JObject.Parse( responseBody );
 					if( (bool)responseData["message"]["IsSuccess"] ) {
 						// Info is read without a guard, so a reply lacking it throws here before
@@ -410,7 +411,7 @@ namespace BraneTro.Repositories {
 						failure?.Invoke();
 					}
 				},
-				failure: async ( response ) => {
+				failureAction: async ( response ) => {
 					try {
 						JToken token = null;
 						JObject.Parse(
@@ -439,9 +440,9 @@ namespace BraneTro.Repositories {
 			// unreadable.
 			int orderId = -1;
 			await WebClient.Get(
-				endpoint: WebEndpoint.ProformaInvoiceGetDummyOrder,
-				queryString: queryString,
-				success: ( responseBody ) => {
+				url: WebEndpoint.ProformaInvoiceGetDummyOrder,
+				queryData: queryString,
+				successAction: ( responseBody ) => {
 					var responseData = JObject.Parse( responseBody );
 					if( (bool)responseData["message"]["IsSuccess"] ) {
 						try {
@@ -455,7 +456,7 @@ namespace BraneTro.Repositories {
 						}
 					}
 				},
-				failure: async ( response ) => {
+				failureAction: async ( response ) => {
 					try {
 						JToken token = null;
 						JObject.Parse(
@@ -478,9 +479,9 @@ namespace BraneTro.Repositories {
 			queryString.Add( new KeyValuePair( "proformaInvoiceId", proformaInvoiceId.ToString() ) );
 			DummyOrder order = null;
 			await WebClient.Get(
-				endpoint: WebEndpoint.ProformaInvoiceGetDummyOrder,
-				queryString: queryString,
-				success: ( responseBody ) => {
+				url: WebEndpoint.ProformaInvoiceGetDummyOrder,
+				queryData: queryString,
+				successAction: ( responseBody ) => {
 					var responseData = JObject.Parse( responseBody );
 					if( (bool)responseData["message"]["IsSuccess"] ) {
 						try {
@@ -495,7 +496,7 @@ namespace BraneTro.Repositories {
 						}
 					}
 				},
-				failure: async ( response ) => {
+				failureAction: async ( response ) => {
 					try {
 						JToken token = null;
 						JObject.Parse(

@@ -1,7 +1,6 @@
+using BraneTro.Service.Storage;
 using BraneTro;
-using BraneTro.Infrastructure;
 using BraneTro.Models.Response;
-using BraneTro.Models.View;
 using BraneTro.Service;
 using BraneTro.ViewModels;
 using Newtonsoft.Json;

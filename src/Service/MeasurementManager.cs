@@ -1,3 +1,4 @@
+using BraneTro.Service.Storage;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System;
@@ -70,7 +71,7 @@ namespace BraneTro.Service
                 return;
             }
 
-            List<KeyValuePair<string, string>> nameValueCollection = new List<KeyValuePair<string, string>>();
+            List<KeyValuePair> nameValueCollection = new List<KeyValuePair>();
 			// On a failed request the dictionary keeps its previous contents and only a toast is
 			// shown.
 			await WebClient.Get(WebEndpoint.MeasurementGetAll, nameValueCollection, async (responseBody) 
@@ -104,7 +105,7 @@ namespace BraneTro.Service
 			if (_supplierMeasurements == null)
 			    _supplierMeasurements = new List<MeasurementResponse>();
 
-			List<KeyValuePair<string, string>> nameValueCollection = new List<KeyValuePair<string, string>>();
+			List<KeyValuePair> nameValueCollection = new List<KeyValuePair>();
 			await WebClient.Get(WebEndpoint.GetAllDistinctSupplierMeasurements, nameValueCollection, (obj)
 			    => 
 			    {
@@ -146,7 +147,7 @@ namespace BraneTro.Service
                 return;
             }
 
-            List<KeyValuePair<string, string>> nameValueCollection = new List<KeyValuePair<string, string>>();
+            List<KeyValuePair> nameValueCollection = new List<KeyValuePair>();
 			await WebClient.Get(WebEndpoint.MeasurementGetAllConversions, nameValueCollection, async (responseBody) 
 				=> {
 

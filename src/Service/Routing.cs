@@ -1,6 +1,4 @@
 using BraneTro.Models.UI;
-using BraneTro.Repositories.Employee;
-using BraneTro.Resources;
 using BraneTro.Views;
 using BraneTro.Views.Interfaces;
 using System;

@@ -1,6 +1,6 @@
 using System;
 using BraneTro.Service.Interface;
-using Toasts;
+using Toasts.Forms.Plugin.Abstractions;
 using Xamarin.Forms;
 
 namespace BraneTro.Service

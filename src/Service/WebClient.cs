@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using BraneTro.Helpers;
 using BraneTro.Repositories;
 using Xamarin.Forms;
 using System.Net.Http.Headers;
@@ -180,7 +179,7 @@ namespace BraneTro.Service
             }, RequestType.POST, successAction, failureAction, 20);
         }
 
-        public static async Task Get(string url, List<KeyValuePair> queryData, Action<string> successAction, Action<HttpResponseMessage> failureAction, int timeOut = 15)
+        public static async Task Get(string url, List<KeyValuePair> queryData, Action<string> successAction, Action<HttpResponseMessage> failureAction = null, int timeOut = 15)
         {
             // Timeout is in seconds and defaults to 15, shorter than the 20 used by the POST
             // helpers.

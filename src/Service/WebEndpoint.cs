@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Net.Http;
 using Acr.UserDialogs;
-using BraneTro.Models.API;
-using BraneTro.Models.Supplier;
 using BraneTro.Models.ORM;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

@@ -12,6 +12,7 @@ using System.Threading.Tasks;
 using System.Net.Http;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Routing = BraneTro.Service.Routing;
 
 namespace BraneTro.ViewModels
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using BraneTro.Constants;
 using BraneTro.Models.Response;
 using BraneTro.Repositories;
 using MvvmHelpers;

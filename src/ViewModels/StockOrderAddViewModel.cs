@@ -1,7 +1,5 @@
-using BraneTro.Helpers;
 using BraneTro.Models.Response;
 using BraneTro.Repositories;
-using BraneTro.Services;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

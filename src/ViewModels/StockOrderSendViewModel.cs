@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using BraneTro.Repositories;
 using BraneTro.Models.Request;
-using BraneTro.Service.Routing;
+using static BraneTro.Service.Routing;
 using BraneTro.Views;
 using Xamarin.Forms;
 using System.Threading.Tasks;

@@ -4,7 +4,7 @@ using BraneTro.Repositories;
 using BraneTro.Models.Request;
 using BraneTro.Models.Response;
 using BraneTro.Service;
-using BraneTro.Service.Routing;
+using static BraneTro.Service.Routing;
 using BraneTro.Views;
 
 namespace BraneTro.ViewModels

@@ -1,5 +1,3 @@
-using BraneTro.Handlers;
-using BraneTro.Models.Common;
 using BraneTro.Models.Request;
 using BraneTro.Models.Response;
 using BraneTro.Repositories;
@@ -17,6 +15,7 @@ using XLabs.Forms.Mvvm;
 using Xamarin.Forms;
 using System.Runtime.CompilerServices;
 using System.Collections.Specialized;
+using Routing = BraneTro.Service.Routing;
 
 namespace BraneTro.ViewModels
 {

@@ -9,7 +9,6 @@ using BraneTro.Views.Interfaces;
 using PCLStorage;
 using XLabs.Forms.Mvvm;
 using XLabs.Platform.Device;
-using XLabs.Platform.Mvvm;
 
 namespace BraneTro.ViewModels
 {

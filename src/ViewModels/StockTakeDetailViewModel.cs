@@ -1,3 +1,4 @@
+using BraneTro.Service.Storage;
 using System;
 using XLabs.Forms.Mvvm;
 using System.Collections.Generic;
@@ -8,7 +9,7 @@ using System.Windows.Input;
 using Xamarin.Forms;
 using System.Threading.Tasks;
 using BraneTro.Repositories;
-using BraneTro.Service.Routing;
+using static BraneTro.Service.Routing;
 using BraneTro.Views;
 using Newtonsoft.Json;
 using BraneTro.Service;

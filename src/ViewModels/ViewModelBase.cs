@@ -1,3 +1,4 @@
+using MvvmHelpers;
 using System;
 using Xamarin.Forms;
 using System.Threading.Tasks;

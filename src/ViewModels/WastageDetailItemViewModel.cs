@@ -1,4 +1,3 @@
-using BraneTro.Common.CustomElements;
 using BraneTro.Models.Response;
 using System.ComponentModel;
 using Xamarin.Forms;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 
 using XLabs.Forms.Mvvm;
 using BraneTro.Repositories;
-using BraneTro.Helpers;
 using BraneTro.Models.Response;
 
 namespace BraneTro.ViewModels

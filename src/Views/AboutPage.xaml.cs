@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using BraneTro.Core.ViewModels;
 using BraneTro.Service.Interface;
 using BraneTro.Service;
 using BraneTro.Models;

@@ -1,6 +1,5 @@
 using System;
 
-using BraneTro.Services;
 using BraneTro.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

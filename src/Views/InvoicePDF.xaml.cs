@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 using BraneTro.ViewModels;
 using BraneTro.Forms;
-using BraneTro.Service.Connectivity;
 
 namespace BraneTro.Views
 {

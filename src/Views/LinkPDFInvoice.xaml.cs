@@ -1,7 +1,5 @@
 using System;
 using BraneTro.Forms;
-using BraneTro.Helpers;
-using BraneTro.Service.Connectivity;
 using BraneTro.ViewModels;
 using Microsoft.AppCenter.Analytics;
 using Xamarin.Forms;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using BraneTro.Models.Response;
 using BraneTro.ViewModels;
-using BraneTro.ViewModels.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -4,7 +4,6 @@ using BraneTro.Service;
 using Acr.UserDialogs;
 using Xamarin.Forms;
 using XLabs.Ioc;
-using XLabs.Platform.Services;
 using XLabs.Forms.Mvvm;
 using BraneTro.Views.Components;
 using BraneTro.ViewModels;

@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BraneTro.Helpers;
 using BraneTro.Models.Response;
 using BraneTro.Repositories;
-using BraneTro.Service.Routing;
+using static BraneTro.Service.Routing;
 using BraneTro.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

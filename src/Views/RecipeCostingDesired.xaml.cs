@@ -1,4 +1,3 @@
-using BraneTro.Utils;
 using BraneTro.ViewModels;
 using Xamarin.Forms;
 

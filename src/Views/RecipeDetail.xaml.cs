@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BraneTro.Data;
 using BraneTro.ViewModels;
-using BraneTro.Utils;
 using Xamarin.Forms;
 
 namespace BraneTro.Views

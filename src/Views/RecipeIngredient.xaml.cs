@@ -5,7 +5,7 @@ using Xamarin.Forms;
 
 using XLabs.Forms.Mvvm;
 
-using BraneTro.Service.Routing;
+using static BraneTro.Service.Routing;
 
 using BraneTro.ViewModels;
 using BraneTro.Repositories;

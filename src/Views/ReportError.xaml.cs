@@ -6,6 +6,7 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using XLabs.Forms.Mvvm;
+using Routing = BraneTro.Service.Routing;
 
 namespace BraneTro.Views
 {

@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BraneTro.Views.Components;
 using BraneTro.ViewModels;
-using BraneTro.Entities;
 using BraneTro.Models.Response;
 using BraneTro.Repositories;
 using static BraneTro.Service.Routing;

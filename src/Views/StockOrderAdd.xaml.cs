@@ -16,12 +16,9 @@ using BraneTro;
 using BraneTro.Models.Response;
 using BraneTro.Repositories;
 using BraneTro.Service;
-using BraneTro.Service.Routing;
+using static BraneTro.Service.Routing;
 using BraneTro.Views.Components;
 using BraneTro.ViewModels;
-using BraneTro.Abstractions;
-using BraneTro.Enums;
-using BraneTro.Core.Application;
 
 using Microsoft.AppCenter.Analytics;
 
@@ -387,7 +384,7 @@ namespace BraneTro.Views
                     return new System.Collections.ObjectModel.ObservableCollection<StockOrderDetailItemViewModel>();
                 }
 
-                items = await StockOrderRepository.GetParLevelOrderItems<StockOrderDetailItemViewModel>(order.SupplierId, order.ParLevel, orderDate: order.StockOrderDate);
+                items = await StockOrderRepository.GetParLevelOrderItems<StockOrderDetailItemViewModel>(order.SupplierId, order.ParLevel, date: order.StockOrderDate);
             }
             else
             {

@@ -4,7 +4,7 @@ using BraneTro.ViewModels;
 using BraneTro.Service;
 using Xamarin.Forms;
 using BraneTro.Forms;
-using BraneTro.Service.Routing;
+using static BraneTro.Service.Routing;
 
 namespace BraneTro.Views
 {

@@ -1,7 +1,7 @@
 using System;
 using BraneTro.Models.Response;
 using BraneTro.ViewModels;
-using BraneTro.Service.Routing;
+using static BraneTro.Service.Routing;
 using Xamarin.Forms;
 
 namespace BraneTro.Views

@@ -1,3 +1,4 @@
+using BraneTro.Models.UI;
 using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -13,6 +14,7 @@ using BraneTro.Service;
 using BraneTro.ViewModels;
 using Plugin.Connectivity;
 using Task = System.Threading.Tasks.Task;
+using Routing = BraneTro.Service.Routing;
 
 namespace BraneTro.Views
 {
@@ -104,7 +106,7 @@ namespace BraneTro.Views
 
 			// Orders are paged 22 at a time. The start offset is the number already loaded, so a
 			// second call with 22 orders present requests from 22.
-			var data = await StockOrderRepository.GetStockOrders<StockOrderItemViewModel>(start, size: 22);
+			var data = await StockOrderRepository.GetStockOrders<StockOrderItemViewModel>(start, limit: 22);
 
 			foreach (var item in data)
 			{

@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using static BraneTro.Enums;
 using BraneTro.Models.Response;
 using System.Collections.ObjectModel;
 

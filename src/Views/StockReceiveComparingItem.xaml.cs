@@ -2,7 +2,7 @@ using BraneTro.ViewModels;
 using Xamarin.Forms;
 using System;
 using BraneTro.Repositories;
-using BraneTro.Service.Routing;
+using static BraneTro.Service.Routing;
 
 namespace BraneTro.Views
 {

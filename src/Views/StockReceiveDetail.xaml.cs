@@ -7,6 +7,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BraneTro.Service;
 using System.Collections.Generic;
+using Routing = BraneTro.Service.Routing;
 
 namespace BraneTro.Views
 {

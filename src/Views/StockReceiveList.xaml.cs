@@ -13,7 +13,7 @@ using BraneTro.ViewModels;
 using BraneTro.Service;
 using BraneTro.Repositories;
 using BraneTro.Models.Response;
-using BraneTro.Service.Routing;
+using static BraneTro.Service.Routing;
 using BraneTro.Views.Interfaces;
 
 using XLabs.Forms.Mvvm;

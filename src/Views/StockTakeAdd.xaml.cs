@@ -1,10 +1,10 @@
+using BraneTro.Service.Storage;
 using System;
 using BraneTro.Models.Response;
 using BraneTro.ViewModels;
 using BraneTro.Service;
-using BraneTro.Service.Routing;
+using static BraneTro.Service.Routing;
 using Xamarin.Forms;
-using XLabs.Platform.Services;
 using XLabs.Ioc;
 using BraneTro.Forms;
 

@@ -1,7 +1,7 @@
 using System;
 using BraneTro.Forms;
 using BraneTro.Models.Response;
-using BraneTro.Service.Routing;
+using static BraneTro.Service.Routing;
 using BraneTro.ViewModels;
 using Microsoft.AppCenter.Crashes;
 using Xamarin.Forms;

@@ -1,8 +1,9 @@
+using BraneTro.Service.Storage;
 using BraneTro.Forms;
 using BraneTro.Models.Response;
 using BraneTro.Repositories;
 using BraneTro.Service;
-using BraneTro.Service.Routing;
+using static BraneTro.Service.Routing;
 using BraneTro.ViewModels;
 using BraneTro.Views.Components;
 using Newtonsoft.Json;

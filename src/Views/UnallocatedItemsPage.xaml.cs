@@ -1,3 +1,4 @@
+using BraneTro.ViewModels;
 using System;
 using System.Collections.Generic;
 

@@ -5,7 +5,7 @@ using BraneTro.Models.Request;
 using BraneTro.Models.Response;
 using BraneTro.Repositories;
 using BraneTro.Service;
-using BraneTro.Service.Routing;
+using static BraneTro.Service.Routing;
 using BraneTro.ViewModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

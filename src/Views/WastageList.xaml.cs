@@ -9,12 +9,11 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Acr.UserDialogs;
 using BraneTro.Forms;
-using BraneTro.Helpers;
 using BraneTro.Models.Request;
 using BraneTro.Models.Response;
 using BraneTro.Repositories;
 using BraneTro.Service;
-using BraneTro.Service.Routing;
+using static BraneTro.Service.Routing;
 using BraneTro.ViewModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -22,6 +21,7 @@ using XLabs.Forms.Mvvm;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using WebClient = BraneTro.Service.WebClient;
 
 namespace BraneTro.Views
 {	

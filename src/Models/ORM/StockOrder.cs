@@ -1,5 +1,4 @@
 using BraneTro.Models.Response;
-using BraneTro.Services;
 using Newtonsoft.Json;
 using Plugin.Connectivity;
 

@@ -1,4 +1,3 @@
-using BraneTro.Services;
 using BraneTro.Models.UI;
 using BraneTro.Repositories;
 using Newtonsoft.Json;

@@ -2,6 +2,8 @@ namespace BraneTro.ViewModels.Components
 {
     #region using
 
+    using MvvmHelpers;
+
     using BraneTro.Models.Response;
     using BraneTro.Repositories;
     using System.Collections.ObjectModel;

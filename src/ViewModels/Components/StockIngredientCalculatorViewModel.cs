@@ -2,6 +2,8 @@ namespace BraneTro.ViewModels.Components
 {
     #region using
 
+    using MvvmHelpers;
+
     using System.Collections.ObjectModel;
     using System.Threading.Tasks;
     using BraneTro.Models.Response;

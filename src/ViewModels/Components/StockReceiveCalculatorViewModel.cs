@@ -1,3 +1,4 @@
+using MvvmHelpers;
 using System;
 using BraneTro.ViewModels;
 using Xamarin.Forms;

@@ -2,6 +2,8 @@ namespace BraneTro.ViewModels.Components
 {
     #region using
 
+    using MvvmHelpers;
+
     using System;
     using Xamarin.Forms;
 

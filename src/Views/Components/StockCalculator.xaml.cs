@@ -7,13 +7,11 @@ using BraneTro.ViewModels;
 using BraneTro.ViewModels.Components;
 using Acr.UserDialogs;
 using BraneTro.Models.Response;
-using BraneTro.Service.Routing;
-using BraneTro.Service.Cache;
+using static BraneTro.Service.Routing;
 using BraneTro.Service;
 
 using System.Diagnostics.CodeAnalysis;
 using Xamarin.Forms.Xaml;
-using BraneTro.ViewModels.Custom;
 
 namespace BraneTro.Views.Components {
     [XamlCompilation (XamlCompilationOptions.Compile)]

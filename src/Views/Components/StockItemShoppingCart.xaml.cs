@@ -1,14 +1,10 @@
 using BraneTro.Forms;
-using BraneTro.Forms.Menu;
 using BraneTro.ViewModels;
 using BraneTro.ViewModels.Components;
-using BraneTro.Views.ViewComponents;
 using Xamarin.Forms;
 using System;
 using BraneTro.Models.Response;
 using System.Collections.Generic;
-using BraneTro.ViewModels.MenuItemViewModel;
-using BraneTro.Models.GetterModel;
 
 namespace BraneTro.Views.Components
 {

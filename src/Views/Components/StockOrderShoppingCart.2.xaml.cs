@@ -1,13 +1,11 @@
 using System;
 using BraneTro.ViewModels;
 using Xamarin.Forms;
-using BraneTro.App.ViewModels;
 using BraneTro.Forms;
 using System.Collections.Generic;
 using BraneTro.Repositories;
 using Xamarin.Forms.Xaml;
 using System.Threading.Tasks;
-using BraneTro.Services;
 using Acr.UserDialogs;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
@@ -82,6 +80,8 @@ namespace BraneTro.Views.Components
 		}
 
 		internal double ParentTotalHeight { get { return StockList == null ? 288 : StockList.Height; } }
+
+		private StockList _StockList;
 
 		internal StockList StockList
 		{

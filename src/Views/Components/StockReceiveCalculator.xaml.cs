@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BraneTro.ViewModels;
-using BraneTro.Extensions;
 using BraneTro.ViewModels.Components;
 
 namespace BraneTro.Views.Components

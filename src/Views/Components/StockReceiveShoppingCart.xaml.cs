@@ -1,7 +1,6 @@
 using System;
 using BraneTro.Forms;
 using BraneTro.Models.Response;
-using BraneTro.Statics;
 using BraneTro.ViewModels;
 using Xamarin.Forms;
 
@@ -158,7 +157,7 @@ namespace BraneTro.Views.Components
 				int index = -1;
 				if (Int32.TryParse(parameterString, out index) && index >= 0)
 				{
-					ViewModel.DecreaseStockQuantityByIndex(index);
+					ViewModel.DecreaseStockQuantityByIndex(index, null);
 				}
             }
 		}

@@ -2,8 +2,6 @@ using System;
 using Xamarin.Forms;
 using BraneTro.Repositories;
 using BraneTro.Models.Response;
-using BraneTro.Models.Entities.Cache;
-using BraneTro.Extensions;
 using BraneTro.ViewModels;
 
 namespace BraneTro.Views.Components
