@@ -1,0 +1,58 @@
+// Stand-in for the app's web API server: builds, starts and stops the server, alone or in-process.
+namespace BraneTro.Server
+{
+    public sealed class StubServer : IAsyncDisposable
+    {
+        readonly WebApplication _app;
+
+        StubServer(WebApplication app, ServerData data)
+        {
+            _app = app;
+            Data = data;
+            BaseUrl = app.Urls.First().TrimEnd('/');
+        }
+
+        public string BaseUrl { get; }
+        public ServerData Data { get; }
+
+        public static Task<StubServer> StartAsync(string url = "http://127.0.0.1:0", string seedPath = null) =>
+            StartAsync(url, seedPath, quiet: true, args: Array.Empty<string>());
+
+        internal static async Task<StubServer> StartAsync(string url, string seedPath, bool quiet, string[] args)
+        {
+            var data = ServerData.Load(seedPath);
+            var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions
+            {
+                Args = args,
+                ApplicationName = typeof(StubServer).Assembly.GetName().Name,
+                ContentRootPath = AppContext.BaseDirectory,
+            });
+            builder.WebHost.UseUrls(url);
+            builder.Logging.SetMinimumLevel(quiet ? LogLevel.Warning : LogLevel.Information);
+            builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
+            builder.Services.Configure<ConsoleLifetimeOptions>(o => o.SuppressStatusMessages = quiet);
+            builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
+            builder.Services.AddSingleton(data);
+
+            var app = builder.Build();
+            app.Use((http, next) => Api.RequireToken(http, () => next(http)));
+            AccountApi.Map(app);
+            SettingApi.Map(app);
+            OutletApi.Map(app);
+            UomApi.Map(app);
+            MailboxApi.Map(app);
+            DashboardApi.Map(app);
+
+            await app.StartAsync();
+            return new StubServer(app, data);
+        }
+
+        internal Task WaitForShutdownAsync() => _app.WaitForShutdownAsync();
+
+        public async ValueTask DisposeAsync()
+        {
+            await _app.StopAsync();
+            await _app.DisposeAsync();
+        }
+    }
+}
