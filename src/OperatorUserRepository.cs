@@ -135,7 +135,7 @@ namespace BraneTro
 
 		private static void SendPushNotificationTags(LoginResponse loginResponse, UserInfo userInfo)
 		{
-            if(App.AppCode != AppRolesCodes.OPERATOR)
+            if(App.AppCode != AppCodes.LORRIRIA)
             {
                 return;
             }

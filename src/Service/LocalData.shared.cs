@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using System;
 using System.Threading.Tasks;
 using PCLStorage;
+using BraneTro.Service.Storage;
 namespace BraneTro.Service
 {
     /// <summary>
