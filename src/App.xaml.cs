@@ -25,9 +25,17 @@ namespace BraneTro
     {
         /// <summary>
         /// Selects the brand for themes, App Center keys and push notifications. A new value needs
-        /// its own case in InitThemes and in the App Center switch.
+        /// its own case in InitThemes and in the App Center switch. The build picks it with
+        /// -p:Brand=LORRIRIA (or IR); DTP when none is given.
         /// </summary>
-        public static readonly AppCodes AppCode = AppCodes.DTP; //LORRIRIA, DTP, IR
+        public static readonly AppCodes AppCode =
+#if BRAND_LORRIRIA
+            AppCodes.LORRIRIA;
+#elif BRAND_IR
+            AppCodes.IR;
+#else
+            AppCodes.DTP;
+#endif
 
         public static readonly Staging Staging = Staging.PRODUCTION;
 
@@ -165,7 +173,7 @@ namespace BraneTro
                 {
                     Toaster.Log("Features Loaded");
                     Features = Newtonsoft.Json.JsonConvert.DeserializeObject<List<string>>(responseBody);
-                    Routing._masterPage.UpdateMenu();
+                    Routing._masterPage?.UpdateMenu();
 
                 },
                 response =>

@@ -32,7 +32,7 @@ namespace BraneTro.Service
         private Routing() {
         }
 
-        public static void OpenPage(LORRIRIAPage? page)
+        public static async void OpenPage(LORRIRIAPage? page)
         {
             // Cleared so callers see no stale navigation page; it is set again on the main thread
             // by OpenNavigationPage.
@@ -93,8 +93,8 @@ namespace BraneTro.Service
                 case LORRIRIAPage.Logout:
                     // Removing the token makes the OpenPageOrLogin call below fall through to the
                     // login screen.
-                    LocalData.Settings.Remove("access_token");
-                    OpenPageOrLogin();
+                    await LocalData.Settings.Remove("access_token");
+                    await OpenPageOrLogin();
                     break;
             }
         }

@@ -203,15 +203,14 @@ namespace BraneTro.Service
         {
             Toaster.Log($"SendRequest Timeout: {timeOut}s URL: {request.RequestUri}");
 
-            // Timeout is set on the single shared client, so concurrent requests overwrite each
-            // other's value. HttpClient only accepts a timeout change before its first request has
-            // been sent; after that, this assignment throws InvalidOperationException, which is
-            // reported below as code 8906.
-            client.Timeout = TimeSpan.FromSeconds(timeOut);
+            // Each request has its own timeout, since the shared client's Timeout cannot change
+            // after its first request. A timeout cancels the request and is reported below as
+            // "Request Timeout".
+            var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(timeOut));
 
             try
             {
-                var response = await client.SendAsync(request);
+                var response = await client.SendAsync(request, timeout.Token);
 
                 if (response.IsSuccessStatusCode)
                 {

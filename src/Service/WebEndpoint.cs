@@ -17,6 +17,12 @@ namespace BraneTro.Service
     public class WebEndpoint
     {
         /// <summary>
+        /// The BRANETRO_SERVER setting (e.g. http://127.0.0.1:5080), when given, is the scheme, host
+        /// and port of Base, DashboardURL, WhiteboardURL and Server, whatever the brand.
+        /// </summary>
+        static readonly string ServerSetting = System.Environment.GetEnvironmentVariable("BRANETRO_SERVER")?.TrimEnd('/');
+
+        /// <summary>
         /// Yields an empty string when App.Protocol is neither SECURE nor INSECURE, so every
         /// address built from it then has no scheme.
         /// </summary>
@@ -41,7 +47,7 @@ namespace BraneTro.Service
 		/// A fixed literal that ignores App.Protocol, App.AppCode and App.Staging, unlike Base,
 		/// DashboardURL and WhiteboardURL.
 		/// </summary>
-		public static string Server = "https://web.kitchenledger.example";
+		public static string Server = ServerSetting ?? "https://web.kitchenledger.example";
         
 
         /// <summary>
@@ -51,6 +57,8 @@ namespace BraneTro.Service
         public static string Base
         {
             get {
+                if (ServerSetting != null)
+                    return ServerSetting + "/api";
                 string _baseURL = "";
                 string _subdomain = "";
                 string _domain = "";
@@ -118,6 +126,8 @@ namespace BraneTro.Service
         public static string DashboardURL
         {
             get {
+                if (ServerSetting != null)
+                    return ServerSetting + "/Dashboard/GetDashboard?token=";
                 string _dashboardURL = "";
                 string _subdomain = "";
                 string _domain = "";
@@ -184,6 +194,8 @@ namespace BraneTro.Service
         {
             get
             {
+                if (ServerSetting != null)
+                    return ServerSetting + "/stockorder/Getwhiteboard/?ctbagent={0}&date={1}&token={2}";
                 string _wbURL = "";
                 string _subdomain = "";
                 string _domain = "";

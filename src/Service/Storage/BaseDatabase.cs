@@ -19,15 +19,20 @@ namespace BraneTro.Service.Storage
 
         private SQLiteConnection _db;
 
+        private string _filePath;
+
+        /// <summary>
+        /// One lock for every database call, so a call never uses or closes another's connection.
+        /// </summary>
+        private static readonly object locker = new object();
+
         public async Task<T> Get<T>(String key) where T : new()
         {
-            // A new lock object is made on each call, so the lock never excludes other callers and
-            // concurrent calls share the one _db field.
-            object locker = new object();
             await EnsureConnection();
 
             lock (locker)
             {
+                _db = _db ?? new SQLiteConnection(_filePath, true);
                 CheckTable<T>();
                 try
                 {
@@ -49,11 +54,11 @@ namespace BraneTro.Service.Storage
 
         public async Task<Boolean> Set<T>(T entity)
         {
-            object locker = new object();
             await EnsureConnection();
 
             lock (locker)
             {
+                _db = _db ?? new SQLiteConnection(_filePath, true);
                 CheckTable<T>();
                 try
                 {
@@ -74,11 +79,11 @@ namespace BraneTro.Service.Storage
 
         public async Task<Boolean> Remove<T>(String key)
         {
-            object locker = new object();
             await EnsureConnection();
 
             lock (locker)
             {
+                _db = _db ?? new SQLiteConnection(_filePath, true);
                 CheckTable<T>();
                 try
                 {
@@ -99,7 +104,6 @@ namespace BraneTro.Service.Storage
 
         protected void CheckTable<T>()
         {
-            object locker = new object();
             lock (locker)
             {
                 // Creates the table only when no columns are found under the eip name.
@@ -112,12 +116,9 @@ namespace BraneTro.Service.Storage
 
         protected async Task EnsureConnection()
         {
-            if (_db == null)
-            {
-                String filepath = await LocalData.GetFilePath();
-                // The second argument tells SQLite-net to store DateTime values as ticks.
-                _db = new SQLiteConnection(filepath, true);
-            }
+            // The connection itself is opened under the lock; the second argument tells SQLite-net
+            // to store DateTime values as ticks.
+            _filePath = await LocalData.GetFilePath();
         }
     }
 }
