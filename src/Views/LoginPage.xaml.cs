@@ -1,5 +1,6 @@
 using System;
 using BraneTro.Service;
+using Routing = BraneTro.Service.Routing;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
