@@ -1,5 +1,6 @@
 using BraneTro.Models.Response;
 using System.Collections.ObjectModel;
+using System.Threading.Tasks;
 using XLabs.Forms.Mvvm;
 using BraneTro.Repositories;
 using BraneTro.Service;
@@ -27,7 +28,7 @@ namespace BraneTro.ViewModels
 
 		/// <summary>
 		/// Only stores the id. With no awaits it completes synchronously. The ingredient
-		/// collections stay null until assigned elsewhere.
+		/// collections stay null until FetchData reads them.
 		/// </summary>
 		public async void Init(int recipeId)
 		{
@@ -35,6 +36,19 @@ namespace BraneTro.ViewModels
 			RecipeId = recipeId;
 
         }
+
+		/// <summary>
+		/// Reads the recipe's header and both ingredient lists afresh. RecipeDetail is null when
+		/// the header could not be read.
+		/// </summary>
+		public async Task FetchData()
+		{
+			RecipeDetail = await RecipeRepository.GetRecipeDetail(RecipeId);
+			Ingredients = new ObservableCollection<RecipeIngredientFromStockViewModel>(
+				await RecipeRepository.GetRecipeIngredient<RecipeIngredientFromStockViewModel>(RecipeId));
+			IngredientsFromRecipe = new ObservableCollection<RecipeIngredientFromRecipeViewModel>(
+				await RecipeRepository.GetRecipeIngredientFromRecipe(RecipeId));
+		}
     }
 
 }
