@@ -68,7 +68,7 @@ namespace BraneTro
             SearchClicked(null, null);
         }
 
-        async Task Link_Clicked(object sender, EventArgs e)
+        async void Link_Clicked(object sender, EventArgs e)
         {
             var stockId = (TheList.SelectedItem as StockListItemViewModel).StockSupplierId;
             await ViewModel.Link(stockId);

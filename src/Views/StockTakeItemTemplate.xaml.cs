@@ -113,7 +113,7 @@ namespace BraneTro.Views
 					BorderRadius = 0
 				};
 
-				button.SetBinding (BackgroundColorProperty, "TemplateButtonColor");
+				button.SetBinding (Button.BackgroundColorProperty, "TemplateButtonColor");
 
 				button.Clicked += async (sender, e) => {
 					// Ignores taps while a button's fade is running, so a quick double tap does
@@ -145,7 +145,7 @@ namespace BraneTro.Views
                 WidthRequest = 40
             };
 
-			addButton.SetBinding (BackgroundColorProperty, "TemplateButtonColor");
+			addButton.SetBinding (Button.BackgroundColorProperty, "TemplateButtonColor");
 			addButton.Clicked += OnAddTemplate;
 			TemplateButtonWrapper.Children.Add (addButton);
 		}
