@@ -26,7 +26,6 @@ namespace BraneTro.Server
         static IResult Envelope(object data, bool ok, string info, object returnId, int? totalCount)
         {
             var message = new Dictionary<string, object> { ["IsSuccess"] = ok, ["Info"] = info ?? "", ["ReturnId"] = returnId };
-            if (!ok) message["info"] = info ?? ""; // OutletRepository.SwitchOutlet reads message.info on failure
             totalCount ??= data switch { null => 0, string => 1, ICollection c => c.Count, _ => 1 };
             return Results.Json(new Dictionary<string, object> { ["data"] = data, ["message"] = message, ["totalCount"] = totalCount }, Json);
         }
