@@ -1,5 +1,5 @@
 // Stands in for the phone platform: one hosted run of the app, from start to close, driven by commands.
-// Xamarin.Forms keeps static state, so a process hosts one session at a time; sessions may follow each other.
+// Xamarin.Forms keeps static state, so a process hosts one session at a time: a new one waits for the open one to close.
 using BraneTro.Server;
 using BraneTro.Service.Interface;
 using Xamarin.Forms;
@@ -30,6 +30,7 @@ namespace BraneTro.Host
     {
         public const string ServerVariable = "BRANETRO_SERVER";
         static readonly TimeSpan Bound = TimeSpan.FromSeconds(10);
+        static readonly SemaphoreSlim OneAtATime = new SemaphoreSlim(1, 1);
 
         readonly object _gate = new object();
         readonly HostContext _context = new HostContext();
@@ -72,8 +73,8 @@ namespace BraneTro.Host
 
         public static async Task<HostSession> StartAsync(HostOptions options = null)
         {
-            if (Current != null)
-                throw new InvalidOperationException("Another HostSession is open; dispose it first (Xamarin.Forms allows one app per process).");
+            if (!await OneAtATime.WaitAsync(TimeSpan.FromMinutes(2)))
+                throw new InvalidOperationException("Another HostSession is still open; dispose it first (Xamarin.Forms allows one app per process).");
             var session = new HostSession(options ?? new HostOptions());
             Current = session;
             try
@@ -215,6 +216,7 @@ namespace BraneTro.Host
                     await Server.DisposeAsync();
                 Environment.SetEnvironmentVariable(ServerVariable, _previousServer);
                 Current = null;
+                OneAtATime.Release();
             }
         }
     }
