@@ -109,6 +109,10 @@ namespace BraneTro.Service
             }
             else
             {
+                // The master page is shown before OpenPage runs, so a page that replaces the whole
+                // main page, as log out does, is not covered by it again.
+                _application.MainPage = _masterPage;
+
                 // OpenPage also maps a missing page to the dashboard, so both branches end on
                 // Dashboard when none is given.
                 if (page.HasValue)
@@ -119,10 +123,6 @@ namespace BraneTro.Service
                 {
                     OpenPage(LORRIRIAPage.Default);
                 }
-
-                // This runs after OpenPage queues the detail change, so the master page is shown
-                // at once while its detail is still being replaced.
-                _application.MainPage = _masterPage;
             }
         }
 

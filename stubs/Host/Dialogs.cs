@@ -148,7 +148,7 @@ namespace BraneTro.Host
 
         public IDisposable Login(LoginConfig config) =>
             Closer(Show(new HostDialog("login", config.Title, config.Message, "OK", "Cancel", new[] { "OK", "Cancel" }),
-                (b, user, password) => config.OnAction?.Invoke(new LoginResult(b == "OK", user ?? "", password ?? ""))));
+                (b, user, password) => config.OnAction?.Invoke(new Acr.UserDialogs.LoginResult(b == "OK", user ?? "", password ?? ""))));
 
         sealed class Disposer : IDisposable
         {

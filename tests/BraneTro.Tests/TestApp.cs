@@ -1,0 +1,41 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using BraneTro.Host;
+using BraneTro.Server;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BraneTro.Tests
+{
+    /// <summary>
+    /// Starts the app through the platform host, against one web API stand-in shared by the whole
+    /// test run (the app reads its server address once per process).
+    /// </summary>
+    static class TestApp
+    {
+        static readonly Lazy<StubServer> SharedServer = new Lazy<StubServer>(() => StubServer.StartAsync().GetAwaiter().GetResult());
+
+        public static StubServer Server => SharedServer.Value;
+
+        public static string NewDataFolder() => Directory.CreateTempSubdirectory("branetro-test-").FullName;
+
+        public static Task<HostSession> Start(string dataFolder = null, bool phone = false) =>
+            HostSession.StartAsync(new HostOptions { ServerUrl = Server.BaseUrl, DataFolder = dataFolder ?? NewDataFolder(), Phone = phone });
+
+        public static async Task<HostSession> LoggedIn(string user = "manager", string password = "manager123", string dataFolder = null)
+        {
+            var app = await Start(dataFolder);
+            LogIn(app, user, password);
+            return app;
+        }
+
+        public static string LogIn(HostSession app, string user, string password)
+        {
+            app.Run($"type UsernameEntry {user}");
+            app.Run($"type PasswordEntry {password}");
+            return app.Run("tap LoginButton");
+        }
+    }
+}
