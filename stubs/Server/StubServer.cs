@@ -36,12 +36,11 @@ namespace BraneTro.Server
 
             var app = builder.Build();
             app.Use((http, next) => Api.RequireToken(http, () => next(http)));
-            AccountApi.Map(app);
-            SettingApi.Map(app);
-            OutletApi.Map(app);
-            UomApi.Map(app);
-            MailboxApi.Map(app);
-            DashboardApi.Map(app);
+            // Every area's static XApi.Map(WebApplication) adds its routes.
+            foreach (var map in typeof(StubServer).Assembly.GetTypes()
+                         .Select(t => t.GetMethod("Map", new[] { typeof(WebApplication) }))
+                         .Where(m => m != null && m.IsStatic))
+                map.Invoke(null, new object[] { app });
 
             await app.StartAsync();
             return new StubServer(app, data);
