@@ -66,15 +66,15 @@ namespace BraneTro
             {
                 foreach (Models.Response.OutletResponse outlet in outlets)
                 {
-                    // Outlet names go inside single-quoted JS strings, so they are escaped first.
-                    // The id and level are numbers and are inserted as they are.
-                    InjectJS(String.Format("addData({0},'{1}','{2}','{3}','{4}', {5} );", outlet.OutletId, outlet.UniqueId, EscapeJs(outlet.DisplayOutletName), EscapeJs(outlet.OutletName), EscapeJs(outlet.ParentOutletName), outlet.OutletLevel));
+                    // The unique id and names go inside single-quoted JS strings, so they are escaped
+                    // first. The id and level are numbers and are inserted as they are.
+                    InjectJS(String.Format("addData({0},'{1}','{2}','{3}','{4}', {5} );", outlet.OutletId, EscapeJs(outlet.UniqueId), EscapeJs(outlet.DisplayOutletName), EscapeJs(outlet.OutletName), EscapeJs(outlet.ParentOutletName), outlet.OutletLevel));
                 }
                 // reload() runs after every addData call has been queued. switchOutlet then
                 // selects the current outlet in the tree.
                 InjectJS("reload();");
                 var oid = await OutletRepository.GetCurrentOutletId(true);
-                InjectJS(String.Format("switchOutlet({0});", oid));
+                InjectJS(String.Format("switchOutlet({0});", oid ?? "null"));
             }
 
             PopupController.ShowIndicator(false);

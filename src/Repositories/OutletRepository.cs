@@ -56,7 +56,7 @@ namespace BraneTro.Repositories
                 }
                 else
                 {
-                    Toaster.Toast(responseData["message"]["info"].ToString(), ToastType.Warning);
+                    Toaster.Toast(responseData["message"]["Info"].ToString(), ToastType.Warning);
                 }
             },
            response =>
@@ -148,8 +148,8 @@ namespace BraneTro.Repositories
             Int32.TryParse(await GetCurrentOutletId(), out id);
             var outlet = heirarchy.FirstOrDefault(x => x.OutletId == id);
             // A venue counts as a head office exactly when its ParentOutletName is null, so any
-            // venue with a parent name set is treated as a branch.
-            var isCorporate = outlet.ParentOutletName == null ? true : false;
+            // venue with a parent name set, or not in the hierarchy, is treated as a branch.
+            var isCorporate = outlet != null && outlet.ParentOutletName == null;
             return isCorporate;
         }
     }

@@ -108,16 +108,15 @@ namespace BraneTro.Host
         }
     }
 
-    /// <summary>Brings the app's awaits back to the main thread; a closed session's context drops its work.</summary>
+    /// <summary>
+    /// Brings the app's awaits back to the main thread. A closed session's awaits still finish there, since the
+    /// app's static state (the toast queue, say) outlives a session in this process; its timers stop.
+    /// </summary>
     sealed class HostContext : SynchronizationContext
     {
         public volatile bool Active = true;
 
-        public override void Post(SendOrPostCallback d, object state)
-        {
-            if (Active)
-                MainThread.Instance.Post(() => d(state));
-        }
+        public override void Post(SendOrPostCallback d, object state) => MainThread.Instance.Post(() => d(state));
 
         public override void Send(SendOrPostCallback d, object state) => MainThread.Instance.Invoke(() => d(state));
 

@@ -1,6 +1,6 @@
 // Stand-in for the Xam.Plugin.WebView package. No page is rendered: the view keeps its Source, the callbacks
 // that the app registers (so the platform host can call them as the page's script would) and the script
-// that the app injects, and it reports navigation and loading as done as soon as a Source is set.
+// that the app injects, and it reports navigation and loading as done once the code that set a Source has run.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -63,8 +63,12 @@ namespace Xam.Plugin.WebView.Abstractions
             var view = (FormsWebView)bindable;
             if (newValue == null)
                 return;
-            view.OnNavigationCompleted?.Invoke(view, (string)newValue);
-            view.OnContentLoaded?.Invoke(view, EventArgs.Empty);
+            // As on a device, the page finishes loading after the code that set the Source has run.
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                view.OnNavigationCompleted?.Invoke(view, (string)newValue);
+                view.OnContentLoaded?.Invoke(view, EventArgs.Empty);
+            });
         }
     }
 }

@@ -31,6 +31,19 @@ namespace BraneTro.Tests
             return app;
         }
 
+        /// <summary>
+        /// Waits for what the app shows after a delay of its own, such as a toast queued behind another.
+        /// </summary>
+        public static bool WaitFor(HostSession app, Func<bool> condition)
+        {
+            for (var tries = 0; tries < 50 && !condition(); tries++)
+            {
+                System.Threading.Thread.Sleep(200);
+                app.Run("screen");
+            }
+            return condition();
+        }
+
         public static string LogIn(HostSession app, string user, string password)
         {
             app.Run($"type UsernameEntry {user}");
