@@ -58,7 +58,7 @@ namespace BraneTro.Host
 
     static class Commands
     {
-        public const string List = "screen, tap, type, pick, date, row, action, menu, back, answer, web, push, scan, photo, quit";
+        public const string List = "screen, tap, type, pick, date, row, action, cell, scroll, menu, back, answer, web, push, scan, photo, quit";
 
         /// <summary>Runs one command on the main thread; a CommandError says why it could not be done.</summary>
         public static void Execute(HostSession session, Screen screen, string line)
@@ -91,6 +91,14 @@ namespace BraneTro.Host
                     break;
                 case "action":
                     RowAction(items, reader);
+                    break;
+                case "cell":
+                    TapInRow(screen, items, reader);
+                    break;
+                case "scroll":
+                    var lists = items.Where(i => i.Rows != null).ToList();
+                    var scrolled = reader.AtEnd ? lists.FirstOrDefault() ?? throw new CommandError("no list on the screen") : Find(lists, reader.Rest(), _ => true, "list");
+                    screen.AppearRows((ListView)scrolled.View, scrolled.Rows, toEnd: true);
                     break;
                 case "menu":
                     Menu(screen, reader.Rest());
@@ -172,7 +180,18 @@ namespace BraneTro.Host
                     return;
                 }
             }
-            var item = Find(items, target, i => i.View is Button or ImageButton or Switch || TapOwner(i.View) != null, "button, switch or tappable view");
+            TapItem(Find(items, target, i => i.View is Button or ImageButton or Switch || TapOwner(i.View) != null, "button, switch or tappable view"));
+        }
+
+        /// <summary>Taps a button, switch or tappable view inside a list row: cell [<list>] <row> <target>.</summary>
+        static void TapInRow(Screen screen, List<Item> items, Reader reader)
+        {
+            var (_, row) = FindRow(items, reader, byNumberOnly: true);
+            TapItem(Find(screen.CellItems(row.Cell), reader.Rest(), i => i.View is Button or ImageButton or Switch || TapOwner(i.View) != null, $"button, switch or tappable view in row {row.Number}"));
+        }
+
+        static void TapItem(Item item)
+        {
             Enabled(item);
             switch (item.View)
             {

@@ -144,8 +144,8 @@ namespace BraneTro.Host
                     Enable(child);
         }
 
-        /// <summary>Rows that fit in the list's height appear once each, as they would scroll into view.</summary>
-        bool AppearRows(ListView list, List<Row> rows)
+        /// <summary>Rows that fit in the list's height (all rows when scrolled to the end) appear once each, as they would scroll into view.</summary>
+        public bool AppearRows(ListView list, List<Row> rows, bool toEnd = false)
         {
             if (!_appeared.TryGetValue(list, out var seen) || !ReferenceEquals(seen.Item1, list.ItemsSource))
             {
@@ -154,7 +154,7 @@ namespace BraneTro.Host
             var height = list.RowHeight > 0 ? list.RowHeight : 44;
             var fit = list.Height > 0 ? (int)Math.Ceiling(list.Height / height) : 15;
             var any = false;
-            foreach (var row in rows.Take(fit).Where(r => r.Number > 0))
+            foreach (var row in rows.Take(toEnd ? rows.Count : fit).Where(r => r.Number > 0))
             {
                 var item = row.Cell.BindingContext;
                 if (item == null || !seen.Item2.Add(item))
@@ -191,6 +191,16 @@ namespace BraneTro.Host
                     Walk(child, section.Items, ref number);
             }
             return sections;
+        }
+
+        /// <summary>The views of one list row, numbered from 1 as the cell's own screen.</summary>
+        public List<Item> CellItems(Cell cell)
+        {
+            var items = new List<Item>();
+            var number = 0;
+            if (cell is ViewCell { View: View view })
+                Walk(view, items, ref number);
+            return items;
         }
 
         void Walk(Element element, List<Item> items, ref int number)
