@@ -54,7 +54,7 @@ namespace BraneTro.Repositories
 				JsonConvert.SerializeObject(email),
 				(string responseBody) =>
 				{
-					// Success requires message.IsSuccess in the body; a false value runs neither
+					// Success requires message.IsSuccess in the body; a false value runs the fail
 					// handler.
 					if(JObject.Parse(responseBody)["message"]["IsSuccess"].ToObject<bool>())
 					{
@@ -62,6 +62,8 @@ namespace BraneTro.Repositories
 							Toaster.Toast("Email sent successfully", ToastType.Success);
                         successHandler?.Invoke();
 					}
+					else
+						failHandler?.Invoke();
 				},
 				(HttpResponseMessage response) =>
 				{//This is only executed if the email could not be sent

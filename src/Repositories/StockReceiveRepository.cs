@@ -226,6 +226,7 @@ namespace BraneTro.Repositories {
 								StockSupplierId = detail[ "invoiceSide" ][ "stockSupplierId" ].ToObject<int>(),
 								SupplierSellingUnit = detail[ "invoiceSide" ][ "supplierSellingUnit" ].ToObject<double>(),
 								SupplierUnitMeasurement = detail[ "invoiceSide" ][ "supplierUnitMeasurement" ].ToString(),
+								StockUnitOfMeasurementName = detail[ "invoiceSide" ][ "stockUnitOfMeasurementName" ].ToString(),
 								SupplierCost = detail[ "invoiceSide" ][ "supplierCost" ].ToObject<double>(),
 								IsLockedInPricing = detail[ "invoiceSide" ][ "isLockedInPricing" ].ToObject<bool>(),
 							};

@@ -57,10 +57,10 @@ namespace BraneTro.ViewModels
 			}
 			set
 			{
-				// This raises TotalAdjusted before the backing field changes, so a listener that
-				// reads it at once still sees the old TotalActual.
-				NotifyPropertyChanged(nameof(TotalAdjusted));
+				// TotalAdjusted is raised after the backing field changes, so a listener reads the
+				// new TotalActual.
 				SetProperty(ref _totalActual, value);
+				NotifyPropertyChanged(nameof(TotalAdjusted));
 			}
 		}
 		public double TotalAdjusted
@@ -79,7 +79,7 @@ namespace BraneTro.ViewModels
 			set
 			{
 				SetProperty(ref _freight, value);
-				NotifyPropertyChanged(nameof(TotalTax));
+				UpdateTotalPriceAndTotalTax();
 			}
 		}
 
@@ -118,6 +118,7 @@ namespace BraneTro.ViewModels
 				NotifyPropertyChanged(nameof(TotalTax));
 				NotifyPropertyChanged(nameof(Discount));
 				NotifyPropertyChanged(nameof(DiscountAsString));
+				NotifyPropertyChanged(nameof(TotalAdjusted));
 			}
 		}
 		public double TotalTax
@@ -304,9 +305,9 @@ namespace BraneTro.ViewModels
 			tax += Freight * Configuration.GST / (1 + Configuration.GST);
 
 			TotalTax = Math.Round(tax, 2);
-			// Discount is subtracted here and again in TotalAdjusted. With items 100, freight 10
-			// and discount 5, TotalActual is 105 and TotalAdjusted is 100.
-			TotalActual = total + Freight - Discount;
+			// Discount is subtracted once, in TotalAdjusted. With items 100, freight 10 and
+			// discount 5, TotalActual is 110 and TotalAdjusted is 105.
+			TotalActual = total + Freight;
 		}
 		public void UpdateInvoiceType()
 		{
@@ -371,13 +372,13 @@ namespace BraneTro.ViewModels
 						}
 					}
 					// Metadata is fetched once per view model. When none comes back, the checks
-					// are reset, and a stock id of -1 means no temperature product.
+					// are reset, and a stock id of -1 means no temperature product. Each line keeps
+					// the checked state of its own metadata.
 					if (_metadata == null)
 					{
 						_metadata = await StockReceiveRepository.GetProformaInvoiceMetaData(ProformaInvoice.ProformaInvoiceId);
 						if (_metadata != null)
 						{
-							CheckedAllItems = _metadata.CheckedAllGoodsHaveBeenReceived;
 							CheckedTemparature = _metadata.IsCheckedTemperatures;
 							PersonName = _metadata.InputPersonName ?? "";
 							if (_metadata.ProductTemperatures != null && _metadata.ProductTemperatures.Count > 0)
@@ -393,7 +394,6 @@ namespace BraneTro.ViewModels
 							}
 						}
 						else {
-							CheckedAllItems = false;
 							CheckedTemparature = false;
 							CheckedTemperatureNumber = 0;
 							CheckedTemperatureStockId = -1;

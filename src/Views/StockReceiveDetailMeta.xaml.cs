@@ -114,12 +114,12 @@ namespace BraneTro.Views
         public void TypeSwitchToggled(object sender, ToggledEventArgs e)
         {
             var viewModel = BindingContext as StockReceiveDetailMetaViewModel;
-            // The invoice type is updated before the returned flag is copied from the switch.
-            viewModel.StockReceiveDetail.UpdateInvoiceType();
+            // The returned flag is copied from the switch before the invoice type is updated.
             if (viewModel.StockReceiveDetail != null && viewModel.StockReceiveDetail.ProformaInvoice != null)
             {
                 viewModel.StockReceiveDetail.ProformaInvoice.IsReturned = TypeSwitch.IsToggled;
             }
+            viewModel.StockReceiveDetail.UpdateInvoiceType();
         }
     }
 }

@@ -962,6 +962,7 @@ namespace BraneTro.Views.Components
 		public void AddItem(StockOrderDetailItemViewModel item)
 		{
             Items.Add(item);
+			NotifyPropertyChanged("TotalPrice");
 		}
 
         public async void OnDeleteItem(object sender, EventArgs e)
