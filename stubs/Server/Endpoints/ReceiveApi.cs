@@ -142,7 +142,7 @@ namespace BraneTro.Server
             {
                 var request = await Api.ReadBody<DataEntryRequest>(http.Request);
                 if (request == null) return Api.Error(400, "The request is invalid.");
-                if (data.FindProformaInvoice(request.proformaInvoiceId)?.PdfFile is not string file || file != request.fileName)
+                if (data.FindProformaInvoice(request.proformaInvoiceId)?.PdfFile is not string file || file != Uri.UnescapeDataString(request.fileName ?? ""))
                     return Api.Fail($"No PDF {request.fileName} for proforma invoice {request.proformaInvoiceId}.");
                 request.UserName = http.Caller().User.UserName;
                 request.RequestedAt = DateTime.UtcNow;
