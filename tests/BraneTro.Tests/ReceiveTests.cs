@@ -51,9 +51,8 @@ namespace BraneTro.Tests
         }
 
         /// <summary>
-        /// Logs in as the manager. The app's toast queue is static and outlives a session: one closed while a toast was
-        /// showing leaves it busy for good (the host drops a closed session's pending work), so it starts empty and idle
-        /// here, as in a restarted app.
+        /// Logs in as the manager. The app's toast queue is static and outlives a session in this process, so it starts
+        /// empty and idle here, as in a restarted app, and a toast shows at once.
         /// </summary>
         static Task<HostSession> LoggedIn()
         {
