@@ -19,9 +19,9 @@ namespace BraneTro.ViewModels
 		public Int32 Index { get; set; }
 
 		/// <summary>
-		/// Throws when SupplierName is null.
+		/// Null when SupplierName is null.
 		/// </summary>
-		public string TrimmedSupName { get => this.SupplierName.Trim(); }
+		public string TrimmedSupName { get => this.SupplierName?.Trim(); }
 
 
 

@@ -62,14 +62,12 @@ namespace BraneTro.ViewModels
 
 			ShowIndicator( true );
 
-			Action successHandler = () => {
+			Action successHandler = async () => {
 				ShowIndicator( false );
 
 				if(_isViewWillPopAfterFinish) {
 					
-					// Not awaited, so the current page read next may still be the old one. The
-					// cast then gives null and the exception is logged.
-					NavPage.PopToRootAsync();
+					await NavPage.PopToRootAsync();
 					try
 					{
 						(NavPage.CurrentPage as StockOrderList).RefreshData();

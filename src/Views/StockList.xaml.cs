@@ -407,11 +407,11 @@ namespace BraneTro.Views
 		protected override void OnDisappearing()
 		{
 			base.OnDisappearing();
-			// The view model and supplier map are reset on every disappearance, so OnAppearing
-			// rebuilds them. The guard in OnAppearing still stops picker items from being added
-			// twice, since the picker itself is not cleared.
+			// The view model, supplier map and picker are reset on every disappearance, so
+			// OnAppearing rebuilds them.
 			ViewModel.Reset();
 			_supplierDict.Clear();
+			SupplierPicker.Items.Clear();
 			if (_onDismissPage != null)
 			{
 				_onDismissPage();

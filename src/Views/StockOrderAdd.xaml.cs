@@ -240,8 +240,7 @@ namespace BraneTro.Views
                     orderStyle = OrderStyle.Supplier;
                 }
 
-                // Every early return below must hide the indicator again; the catch block does
-                // not, so an exception leaves it showing.
+                // Every early return below must hide the indicator again, as the catch block does.
                 PopupController.ShowIndicator(true);
 
 				// determine the StockOrderResponse which we will pass to the Items page
@@ -351,6 +350,7 @@ namespace BraneTro.Views
             }
             catch (Exception e)
             {
+                PopupController.ShowIndicator(false);
                 var properties = new Dictionary<string, string> { { "Message", "Crash when creating order" }, { "App", App.AppCode.ToString() }, { "User", await LocalData.GetUsername() }, { "Platform", Device.RuntimePlatform }, { "Idiom", Device.Idiom.ToString() }, { "Exception", e.ToString() }, { "Stack", e.StackTrace } };
                 Analytics.TrackEvent("Error", properties);
             }

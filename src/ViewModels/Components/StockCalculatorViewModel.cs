@@ -31,6 +31,7 @@ namespace BraneTro.ViewModels.Components
             set
             {
                 this._isNavigationButtonVisible = value;
+                OnPropertyChanged("IsNavigationButtonVisible");
             }
         }
         public StockCalculatorViewModel()
@@ -150,8 +151,8 @@ namespace BraneTro.ViewModels.Components
             }
             set
             {
-                // SubTotal is derived from quantity, so its notification is raised here;
-                // OrderTotal is raised too, although its own setter raises nothing.
+                // SubTotal is derived from quantity, so its notification is raised here, and
+                // OrderTotal's too.
                 this._quantity = value;
                 OnPropertyChanged("Quantity");
                 OnPropertyChanged("SubTotal");
@@ -188,7 +189,7 @@ namespace BraneTro.ViewModels.Components
             set
             {
                 this._orderTotal = value;
-
+                OnPropertyChanged("OrderTotal");
             }
         }
 

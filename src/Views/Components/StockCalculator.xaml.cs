@@ -75,6 +75,7 @@ namespace BraneTro.Views.Components {
             _viewModel.ParLevel = _orderItem.StockParLevel.ToString();
             _viewModel.Unit = _orderItem.SupplierSellingUnit.ToString () + " " + _orderItem.SupplierUnitMeasurement;
             _viewModel.Expression = _orderItem.StockQty.ToString();
+            _viewModel.IsNavigationButtonVisible = true;
             CurrentStockIndex = stock.Index;
         }
 
