@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -105,7 +104,7 @@ namespace BraneTro.Tests
 
         static T Find<T>(HostSession app, string name) where T : Element => app.OnMainThread(() => app.CurrentPage.FindByName<T>(name));
 
-        /// <summary>Taps a calculator key by its text (the host takes a bare number for a view's number).</summary>
+        /// <summary>Taps a button by its text, as the calculator's keys (the host takes a bare number for a view's number).</summary>
         static string Key(HostSession app, string key)
         {
             var match = Regex.Match(app.Screen, $@"^#(\d+) \[Button\] {Regex.Escape(key)}$", RegexOptions.Multiline);
@@ -162,7 +161,7 @@ namespace BraneTro.Tests
             var order = Arrange(1, new DateTime(2032, 4, 4), (1, 2), (2, 1), (3, 3));
             await using var app = await OrderList();
 
-            var screen = app.Run("row \"04/04/32\"");
+            app.Run("row \"04/04/32\"");
             Assert.IsType<StockOrderDetail>(app.CurrentPage);
             Assert.Equal(new[] { "Tomatoes, Roma | 2 | - | + | ¤4.50", "Onions, Brown | 1 | - | + | ¤18.00", "Parsley, Flat-leaf (bunch) | 3 | - | + | ¤2.20" },
                 Columns(app, "theList", 5));
@@ -180,7 +179,7 @@ namespace BraneTro.Tests
             Assert.DoesNotContain(order.Lines, l => l.StockSupplierId == 2);
             Assert.Equal(new[] { "Tomatoes, Roma | 3", "Parsley, Flat-leaf (bunch) | 12" }, Columns(app, "theList", 2));
 
-            screen = app.Run("tap Save");
+            var screen = app.Run("tap Save");
 
             Assert.IsType<StockOrderList>(app.CurrentPage);
             Assert.Contains("04/04/32 | Fresh Fields Produce | SAVED | ¤39.90", screen);
@@ -261,9 +260,9 @@ namespace BraneTro.Tests
             app.Run($"date OrderDatePicker {Next(DayOfWeek.Monday):yyyy-MM-dd}");
             app.Run("row \"Fresh Fields Produce\"");
 
-            var screen = app.Run("tap \"Par level order\"");
+            app.Run("tap \"Par level order\"");
             Assert.Equal(new[] { "Low", "Medium", "High", "Cancel" }, app.Dialog.Buttons);
-            screen = app.Run("answer High");
+            var screen = app.Run("answer High");
 
             // High par levels 16, 24, 10 and 15, less the head office's last counts 4, 18, 1 and 3.
             Assert.IsType<StockList>(app.CurrentPage);
