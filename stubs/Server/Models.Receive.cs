@@ -106,30 +106,4 @@ namespace BraneTro.Server
         public DateTime RequestedAt { get; set; }
     }
 
-    // StockOrder/SaveStockOrder as the receiving jobs use it (the credit-note return order); metaData is the app's
-    // JSON string, e.g. {"isCreditNoteOrder":true,"proformaInvoiceId":7002}.
-    public class SavedStockOrder
-    {
-        public int stockOrderId { get; set; }
-        public DateTime stockOrderDate { get; set; }
-        public string stockOrderNo { get; set; }
-        public bool isTemplate { get; set; }
-        public bool isActive { get; set; }
-        public string templateName { get; set; }
-        public string metaData { get; set; }
-        public List<SavedStockOrderLine> stockOrderDetails { get; set; } = new();
-        public int OutletId { get; set; }
-        public string UserName { get; set; }
-    }
-
-    public class SavedStockOrderLine
-    {
-        public int stockOrderDetailId { get; set; }
-        public double stockQty { get; set; }
-        public double stockOrderCost { get; set; }
-        public double stockOrderSubtotal { get; set; }
-        public int stockSupplierId { get; set; }
-        public string notes { get; set; }
-        public string stockDesc { get; set; }
-    }
 }

@@ -12,7 +12,6 @@ namespace BraneTro.Server
 
         // Run-time state, never in the seed.
         [JsonIgnore] public List<DataEntryRequest> DataEntryRequests { get; } = new();
-        [JsonIgnore] public List<SavedStockOrder> SavedStockOrders { get; } = new();
 
         public const double Gst = 0.1;
 
@@ -29,25 +28,6 @@ namespace BraneTro.Server
         public static string LineStatus(ProformaInvoiceLine line) =>
             line.MetaData != null && System.Text.Json.Nodes.JsonNode.Parse(line.MetaData) is System.Text.Json.Nodes.JsonObject o
                 ? (string)o["status"] ?? "NONE" : "NONE";
-
-        // The stock-list view of one supplier's offer: GetStockBySupplier's row (StockResponse keys).
-        public Dictionary<string, object> StockRow(StockSupplier offer)
-        {
-            var stock = Stocks.FirstOrDefault(s => s.StockId == offer.StockId) ?? new Stock();
-            var supplier = Suppliers.FirstOrDefault(s => s.SupId == offer.SupplierId);
-            return new Dictionary<string, object>
-            {
-                ["StockSupplierId"] = offer.StockSupplierId, ["SupplierStockCode"] = offer.SupplierStockCode, ["SupplierCost"] = offer.SupplierCost,
-                ["SupplierId"] = offer.SupplierId, ["SupplierName"] = SupplierNameOf(offer.SupplierId), ["StockId"] = stock.StockId,
-                ["StockCode"] = stock.StockCode, ["StockDesc"] = stock.StockDesc, ["StockUnit"] = stock.StockUnit,
-                ["StockCategoryId"] = stock.StockCategoryId,
-                ["StockCategoryName"] = StockCategories.FirstOrDefault(c => c.StockCategoryId == stock.StockCategoryId)?.StockCategoryName,
-                ["StockWastage"] = stock.StockWastage, ["StockParLevel"] = stock.StockParLevel, ["UnitOfMeasurementId"] = stock.UnitOfMeasurementId,
-                ["UnitOfMeasurementName"] = UomName(stock.UnitOfMeasurementId), ["IsGstApplied"] = stock.IsGstApplied,
-                ["IsNonFoodItem"] = stock.IsNonFoodItem, ["IsActive"] = stock.IsActive, ["IsLockedInPricing"] = supplier?.IsLockedInPricing ?? false,
-                ["SupplierSellingUnit"] = offer.SupplierSellingUnit, ["SupplierUnitMeasurement"] = UomName(offer.SupplierUOMId),
-            };
-        }
 
         string UomName(int uomId) => Uoms.FirstOrDefault(u => u.UOMId == uomId)?.UOMShortname;
 
@@ -179,6 +159,18 @@ namespace BraneTro.Server
                 invoice.Status = "PROCESSED";
                 if (order != null && UnprocessedInvoiceOf(order.StockOrderId) == null) order.Status = "ORDER_RECEIVED";
                 return moved;
+            }
+        }
+
+        /// <summary>A credit-note order (its metaData names the proforma invoice) is noted in that invoice's checklist.</summary>
+        public void NoteCreditNoteOrder(string metaData, int stockOrderId)
+        {
+            var meta = string.IsNullOrEmpty(metaData) ? null : System.Text.Json.Nodes.JsonNode.Parse(metaData);
+            if ((bool?)meta?["isCreditNoteOrder"] == true && FindProformaInvoice((int?)meta["proformaInvoiceId"] ?? 0) is ProformaInvoice invoice)
+            {
+                var checklist = System.Text.Json.Nodes.JsonNode.Parse(invoice.MetaData ?? "{}");
+                checklist["creditNoteStockOrderId"] = stockOrderId;
+                invoice.MetaData = checklist.ToJsonString();
             }
         }
     }

@@ -50,18 +50,7 @@ namespace BraneTro.Tests
             }
         }
 
-        /// <summary>
-        /// Logs in as the manager. The app's toast queue is static and outlives a session in this process, so it starts
-        /// empty and idle here, as in a restarted app, and a toast shows at once.
-        /// </summary>
-        static Task<HostSession> LoggedIn()
-        {
-            var toaster = typeof(Toaster);
-            toaster.GetField("IsBusy", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            var queue = toaster.GetField("ToastQueue", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            queue.GetType().GetMethod("Clear").Invoke(queue, null);
-            return TestApp.LoggedIn();
-        }
+        static Task<HostSession> LoggedIn() => TestApp.LoggedIn();
 
         /// <summary>The app on the receipt at the head of the list, the one just made.</summary>
         static async Task<HostSession> OpenNewReceiptAt(ProformaInvoice invoice)
@@ -127,7 +116,7 @@ namespace BraneTro.Tests
             Assert.Contains("PDF Invoice | 05/06/25 | Anonymous Supplier | ¤48.40 | WAIT_FOR_PROFORMA_INVOICE_TO_BE_LINKED", screen);
             Assert.DoesNotContain("Dairy Direct | ¤11.60", screen);
 
-            screen = app.Run("scroll");
+            screen = app.Run("scroll end");
 
             Assert.Contains($"[List] {open} rows", screen);
             Assert.Contains("Normal Order | 01/05/25 | Fresh Fields Produce | ¤16.80 | EMAIL_SENT", screen);
@@ -165,9 +154,9 @@ namespace BraneTro.Tests
             var (_, invoice) = NewReceipt(5001);
             await using var app = await OpenNewReceiptAt(invoice);
 
-            app.Run("cell 1 SwitchCheck");
-            app.Run("cell 2 Check");
-            app.Run("cell 3 Park");
+            app.Run("in 1 tap SwitchCheck");
+            app.Run("in 2 tap Check");
+            app.Run("in 3 tap Park");
             app.Run("row InvoiceItemList 2");
             Assert.Contains("[Label] Onions, Brown\n#8 [Label] (1 kg)", app.Screen);
             Keys(app, "C3");
@@ -214,7 +203,7 @@ namespace BraneTro.Tests
             app.Run("tap Save");
             await WaitForToast(app, "Please check off/park at least one item to proceed further.");
 
-            app.Run("cell 1 Check");
+            app.Run("in 1 tap Check");
             app.Run("tap ToggleTotalBarButton");
             app.Run("type InvoicNumberEntry \"\"");
             app.Run("tap Save");
@@ -241,8 +230,8 @@ namespace BraneTro.Tests
             app.Run("tap ToggleTotalBarButton");
             Assert.Equal("0.05", ValueAfter(app, "Discount/Adjustment ($)"));
 
-            app.Run("cell 1 Check");
-            app.Run("cell 2 Check");
+            app.Run("in 1 tap Check");
+            app.Run("in 2 tap Check");
             app.Run("tap Save");
 
             Assert.IsType<StockReceiveComparing>(app.CurrentPage);
@@ -267,7 +256,7 @@ namespace BraneTro.Tests
             screen = app.Run("back");
             Assert.Contains("3. Cling Film 45cm | (1 | ea) | off | Park | off | Check | Cost: ¤21.00 | Qty: 2", screen);
             Assert.Equal("116.80", ValueAfter(app, "Total [ACTUAL] ($)"));
-            app.Run("cell 3 Check");
+            app.Run("in 3 tap Check");
             app.Run($"type {After(app, "Total from invoice ($)")} 116.80");
             app.Run("tap Save");
 
@@ -372,9 +361,9 @@ namespace BraneTro.Tests
         {
             var (order, invoice) = NewReceipt(5001);
             await using var app = await OpenNewReceiptAt(invoice);
-            app.Run("cell 1 Check");
-            app.Run("cell 2 Check");
-            app.Run("cell 3 Check");
+            app.Run("in 1 tap Check");
+            app.Run("in 2 tap Check");
+            app.Run("in 3 tap Check");
 
             var screen = app.Run("tap Save");
             Assert.IsType<StockReceiveComparing>(app.CurrentPage);
@@ -386,7 +375,7 @@ namespace BraneTro.Tests
             var rows = ListItems<StockReceiveComparingItemViewModel>(app);
             Assert.Equal(new[] { Color.FromHex("f1f1f1"), Color.Red, Color.FromHex("f1f1f1") }, rows.Select(r => r.DifferenceColor));
 
-            app.Run("cell 3 \"Approve changes\"");
+            app.Run("in 3 tap \"Approve changes\"");
             screen = app.Run("tap \"Substituted product\"");
             Assert.Contains("3. Parsley, Flat-leaf (bunch) | 6 | ¤2.20 | 5 | ¤2.20 | $0.00 | 0.00% | Substituted product", screen);
             Assert.DoesNotContain("Select action", screen);
@@ -398,7 +387,7 @@ namespace BraneTro.Tests
             var moved = Assert.Single(Data.PurchaseInvoices, i => i.ProformaInvoiceId == invoice.ProformaInvoiceId);
             Assert.Equal(("FF-88121", 94.0, "PO-5001"), (moved.InvoiceNo, moved.TotalAmount, moved.OrderReferenceNo));
             Assert.Equal(("PROCESSED", "ORDER_RECEIVED"), (invoice.Status, order.Status));
-            Assert.DoesNotContain(Data.SavedStockOrders, o => o.metaData != null && o.metaData.Contains($"{invoice.ProformaInvoiceId}"));
+            Assert.DoesNotContain(Data.StockOrders, o => o.MetaData != null && o.MetaData.Contains($"{invoice.ProformaInvoiceId}"));
 
             screen = app.Run("menu Invoice");
             Assert.Contains("FF-88121", screen);
@@ -409,11 +398,11 @@ namespace BraneTro.Tests
         {
             var (order, invoice) = NewReceipt(5002);
             await using var app = await OpenNewReceiptAt(invoice);
-            app.Run("cell 1 Check");
-            app.Run("cell 2 Check");
+            app.Run("in 1 tap Check");
+            app.Run("in 2 tap Check");
             var screen = app.Run("tap Save");
             Assert.Contains("1. Salmon Fillet, Atlantic | 3 | ¤32.00 | 3 | ¤34.00 | +$2.00 | +6.25% | Locked in price - Overcharged", screen);
-            app.Run("cell 2 \"Approve changes\"");
+            app.Run("in 2 tap \"Approve changes\"");
             app.Run("tap \"Damaged product\"");
 
             app.Run("tap Finish");
@@ -429,11 +418,11 @@ namespace BraneTro.Tests
             app.Run("tap Save");
             await WaitForToast(app, "Moved proforma invoice successfully");
             Assert.IsType<StockReceiveList>(app.CurrentPage);
-            var saved = Assert.Single(Data.SavedStockOrders, o => o.metaData != null && (int?)JsonNode.Parse(o.metaData)["proformaInvoiceId"] == invoice.ProformaInvoiceId);
-            Assert.True((bool)JsonNode.Parse(saved.metaData)["isCreditNoteOrder"]);
+            var saved = Assert.Single(Data.StockOrders, o => o.MetaData != null && (int?)JsonNode.Parse(o.MetaData)["proformaInvoiceId"] == invoice.ProformaInvoiceId);
+            Assert.True((bool)JsonNode.Parse(saved.MetaData)["isCreditNoteOrder"]);
             Assert.Equal(new[] { (4, 3.0, 2.0, "Locked-In Price - Overcharged"), (5, 1.0, 140.0, "Not received product") },
-                saved.stockOrderDetails.Select(l => (l.stockSupplierId, l.stockQty, l.stockOrderCost, l.notes)));
-            Assert.Equal(saved.stockOrderId, (int)JsonNode.Parse(invoice.MetaData)["creditNoteStockOrderId"]);
+                saved.Lines.Select(l => (l.StockSupplierId, l.StockQty, l.StockOrderCost, l.Notes)));
+            Assert.Equal(saved.StockOrderId, (int)JsonNode.Parse(invoice.MetaData)["creditNoteStockOrderId"]);
             Assert.Contains(Data.PurchaseInvoices, i => i.ProformaInvoiceId == invoice.ProformaInvoiceId);
             Assert.Equal("ORDER_RECEIVED", order.Status);
         }
@@ -443,8 +432,8 @@ namespace BraneTro.Tests
         {
             var (_, invoice) = NewReceipt(5002);
             await using var app = await OpenNewReceiptAt(invoice);
-            app.Run("cell 1 Check");
-            app.Run("cell 2 Check");
+            app.Run("in 1 tap Check");
+            app.Run("in 2 tap Check");
             app.Run("tap Save");
 
             app.Run("tap Finish");
@@ -453,7 +442,7 @@ namespace BraneTro.Tests
             await WaitForToast(app, "Moved proforma invoice successfully");
             Assert.IsType<StockReceiveList>(app.CurrentPage);
             Assert.Contains(Data.PurchaseInvoices, i => i.ProformaInvoiceId == invoice.ProformaInvoiceId);
-            Assert.DoesNotContain(Data.SavedStockOrders, o => o.metaData != null && (int?)JsonNode.Parse(o.metaData)["proformaInvoiceId"] == invoice.ProformaInvoiceId);
+            Assert.DoesNotContain(Data.StockOrders, o => o.MetaData != null && (int?)JsonNode.Parse(o.MetaData)["proformaInvoiceId"] == invoice.ProformaInvoiceId);
         }
     }
 }

@@ -21,8 +21,23 @@ namespace BraneTro.Tests
 
         public static string NewDataFolder() => Directory.CreateTempSubdirectory("branetro-test-").FullName;
 
-        public static Task<HostSession> Start(string dataFolder = null, bool phone = false) =>
-            HostSession.StartAsync(new HostOptions { ServerUrl = Server.BaseUrl, DataFolder = dataFolder ?? NewDataFolder(), Phone = phone });
+        public static Task<HostSession> Start(string dataFolder = null, bool phone = false)
+        {
+            FreshToaster();
+            return HostSession.StartAsync(new HostOptions { ServerUrl = Server.BaseUrl, DataFolder = dataFolder ?? NewDataFolder(), Phone = phone });
+        }
+
+        /// <summary>
+        /// The app's toast queue is static and outlives a session in this process; a new session starts with it empty
+        /// and idle, as a restarted app would, so that its toasts show at once.
+        /// </summary>
+        static void FreshToaster()
+        {
+            const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            typeof(Toaster).GetField("IsBusy", flags).SetValue(null, false);
+            var queue = typeof(Toaster).GetField("ToastQueue", flags).GetValue(null);
+            queue.GetType().GetMethod("Clear").Invoke(queue, null);
+        }
 
         public static async Task<HostSession> LoggedIn(string user = "manager", string password = "manager123", string dataFolder = null)
         {

@@ -162,42 +162,6 @@ namespace BraneTro.Server
                 }).OrderByDescending(i => i.CreatedDate).ThenByDescending(i => i.InvoiceId).ToList();
                 return Api.Ok(found.Skip(Int(start)).Take(Int(limit, 22)).ToList(), totalCount: found.Count);
             });
-
-            // Ordering endpoints the receiving jobs call (the stock list of "Add", the credit-note order), under their own routes.
-            app.MapGet("/api/Supplier/GetAllSuppliers", (ServerData data, string supplierName) =>
-                Api.Ok(data.Suppliers.Where(s => string.IsNullOrEmpty(supplierName) || s.SupName.Contains(supplierName, StringComparison.OrdinalIgnoreCase)).ToList()));
-
-            app.MapGet("/api/Stock/GetStockBySupplier", (ServerData data, string start, string limit, string supplierId, string description) =>
-            {
-                var rows = data.StockSuppliers.Where(s => supplierId == null || s.SupplierId == Int(supplierId)).Select(data.StockRow)
-                    .Where(r => string.IsNullOrEmpty(description) || ((string)r["StockDesc"] ?? "").Contains(description, StringComparison.OrdinalIgnoreCase))
-                    .OrderBy(r => (string)r["StockDesc"]).ToList();
-                return Api.Ok(rows.Skip(Int(start)).Take(Int(limit, 22)).ToList(), totalCount: rows.Count);
-            });
-
-            orders.MapPost("/SaveStockOrder", async (HttpContext http, ServerData data) =>
-            {
-                var order = await Api.ReadBody<SavedStockOrder>(http.Request);
-                if (order == null) return Api.Error(400, "The request is invalid.");
-                if (order.stockOrderDetails.Count == 0) return Api.Fail("The order has no lines.");
-                lock (data.SavedStockOrders)
-                {
-                    order.stockOrderId = order.stockOrderId > 0 ? order.stockOrderId : data.SavedStockOrders.Select(o => o.stockOrderId).DefaultIfEmpty(6000).Max() + 1;
-                    order.OutletId = http.Caller().OutletId;
-                    order.UserName = http.Caller().User.UserName;
-                    data.SavedStockOrders.RemoveAll(o => o.stockOrderId == order.stockOrderId);
-                    data.SavedStockOrders.Add(order);
-                }
-                // A credit-note order is noted in its proforma invoice's checklist.
-                var meta = order.metaData == null ? null : JsonNode.Parse(order.metaData);
-                if ((bool?)meta?["isCreditNoteOrder"] == true && data.FindProformaInvoice((int?)meta["proformaInvoiceId"] ?? 0) is ProformaInvoice invoice)
-                {
-                    var checklist = JsonNode.Parse(invoice.MetaData ?? "{}");
-                    checklist["creditNoteStockOrderId"] = order.stockOrderId;
-                    invoice.MetaData = checklist.ToJsonString();
-                }
-                return Api.Ok(new { order.stockOrderId }, $"Order {order.stockOrderNo} saved", order.stockOrderId);
-            });
         }
     }
 }
