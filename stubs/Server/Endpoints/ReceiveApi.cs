@@ -160,7 +160,7 @@ namespace BraneTro.Server
                     "3" => (i.SupplierName ?? "").Contains(keyword, StringComparison.OrdinalIgnoreCase),
                     _ => (i.InvoiceNo ?? "").Contains(keyword, StringComparison.OrdinalIgnoreCase),
                 }).OrderByDescending(i => i.CreatedDate).ThenByDescending(i => i.InvoiceId).ToList();
-                return Api.Ok(found.Skip(Int(start)).Take(Int(limit, 22)).ToList(), totalCount: found.Count);
+                return Api.Ok(found.Skip(Int(start)).Take(Int(limit, 22)).Select(i => data.InvoiceRow(i, http.Request)).ToList(), totalCount: found.Count);
             });
 
             // Ordering endpoints the receiving jobs call (the stock list of "Add", the credit-note order), under their own routes.
