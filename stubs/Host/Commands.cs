@@ -237,7 +237,10 @@ namespace BraneTro.Host
             if (index < 0)
                 index = picker.Items.IndexOf(picker.Items.FirstOrDefault(c => Has(c, choice)));
             if (index < 0) throw new CommandError($"the picker has no choice \"{choice}\"");
+            // As on a device, the picker has the focus while its list is open and loses it once a choice is made.
+            picker.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
             picker.SelectedIndex = index;
+            picker.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
         }
 
         static void SetDate(Item item, string text)
