@@ -14,7 +14,8 @@ namespace BraneTro.ViewModels
 {
     /// <summary>
     /// A purchase invoice as listed and as entered from a photo of its receipt. Every way of
-    /// sending it uploads the photo first; the stored file name then goes with the invoice.
+    /// sending it uploads the photo first; the photo's address then goes with the invoice. Each
+    /// success action is given the server's message.
     /// </summary>
     public class PurchaseInvoiceViewModel : PurchaseInvoiceResponse
     {
@@ -136,9 +137,10 @@ namespace BraneTro.ViewModels
 
         public async Task UploadInvoiceImage(Action<string> successAction, Action<string> failureAction)
         {
-            if (await UploadReceipt(failureAction))
+            var message = await UploadReceipt(failureAction);
+            if (message != null)
             {
-                successAction("Receipt uploaded successfully");
+                successAction(message);
             }
         }
 
@@ -148,9 +150,10 @@ namespace BraneTro.ViewModels
         /// </summary>
         public async Task CreateInvoiceWithoutItems(Action<string> successAction, Action<string> failureAction)
         {
-            if (await SendInvoice(WebEndpoint.CreatePrormaInvoiceFromReceipt, new List<InvoiceItemViewModel>(), failureAction))
+            var message = await SendInvoice(WebEndpoint.CreatePrormaInvoiceFromReceipt, new List<InvoiceItemViewModel>(), failureAction);
+            if (message != null)
             {
-                successAction("Invoice submitted successfully");
+                successAction(message);
             }
         }
 
@@ -160,29 +163,31 @@ namespace BraneTro.ViewModels
         /// </summary>
         public async Task CreatePartialInvoiceWithItems(List<InvoiceItemViewModel> items, Action<string> successAction, Action<string> failureAction)
         {
-            if (await SendInvoice(WebEndpoint.CreatePrormaInvoiceFromReceipt, items, failureAction))
+            var message = await SendInvoice(WebEndpoint.CreatePrormaInvoiceFromReceipt, items, failureAction);
+            if (message != null)
             {
-                successAction("Invoice saved successfully");
+                successAction(message);
             }
         }
 
         public async Task<bool> CompleteInvoice(List<InvoiceItemViewModel> items, Action<string> successAction, Action<string> failureAction)
         {
-            var saved = await SendInvoice(WebEndpoint.SaveInvoice, items, failureAction);
-            if (saved)
+            var message = await SendInvoice(WebEndpoint.SaveInvoice, items, failureAction);
+            if (message != null)
             {
-                successAction("Invoice completed successfully");
+                successAction(message);
             }
-            return saved;
+            return message != null;
         }
 
         /// <summary>
         /// Uploads ImageByteArray for this invoice (an id of -1 while it is new) and keeps the
-        /// stored file name in pdfFile.
+        /// address the server answers in pdfFile. Returns the server's message, or null when the
+        /// upload failed.
         /// </summary>
-        protected async Task<bool> UploadReceipt(Action<string> failureAction)
+        protected async Task<string> UploadReceipt(Action<string> failureAction)
         {
-            var uploaded = false;
+            string uploaded = null;
             var parameters = new List<KeyValuePair>();
             parameters.Add(new KeyValuePair("invoiceId", InvoiceId.ToString()));
 
@@ -192,7 +197,7 @@ namespace BraneTro.ViewModels
                 if (response["message"]["IsSuccess"].ToObject<bool>())
                 {
                     pdfFile = response["data"].ToObject<string>();
-                    uploaded = true;
+                    uploaded = response["message"]["Info"].ToObject<string>() ?? "";
                 }
                 else
                 {
@@ -207,17 +212,17 @@ namespace BraneTro.ViewModels
         }
 
         /// <summary>
-        /// Uploads the photo, then posts the invoice and its lines to url with the photo's file
-        /// name in the query string.
+        /// Uploads the photo, then posts the invoice and its lines to url with the photo's address
+        /// in the query string as fileName. Returns the server's message, or null when either failed.
         /// </summary>
-        protected async Task<bool> SendInvoice(string url, List<InvoiceItemViewModel> items, Action<string> failureAction)
+        protected async Task<string> SendInvoice(string url, List<InvoiceItemViewModel> items, Action<string> failureAction)
         {
-            if (!await UploadReceipt(failureAction))
+            if (await UploadReceipt(failureAction) == null)
             {
-                return false;
+                return null;
             }
 
-            var saved = false;
+            string saved = null;
             var parameters = new List<KeyValuePair>();
             parameters.Add(new KeyValuePair("fileName", pdfFile));
 
@@ -226,7 +231,7 @@ namespace BraneTro.ViewModels
                 var response = JObject.Parse(responseBody);
                 if (response["message"]["IsSuccess"].ToObject<bool>())
                 {
-                    saved = true;
+                    saved = response["message"]["Info"].ToObject<string>() ?? "";
                 }
                 else
                 {
