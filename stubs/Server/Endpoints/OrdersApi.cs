@@ -143,7 +143,11 @@ namespace BraneTro.Server
             {
                 var id = Text(await Api.ReadFields(http.Request), "supplierId");
                 var supplier = data.Suppliers.FirstOrDefault(s => s.SupId.ToString() == id);
-                return supplier == null ? Api.Fail($"Supplier {id} was not found.") : Api.Ok(supplier);
+                if (supplier == null) return Api.Fail($"Supplier {id} was not found.");
+                // The default discount also travels in metaData (JSON text), where the app reads it.
+                var row = System.Text.Json.JsonSerializer.SerializeToNode(supplier, Api.Json).AsObject();
+                row["metaData"] = System.Text.Json.JsonSerializer.Serialize(new { defaultDiscountPercentage = supplier.DefaultDiscountPercentage });
+                return Api.Ok(row);
             });
 
             // The supplier's active contacts kept by the caller's outlet or an outlet above or below it.
