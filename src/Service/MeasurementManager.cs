@@ -251,13 +251,13 @@ namespace BraneTro.Service
         public async Task<List<MeasurementResponse>> GetAllDistinctSupplierMeasurements()
 	    {
 	        List<MeasurementResponse> measurementsOnMemory = _supplierMeasurements;
-	        if (measurementsOnMemory.Count < 1)
+	        if (measurementsOnMemory == null || measurementsOnMemory.Count < 1)
 	        {
 	            await FetchAllDistinctSupplierMeasurements();
                 measurementsOnMemory = _supplierMeasurements;
 	        }
 
-	        if (measurementsOnMemory.Count < 1)
+	        if (measurementsOnMemory == null || measurementsOnMemory.Count < 1)
 	            return new List<MeasurementResponse>();
 
 	        return measurementsOnMemory;

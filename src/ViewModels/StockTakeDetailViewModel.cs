@@ -124,8 +124,10 @@ namespace BraneTro.ViewModels
 			get { return (_totalValue = _stockTake.TotalStockValue); }
 			set
 			{
-				SetProperty(ref _totalValue, value);
+				// The stocktake is updated first, since the change notice makes bindings read the
+				// getter.
 				this._stockTake.TotalStockValue = value;
+				SetProperty(ref _totalValue, value);
 			}
 		}
 
@@ -417,12 +419,14 @@ namespace BraneTro.ViewModels
 			_autoSave = true;
 			// on Page load, attempt to save new Data every 10 seconds
 			
+			// StopAutoSave cancels and disposes the source, so each start after a stop takes a new
+			// one.
+			if (this._cts.IsCancellationRequested)
+				this._cts = new CancellationTokenSource();
 			Action saveData = AutoSaveAction(this._cts);
 
 			try
 			{
-				// A cancelled token can make StartNew fail at once. That failure is swallowed, and
-				// autosave then does not run.
 				Task.Factory.StartNew(saveData, this._cts.Token);
 			}
 			catch (Exception) { }
@@ -438,7 +442,7 @@ namespace BraneTro.ViewModels
 			}
 
 			// Stopping twice would call Cancel on a source that is already disposed, so it returns
-			// early. Init must make a new source before autosave can start again.
+			// early. StartAutoSave makes a new source.
 			if (this._cts.IsCancellationRequested)
 			{
 				return;

@@ -140,6 +140,9 @@ namespace BraneTro.Views
                 var scanner = new ZXing.Mobile.MobileBarcodeScanner();
                 returningFromScanner = true;
                 var result = await scanner.Scan();
+                // A cancelled scan gives no result, and there is nothing to look up.
+                if (result == null)
+                    return;
                 // A null result text becomes an empty string, so the barcode lookups below never
                 // get null.
                 barcode = (result.Text != null) ? result.Text : "";
@@ -440,7 +443,7 @@ namespace BraneTro.Views
                 // example on the filter page.
                 if (ViewModel.Items.Count == 0 || ViewModel.Filter.IsChanged)
                 {
-                    ViewModel.ClearData();
+                    ViewModel.ClearData(true);
                     await ViewModel.GetStockTakeDetails();
                 }
             }
@@ -466,9 +469,9 @@ namespace BraneTro.Views
             // The snapshot lets the filter page undo changes on cancel, because it edits this
             // page's own Filter object.
             pageViewModel.Filter.TakeSnapshot(); // capture snapshot for undo on cancel
-            page.ReselectListItem(pageViewModel.Filter);
 
             page.BindingContext = pageViewModel;
+            page.ReselectListItem(pageViewModel.Filter);
 
             Navigation.PushAsync(page);
         }
@@ -508,7 +511,7 @@ namespace BraneTro.Views
                         CurrentSelectedCategoryButton = null;
                     }
 
-                    ViewModel.ClearData();
+                    ViewModel.ClearData(true);
                     await ViewModel.GetStockTakeDetails(
                         () => {
                             if (needSelectCategory)
@@ -550,7 +553,7 @@ namespace BraneTro.Views
         {
             SearchEntry.Text = "";
             ViewModel.Filter.Keyword = "";
-            ViewModel.ClearData();
+            ViewModel.ClearData(true);
             await ViewModel.GetStockTakeDetails(); 
         }
 
@@ -559,7 +562,7 @@ namespace BraneTro.Views
             ViewModel.Filter.Keyword = (sender as Entry).Text;
             // Maps the picker's display text back to its search type code.
             ViewModel.Filter.SearchType = searchTypeToInt[SearchTypePicker.Items[SearchTypePicker.SelectedIndex]];
-            ViewModel.ClearData();
+            ViewModel.ClearData(true);
             await ViewModel.GetStockTakeDetails(); 
         }
 

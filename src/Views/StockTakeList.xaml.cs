@@ -210,9 +210,12 @@ namespace BraneTro.Views
             {
                 return new Command(async () =>
                 {
-                    // The next page starts at the current row count. A draft row counts toward
-                    // that, so the offset is one higher than the number of server rows shown.
-                    await GetStockTakes(this.StockTakes.Count);
+                    // The next page starts at the number of server rows shown; the draft row is
+                    // not one of them. With no server row there is no next page (start 0 would
+                    // add the draft again).
+                    var start = this.StockTakes.Count(s => s.StockTakeId >= 0);
+                    if (start > 0)
+                        await GetStockTakes(start);
                 });
             }
         }

@@ -58,7 +58,7 @@ namespace BraneTro.Host
 
     static class Commands
     {
-        public const string List = "screen, tap, type, pick, date, row, action, menu, back, answer, web, push, scan, photo, quit";
+        public const string List = "screen, tap, type, pick, date, row, action, cell, scroll, menu, back, answer, web, push, scan, photo, quit";
 
         /// <summary>Runs one command on the main thread; a CommandError says why it could not be done.</summary>
         public static void Execute(HostSession session, Screen screen, string line)
@@ -91,6 +91,12 @@ namespace BraneTro.Host
                     break;
                 case "action":
                     RowAction(items, reader);
+                    break;
+                case "cell":
+                    CellTap(screen, items, reader);
+                    break;
+                case "scroll":
+                    Scroll(screen, items, reader);
                     break;
                 case "menu":
                     Menu(screen, reader.Rest());
@@ -172,7 +178,11 @@ namespace BraneTro.Host
                     return;
                 }
             }
-            var item = Find(items, target, i => i.View is Button or ImageButton or Switch || TapOwner(i.View) != null, "button, switch or tappable view");
+            TapItem(Find(items, target, i => i.View is Button or ImageButton or Switch || TapOwner(i.View) != null, "button, switch or tappable view"));
+        }
+
+        static void TapItem(Item item)
+        {
             Enabled(item);
             switch (item.View)
             {
@@ -276,6 +286,32 @@ namespace BraneTro.Host
                 throw new CommandError($"row {row.Number} has no action \"{name}\"" + (actions.Count > 0 ? "; it has: " + string.Join(", ", actions.Select(a => a.Text)) : ""));
             if (!action.IsEnabled) throw new CommandError($"action {action.Text} is disabled");
             ((IMenuItemController)action).Activate();
+        }
+
+        /// <summary>A button, switch or tappable view inside a list row: the row's number, then the view's number (in the row), text or name.</summary>
+        static void CellTap(Screen screen, List<Item> items, Reader reader)
+        {
+            var (list, row) = FindRow(items, reader, byNumberOnly: true);
+            if (!list.IsEnabled) throw new CommandError("the list is disabled");
+            if (row.Cell is not ViewCell { View: View view }) throw new CommandError($"row {row.Number} shows no views");
+            var target = Required(reader.Rest(), "say which view in the row");
+            TapItem(Find(screen.Items(view), target, i => i.View is Button or ImageButton or Switch || TapOwner(i.View) != null, "button, switch or tappable view in the row"));
+        }
+
+        /// <summary>Scrolls a list down to a row (default: its last), so the rows up to it come into view.</summary>
+        static void Scroll(Screen screen, List<Item> items, Reader reader)
+        {
+            var lists = items.Where(i => i.Rows != null).ToList();
+            if (lists.Count == 0) throw new CommandError("no list on the screen");
+            var words = new List<string>();
+            while (!reader.AtEnd) words.Add(reader.Next());
+            var last = words.Count > 0 && (Number(words[^1], out _) || Same(words[^1], "end")) ? words[^1] : null;
+            if (last != null) words.RemoveAt(words.Count - 1);
+            var item = words.Count > 0 ? Find(lists, string.Join(" ", words), _ => true, "list") : lists[0];
+            var count = item.Rows.Count(r => r.Number > 0);
+            var to = last != null && Number(last, out var n) ? n : count;
+            if (to < 1 || to > count) throw new CommandError($"no row {to}");
+            screen.ScrollTo((ListView)item.View, item.Rows, item.Rows.First(r => r.Number == to));
         }
 
         static void Menu(Screen screen, string choice)

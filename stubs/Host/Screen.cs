@@ -42,6 +42,7 @@ namespace BraneTro.Host
         readonly Size _size;
         List<Page> _visible = new List<Page>();
         readonly ConditionalWeakTable<ListView, Tuple<object, HashSet<object>>> _appeared = new ConditionalWeakTable<ListView, Tuple<object, HashSet<object>>>();
+        readonly ConditionalWeakTable<ListView, StrongBox<int>> _scrolled = new ConditionalWeakTable<ListView, StrongBox<int>>();
         readonly ConditionalWeakTable<FormsWebView, StrongBox<int>> _scriptsShown = new ConditionalWeakTable<FormsWebView, StrongBox<int>>();
         Dictionary<Element, string> _names = new Dictionary<Element, string>(ReferenceEqualityComparer.Instance);
         int _toastsShown, _errorsShown, _noticesShown;
@@ -153,6 +154,11 @@ namespace BraneTro.Host
             }
             var height = list.RowHeight > 0 ? list.RowHeight : 44;
             var fit = list.Height > 0 ? (int)Math.Ceiling(list.Height / height) : 15;
+            // A list scrolled further down than it now has rows (it was emptied and refilled) is back at its top.
+            if (_scrolled.TryGetValue(list, out var scrolled) && scrolled.Value > rows.Count)
+                _scrolled.Remove(list);
+            else if (scrolled != null)
+                fit = Math.Max(fit, scrolled.Value);
             var any = false;
             foreach (var row in rows.Take(fit).Where(r => r.Number > 0))
             {
@@ -168,6 +174,18 @@ namespace BraneTro.Host
                 });
             }
             return any;
+        }
+
+        /// <summary>Rows down to this one have come into view (they appear at the next update).</summary>
+        public void ScrollTo(ListView list, List<Row> rows, Row row) => _scrolled.AddOrUpdate(list, new StrongBox<int>(rows.IndexOf(row) + 1));
+
+        /// <summary>The numbered views inside one view, such as a list row's.</summary>
+        public List<Item> Items(View view)
+        {
+            var items = new List<Item>();
+            var number = 0;
+            Walk(view, items, ref number);
+            return items;
         }
 
         /// <summary>The sections now shown (the open side menu, the page on top) with their numbered views.</summary>

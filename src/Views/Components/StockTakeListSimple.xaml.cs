@@ -19,9 +19,12 @@ namespace BraneTro.Views.Components
         }
 
         protected bool _forceItemSelect;
+        protected int? _selectedId;
 
         public void SelectItem(int id)
         {
+            // The id is kept so OnParentSet can select it again once the list has loaded.
+            _selectedId = id;
             // Every matching id is selected in turn, so the last match wins. The foreach casts
             // will throw if ItemsSource holds any other element types.
             foreach(StockTakeGroupResponse group in ItemsSource)
@@ -97,6 +100,8 @@ namespace BraneTro.Views.Components
         {
             base.OnParentSet();
             await _viewModel.GetStockTakes();
+            if (_selectedId.HasValue)
+                SelectItem(_selectedId.Value);
         }
     }
 }
