@@ -178,7 +178,11 @@ namespace BraneTro.Host
                     return;
                 }
             }
-            var item = Find(items, target, i => i.View is Button or ImageButton or Switch || TapOwner(i.View) != null, "button, switch or tappable view");
+            TapItem(Find(items, target, i => i.View is Button or ImageButton or Switch || TapOwner(i.View) != null, "button, switch or tappable view"));
+        }
+
+        static void TapItem(Item item)
+        {
             Enabled(item);
             switch (item.View)
             {

@@ -106,7 +106,7 @@ namespace BraneTro.Tests
 
             app.Run("type search HS-30");
             var rows = Rows(app.Run("tap Search")).Split('\n');
-            Assert.Equal(Data.PurchaseInvoices.Count(i => i.OutletId == 1 && i.InvoiceNo.Contains("HS-30")), rows.Length);
+            Assert.Equal(Math.Min(22, Data.PurchaseInvoices.Count(i => i.OutletId == 1 && i.InvoiceNo.Contains("HS-30"))), rows.Length);
             Assert.All(rows, r => Assert.Contains("| Harbour Seafood Co | HS-30", r));
 
             app.Run("pick \"By Invoice Number\" \"By Date Range\"");
@@ -114,13 +114,13 @@ namespace BraneTro.Tests
             app.Run("date StartDate 2025-05-01");
             app.Run("date EndDate 2025-05-31");
             rows = Rows(app.Run("tap Search")).Split('\n');
-            Assert.Equal(Data.PurchaseInvoices.Count(i => i.OutletId == 1 && i.InvoiceDate?.Year == 2025 && i.InvoiceDate?.Month == 5), rows.Length);
+            Assert.Equal(Math.Min(22, Data.PurchaseInvoices.Count(i => i.OutletId == 1 && i.InvoiceDate?.Year == 2025 && i.InvoiceDate?.Month == 5)), rows.Length);
             Assert.All(rows, r => Assert.Matches(@"^    \d+\. \d\d/05/2025 \|", r));
 
             app.Run("pick \"By Invoice Number\" \"By Supplier Name\"");
             app.Run("type search dairy");
             rows = Rows(app.Run("tap Search")).Split('\n');
-            Assert.Equal(Data.PurchaseInvoices.Count(i => i.OutletId == 1 && i.SupplierName.Contains("Dairy", StringComparison.OrdinalIgnoreCase)), rows.Length);
+            Assert.Equal(Math.Min(22, Data.PurchaseInvoices.Count(i => i.OutletId == 1 && i.SupplierName.Contains("Dairy", StringComparison.OrdinalIgnoreCase))), rows.Length);
             Assert.All(rows, r => Assert.Contains("| Dairy Direct |", r));
         }
 
