@@ -47,13 +47,19 @@ namespace BraneTro.Repositories
                 },
                 async (response) =>
                 {
-                    JToken Message;
-                    // Assumes the error body is JSON; a non-JSON body makes Parse throw inside
-                    // this handler.
-                    JObject.Parse(await response.Content.ReadAsStringAsync()).TryGetValue("Message", out Message);
-                    if(Message != null)
+                    // A parse failure on the error body is caught and turned into a generic toast.
+                    try
                     {
-                        Toaster.Toast(Message.ToString(), ToastType.Error);
+                        JToken Message;
+                        JObject.Parse(await response.Content.ReadAsStringAsync()).TryGetValue("Message", out Message);
+                        if(Message != null)
+                        {
+                            Toaster.Toast(Message.ToString(), ToastType.Error);
+                        }
+                    }
+                    catch(Exception)
+                    {
+                        Toaster.Toast("Could not load Wastage records", ToastType.Error);
                     }
                 }
             );
@@ -86,7 +92,7 @@ namespace BraneTro.Repositories
                 },
                 async (response) =>
                 {
-                    // Unlike GetAll, a parse failure on the error body is caught and turned into a
+                    // As in GetAll, a parse failure on the error body is caught and turned into a
                     // generic toast.
                     try
                     {

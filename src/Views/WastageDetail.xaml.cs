@@ -173,23 +173,24 @@ namespace BraneTro.Views
                     list.DismissPopup();   
                 
                 // A stock line deleted earlier in this session is restored from DeletedItems
-                // instead of adding a duplicate. The restored line keeps its own values, and the
-                // early return skips the total update below.
+                // instead of adding a duplicate: the new line takes its id, reason and people
+                // involved, with the quantity just entered, and is added and totalled below.
                 foreach (var item in VM.DeletedItems)
                 {
                     if (item.StockSupplierId == stock.StockSupplierId)
                     {
-                        VM.Items.Add(item);
+                        wastageItem.Id = item.Id;
+                        wastageItem.Reason = item.Reason;
+                        wastageItem.PeopleInvolved = item.PeopleInvolved;
                         // Changing DeletedItems while the foreach walks it only works because the
-                        // method returns right after. Continuing the loop would throw.
+                        // loop stops right after. Continuing the loop would throw.
                         VM.DeletedItems.Remove(item);
-                        // The stock entry is taken out of the picker list so the same stock cannot
-                        // be added twice from one list.
-                        list.ViewModel.Stocks.Remove(stock as StockListItemViewModel);
-                        return;
+                        break;
                     }
                 }
                 
+                // The stock entry is taken out of the picker list so the same stock cannot be
+                // added twice from one list.
                 VM.Items.Add(wastageItem);
                 list.ViewModel.Stocks.Remove(stock as StockListItemViewModel);
                 VM.UpdateTotal(VM.TotalValue + changedTotal);
@@ -279,6 +280,7 @@ namespace BraneTro.Views
 	        {
 		        VM.DeletedItems.Add(item);
 		        VM.Items.Remove(item);
+		        VM.UpdateTotal(VM.TotalValue - item.Subtotal);
 	        }
         }
         
@@ -328,7 +330,6 @@ namespace BraneTro.Views
                 return;
             }
 		    Toaster.Log("========Saving");
-		    saveInProgress = true;
                                                        
 		    // sanity
 		    if ( VM == null )
@@ -336,6 +337,7 @@ namespace BraneTro.Views
 
 		    if ( VM.WastageRecord == null )
 			    return;
+		    saveInProgress = true;
 		    
 		    // Create request
 	        var request = new WastageSaveRequest {
@@ -390,6 +392,9 @@ namespace BraneTro.Views
 
 		                Toaster.Toast("Wastage saved successfully", ToastType.Success);
 	                }
+	                else
+		                // A refused save can be tried again.
+		                saveInProgress = false;
                 },
                 async response =>
                 {
