@@ -58,7 +58,7 @@ namespace BraneTro.Host
 
     static class Commands
     {
-        public const string List = "screen, tap, type, pick, date, row, action, menu, back, answer, web, push, scan, photo, quit";
+        public const string List = "screen, tap, type, pick, date, row, action, cell, scroll, menu, back, answer, web, push, scan, photo, quit";
 
         /// <summary>Runs one command on the main thread; a CommandError says why it could not be done.</summary>
         public static void Execute(HostSession session, Screen screen, string line)
@@ -91,6 +91,12 @@ namespace BraneTro.Host
                     break;
                 case "action":
                     RowAction(items, reader);
+                    break;
+                case "cell":
+                    InRow(screen, items, reader);
+                    break;
+                case "scroll":
+                    Scroll(screen, items, reader.Rest());
                     break;
                 case "menu":
                     Menu(screen, reader.Rest());
@@ -160,10 +166,10 @@ namespace BraneTro.Host
             return null;
         }
 
-        static void Tap(Screen screen, List<Item> items, string target)
+        static void Tap(Screen screen, List<Item> items, string target, bool toolbar = true)
         {
             var page = screen.Top();
-            for (Element e = page; e is Page p && !string.IsNullOrEmpty(target); e = e.Parent)
+            for (Element e = page; toolbar && e is Page p && !string.IsNullOrEmpty(target); e = e.Parent)
             {
                 if (p.ToolbarItems.FirstOrDefault(t => Same(t.Text, target)) is ToolbarItem tool)
                 {
@@ -276,6 +282,32 @@ namespace BraneTro.Host
                 throw new CommandError($"row {row.Number} has no action \"{name}\"" + (actions.Count > 0 ? "; it has: " + string.Join(", ", actions.Select(a => a.Text)) : ""));
             if (!action.IsEnabled) throw new CommandError($"action {action.Text} is disabled");
             ((IMenuItemController)action).Activate();
+        }
+
+        /// <summary>A tap or typing on a view inside a row: cell [list] row tap target, cell [list] row type target text.</summary>
+        static void InRow(Screen screen, List<Item> items, Reader reader)
+        {
+            var (_, row) = FindRow(items, reader, byNumberOnly: true);
+            var inner = screen.CellItems(row.Cell);
+            switch (reader.Next()?.ToLowerInvariant())
+            {
+                case "tap":
+                    Tap(screen, inner, reader.Rest(), toolbar: false);
+                    break;
+                case "type":
+                    TypeInto(Find(inner, reader.Next(), i => i.View is InputView, "entry, editor or search bar"), reader.Rest());
+                    break;
+                default:
+                    throw new CommandError("cell [<list>] <row> tap <target>, or cell [<list>] <row> type <target> <text>");
+            }
+        }
+
+        static void Scroll(Screen screen, List<Item> items, string target)
+        {
+            var lists = items.Where(i => i.Rows != null).ToList();
+            if (lists.Count == 0) throw new CommandError("no list on the screen");
+            var list = string.IsNullOrEmpty(target) ? lists[0] : Find(lists, target, _ => true, "list");
+            screen.ScrollToEnd((ListView)list.View, list.Rows);
         }
 
         static void Menu(Screen screen, string choice)

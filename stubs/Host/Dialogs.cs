@@ -38,6 +38,7 @@ namespace BraneTro.Host
         public string Type { get; init; }
         public string Title { get; init; }
         public string Description { get; init; }
+        internal DateTime Until { get; init; }
     }
 
     sealed class ToastNotificator : IToastNotificator
@@ -48,7 +49,7 @@ namespace BraneTro.Host
 
         public Task<bool> Notify(ToastNotificationType type, string title, string description, TimeSpan duration, object context = null, bool clickable = true)
         {
-            lock (_toasts) _toasts.Add(new HostToast { Type = type.ToString(), Title = title, Description = description });
+            lock (_toasts) _toasts.Add(new HostToast { Type = type.ToString(), Title = title, Description = description, Until = DateTime.UtcNow + duration });
             return Task.FromResult(false);
         }
     }

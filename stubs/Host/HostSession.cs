@@ -185,6 +185,8 @@ namespace BraneTro.Host
             return MainThread.Instance.Invoke(() => _screen.Render(error));
         }
 
+        DateTime ToastsShownUntil() { lock (ToastList) return ToastList.Select(t => t.Until).DefaultIfEmpty().Max(); }
+
         public async ValueTask DisposeAsync()
         {
             if (Current != this)
@@ -200,6 +202,9 @@ namespace BraneTro.Host
                         App.SendSleep();
                     });
                     MainThread.Instance.WaitIdle(DateTime.UtcNow + TimeSpan.FromSeconds(2));
+                    // The app lives on while a toast is still shown, so its toast queue's timers end as on a device.
+                    for (TimeSpan left; (left = ToastsShownUntil() - DateTime.UtcNow) > TimeSpan.Zero;)
+                        await Task.Delay(left);
                 }
             }
             catch (Exception e)

@@ -144,17 +144,22 @@ namespace BraneTro.Host
                     Enable(child);
         }
 
+        /// <summary>Scrolls a list to its end: the last rows that fit in its height appear, as they would.</summary>
+        public void ScrollToEnd(ListView list, List<Row> rows) =>
+            AppearRows(list, rows, Math.Max(0, rows.Count - Fit(list)));
+
+        static int Fit(ListView list) =>
+            list.Height > 0 ? (int)Math.Ceiling(list.Height / (list.RowHeight > 0 ? list.RowHeight : 44)) : 15;
+
         /// <summary>Rows that fit in the list's height appear once each, as they would scroll into view.</summary>
-        bool AppearRows(ListView list, List<Row> rows)
+        bool AppearRows(ListView list, List<Row> rows, int skip = 0)
         {
             if (!_appeared.TryGetValue(list, out var seen) || !ReferenceEquals(seen.Item1, list.ItemsSource))
             {
                 _appeared.AddOrUpdate(list, seen = Tuple.Create((object)list.ItemsSource, new HashSet<object>()));
             }
-            var height = list.RowHeight > 0 ? list.RowHeight : 44;
-            var fit = list.Height > 0 ? (int)Math.Ceiling(list.Height / height) : 15;
             var any = false;
-            foreach (var row in rows.Take(fit).Where(r => r.Number > 0))
+            foreach (var row in rows.Skip(skip).Take(Fit(list)).Where(r => r.Number > 0))
             {
                 var item = row.Cell.BindingContext;
                 if (item == null || !seen.Item2.Add(item))
@@ -191,6 +196,16 @@ namespace BraneTro.Host
                     Walk(child, section.Items, ref number);
             }
             return sections;
+        }
+
+        /// <summary>The views inside one list row, numbered from 1.</summary>
+        public List<Item> CellItems(Cell cell)
+        {
+            var items = new List<Item>();
+            var number = 0;
+            if (cell is ViewCell { View: View view })
+                Walk(view, items, ref number);
+            return items;
         }
 
         void Walk(Element element, List<Item> items, ref int number)
