@@ -58,7 +58,7 @@ namespace BraneTro.Host
 
     static class Commands
     {
-        public const string List = "screen, tap, type, pick, date, row, action, cell, scroll, menu, back, answer, web, push, scan, photo, quit";
+        public const string List = "screen, tap, type, pick, date, row, scroll, in, action, menu, back, answer, web, push, scan, photo, quit";
 
         /// <summary>Runs one command on the main thread; a CommandError says why it could not be done.</summary>
         public static void Execute(HostSession session, Screen screen, string line)
@@ -89,14 +89,14 @@ namespace BraneTro.Host
                 case "row":
                     TapRow(items, reader);
                     break;
-                case "action":
-                    RowAction(items, reader);
+                case "scroll":
+                    Scroll(screen, items, reader);
                     break;
-                case "cell":
+                case "in":
                     InRow(screen, items, reader);
                     break;
-                case "scroll":
-                    Scroll(screen, items, reader.Rest());
+                case "action":
+                    RowAction(items, reader);
                     break;
                 case "menu":
                     Menu(screen, reader.Rest());
@@ -166,10 +166,10 @@ namespace BraneTro.Host
             return null;
         }
 
-        static void Tap(Screen screen, List<Item> items, string target, bool toolbar = true)
+        static void Tap(Screen screen, List<Item> items, string target)
         {
-            var page = screen.Top();
-            for (Element e = page; toolbar && e is Page p && !string.IsNullOrEmpty(target); e = e.Parent)
+            var page = screen?.Top();
+            for (Element e = page; e is Page p && !string.IsNullOrEmpty(target); e = e.Parent)
             {
                 if (p.ToolbarItems.FirstOrDefault(t => Same(t.Text, target)) is ToolbarItem tool)
                 {
@@ -271,6 +271,39 @@ namespace BraneTro.Host
             TapRow(list, row);
         }
 
+        /// <summary>tap or type on a view inside a list row: in [<list>] <row> tap|type <target> [<text>].</summary>
+        static void InRow(Screen screen, List<Item> items, Reader reader)
+        {
+            var (_, row) = FindRow(items, reader, byNumberOnly: true);
+            var inner = screen.ItemsIn(row.Cell is ViewCell cell ? cell.View : null);
+            switch (reader.Next()?.ToLowerInvariant())
+            {
+                case "tap":
+                    Tap(null, inner, reader.Rest());
+                    break;
+                case "type":
+                    TypeInto(Find(inner, reader.Next(), i => i.View is InputView, "entry, editor or search bar"), reader.Rest());
+                    break;
+                default:
+                    throw new CommandError("in [<list>] <row> tap <target> | type <target> <text>");
+            }
+        }
+
+        /// <summary>Scrolls a list until the given row (a number, or end) is the last one shown.</summary>
+        static void Scroll(Screen screen, List<Item> items, Reader reader)
+        {
+            var lists = items.Where(i => i.Rows != null).ToList();
+            if (lists.Count == 0) throw new CommandError("no list on the screen");
+            var first = Required(reader.Next(), "say which row: a number or end");
+            var rest = reader.Rest();
+            var list = rest.Length > 0 ? Find(lists, first, _ => true, "list") : lists[0];
+            var spec = rest.Length > 0 ? rest : first;
+            var rows = list.Rows.Where(r => r.Number > 0).ToList();
+            var row = Same(spec, "end") ? rows.LastOrDefault() : Number(spec, out var number) ? rows.FirstOrDefault(r => r.Number == number) : null;
+            if (row == null) throw new CommandError($"no row \"{spec}\"");
+            screen.ScrollTo((ListView)list.View, row.Number);
+        }
+
         static void RowAction(List<Item> items, Reader reader)
         {
             var (_, row) = FindRow(items, reader, byNumberOnly: true);
@@ -282,32 +315,6 @@ namespace BraneTro.Host
                 throw new CommandError($"row {row.Number} has no action \"{name}\"" + (actions.Count > 0 ? "; it has: " + string.Join(", ", actions.Select(a => a.Text)) : ""));
             if (!action.IsEnabled) throw new CommandError($"action {action.Text} is disabled");
             ((IMenuItemController)action).Activate();
-        }
-
-        /// <summary>A tap or typing on a view inside a row: cell [list] row tap target, cell [list] row type target text.</summary>
-        static void InRow(Screen screen, List<Item> items, Reader reader)
-        {
-            var (_, row) = FindRow(items, reader, byNumberOnly: true);
-            var inner = screen.CellItems(row.Cell);
-            switch (reader.Next()?.ToLowerInvariant())
-            {
-                case "tap":
-                    Tap(screen, inner, reader.Rest(), toolbar: false);
-                    break;
-                case "type":
-                    TypeInto(Find(inner, reader.Next(), i => i.View is InputView, "entry, editor or search bar"), reader.Rest());
-                    break;
-                default:
-                    throw new CommandError("cell [<list>] <row> tap <target>, or cell [<list>] <row> type <target> <text>");
-            }
-        }
-
-        static void Scroll(Screen screen, List<Item> items, string target)
-        {
-            var lists = items.Where(i => i.Rows != null).ToList();
-            if (lists.Count == 0) throw new CommandError("no list on the screen");
-            var list = string.IsNullOrEmpty(target) ? lists[0] : Find(lists, target, _ => true, "list");
-            screen.ScrollToEnd((ListView)list.View, list.Rows);
         }
 
         static void Menu(Screen screen, string choice)

@@ -1,5 +1,6 @@
 // Stands in for the phone platform's screen: decides which pages are visible, plays their appearing and
 // disappearing, gives them a size, and shows the page on top as lines of text.
+using System.Collections.Specialized;
 using System.Runtime.CompilerServices;
 using System.Text;
 using Xam.Plugin.WebView.Abstractions;
@@ -42,6 +43,7 @@ namespace BraneTro.Host
         readonly Size _size;
         List<Page> _visible = new List<Page>();
         readonly ConditionalWeakTable<ListView, Tuple<object, HashSet<object>>> _appeared = new ConditionalWeakTable<ListView, Tuple<object, HashSet<object>>>();
+        readonly ConditionalWeakTable<ListView, Tuple<object, int>> _scrolledTo = new ConditionalWeakTable<ListView, Tuple<object, int>>();
         readonly ConditionalWeakTable<FormsWebView, StrongBox<int>> _scriptsShown = new ConditionalWeakTable<FormsWebView, StrongBox<int>>();
         Dictionary<Element, string> _names = new Dictionary<Element, string>(ReferenceEqualityComparer.Instance);
         int _toastsShown, _errorsShown, _noticesShown;
@@ -144,22 +146,38 @@ namespace BraneTro.Host
                     Enable(child);
         }
 
-        /// <summary>Scrolls a list to its end: the last rows that fit in its height appear, as they would.</summary>
-        public void ScrollToEnd(ListView list, List<Row> rows) =>
-            AppearRows(list, rows, Math.Max(0, rows.Count - Fit(list)));
-
-        static int Fit(ListView list) =>
-            list.Height > 0 ? (int)Math.Ceiling(list.Height / (list.RowHeight > 0 ? list.RowHeight : 44)) : 15;
+        /// <summary>
+        /// From now on the list shows the rows that fit up to this row number, until its items are reloaded (cleared,
+        /// or another ItemsSource), when it shows its top again as a device's list would.
+        /// </summary>
+        public void ScrollTo(ListView list, int rowNumber)
+        {
+            if (!(_scrolledTo.TryGetValue(list, out var before) && ReferenceEquals(before.Item1, list.ItemsSource)) && list.ItemsSource is INotifyCollectionChanged items)
+            {
+                NotifyCollectionChangedEventHandler reset = null;
+                reset = (_, e) =>
+                {
+                    if (e.Action != NotifyCollectionChangedAction.Reset) return;
+                    _scrolledTo.Remove(list);
+                    items.CollectionChanged -= reset;
+                };
+                items.CollectionChanged += reset;
+            }
+            _scrolledTo.AddOrUpdate(list, Tuple.Create((object)list.ItemsSource, rowNumber));
+        }
 
         /// <summary>Rows that fit in the list's height appear once each, as they would scroll into view.</summary>
-        bool AppearRows(ListView list, List<Row> rows, int skip = 0)
+        bool AppearRows(ListView list, List<Row> rows)
         {
             if (!_appeared.TryGetValue(list, out var seen) || !ReferenceEquals(seen.Item1, list.ItemsSource))
             {
                 _appeared.AddOrUpdate(list, seen = Tuple.Create((object)list.ItemsSource, new HashSet<object>()));
             }
+            var height = list.RowHeight > 0 ? list.RowHeight : 44;
+            var fit = list.Height > 0 ? (int)Math.Ceiling(list.Height / height) : 15;
             var any = false;
-            foreach (var row in rows.Skip(skip).Take(Fit(list)).Where(r => r.Number > 0))
+            var last = _scrolledTo.TryGetValue(list, out var scrolled) && ReferenceEquals(scrolled.Item1, list.ItemsSource) ? rows.FindIndex(r => r.Number == scrolled.Item2) : -1;
+            foreach (var row in rows.Skip(Math.Max(0, last + 1 - fit)).Take(fit).Where(r => r.Number > 0))
             {
                 var item = row.Cell.BindingContext;
                 if (item == null || !seen.Item2.Add(item))
@@ -198,13 +216,13 @@ namespace BraneTro.Host
             return sections;
         }
 
-        /// <summary>The views inside one list row, numbered from 1.</summary>
-        public List<Item> CellItems(Cell cell)
+        /// <summary>The views inside one element (a list row's view), numbered from 1.</summary>
+        public List<Item> ItemsIn(Element root)
         {
             var items = new List<Item>();
             var number = 0;
-            if (cell is ViewCell { View: View view })
-                Walk(view, items, ref number);
+            if (root != null)
+                Walk(root, items, ref number);
             return items;
         }
 

@@ -89,7 +89,7 @@ namespace BraneTro.Tests
             Assert.Contains("[List Name=\"TheList\"] 20 rows", app.Screen);
             Assert.Equal($"{records[0].WastageRecordDescription} | {Data.FindOutlet(records[0].OutletId).OutletName} | {C(ServerData.WastageTotal(records[0]))}", Row(app, 1));
 
-            app.Run("scroll");
+            app.Run("scroll end");
             Assert.Contains($"[List Name=\"TheList\"] {Math.Min(records.Count, 40)} rows", app.Screen);
             Assert.Equal($"{records[20].WastageRecordDescription} | {Data.FindOutlet(records[20].OutletId).OutletName} | {C(ServerData.WastageTotal(records[20]))}", Row(app, 21));
         }
@@ -156,8 +156,8 @@ namespace BraneTro.Tests
             Assert.Equal(C(71), Total(app));
             Assert.DoesNotContain("[Button] Finish", app.Screen);
 
-            app.Run("cell 2 tap \"+ Add a reason\"");
-            app.Run("cell 2 type Reason Burnt pot");
+            app.Run("in 2 tap \"+ Add a reason\"");
+            app.Run("in 2 type Reason Burnt pot");
             Assert.Equal($"02/04/25 | Tomato Soup | Burnt pot | 4.00 | {C(17)}", Row(app, 2));
 
             app.Run("action 1 Delete");
