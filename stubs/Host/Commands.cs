@@ -224,7 +224,10 @@ namespace BraneTro.Host
             if (index < 0)
                 index = picker.Items.IndexOf(picker.Items.FirstOrDefault(c => Has(c, choice)));
             if (index < 0) throw new CommandError($"the picker has no choice \"{choice}\"");
+            // A device's picker takes focus while its list is open and loses it when the choice is made.
+            ((IVisualElementController)picker).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
             picker.SelectedIndex = index;
+            ((IVisualElementController)picker).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
         }
 
         static void SetDate(Item item, string text)

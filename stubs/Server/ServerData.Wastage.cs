@@ -116,53 +116,5 @@ namespace BraneTro.Server
                 return (null, id);
             }
         }
-
-        // The tree under a folder: its folders, then its recipes. With a name, only recipes whose name holds it,
-        // and only folders holding such recipes, each with its matches nested under children.
-        public List<object> RecipeTree(int folderId, string name)
-        {
-            var nodes = new List<object>();
-            foreach (var f in RecipeFolders.Where(f => f.ParentRecipeFolderId == folderId))
-            {
-                var children = name == null ? new List<object>() : RecipeTree(f.RecipeFolderId, name);
-                if (name == null || children.Count > 0)
-                    nodes.Add(new { id = $"folder;{f.RecipeFolderId}", text = f.RecipeFolderName, leaf = false, children });
-            }
-            foreach (var r in Recipes.Where(r => r.IsActive && r.RecipeFolderId == folderId && (name == null || r.RecipeName.Contains(name, StringComparison.OrdinalIgnoreCase))))
-                nodes.Add(new { id = $"recipe;{r.RecipeId}", text = r.RecipeName, leaf = true, children = new List<object>() });
-            return nodes;
-        }
-
-        // RecipeDetailResponse's keys; labour is TimeTaken (minutes) at CostChefPerHour, shared over the portions.
-        public object RecipeDetail(Recipe r)
-        {
-            var labour = r.CostChefPerHour * r.TimeTaken / 60;
-            var portions = Math.Max(r.NoOfPortion, 1);
-            return new
-            {
-                r.RecipeId, r.RecipeName, r.RecipeFolderId, r.NoOfPortion, r.PortionSize, r.RecipeUnitOfMeasurementId,
-                RecipeUnitOfMeasurementName = UomName(r.RecipeUnitOfMeasurementId),
-                recipeDate = r.RecipeDate.ToString("d/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture),
-                r.CostChefPerHour, r.TimeTaken, r.MenuSellingPrice, r.TotalCost, r.IsActive,
-                LabourCost = labour,
-                CostPerPortion = r.TotalCost / portions,
-                PortionIncludingLabour = (r.TotalCost + labour) / portions,
-            };
-        }
-
-        // StockResponse's keys for one supplier's offer of a stock item.
-        public object StockRow(StockSupplier offer, Stock stock) => new
-        {
-            offer.StockSupplierId, offer.SupplierStockCode, offer.SupplierCost, offer.SupplierId,
-            SupplierName = Suppliers.FirstOrDefault(s => s.SupId == offer.SupplierId)?.SupName,
-            stock.StockId, stock.StockCode, stock.StockDesc, stock.StockUnit, stock.StockCategoryId,
-            StockCategoryName = StockCategories.FirstOrDefault(c => c.StockCategoryId == stock.StockCategoryId)?.StockCategoryName,
-            stock.StockWastage, stock.StockParLevel, stock.UnitOfMeasurementId,
-            UnitOfMeasurementName = UomName(stock.UnitOfMeasurementId),
-            stock.IsGstApplied, stock.IsNonFoodItem, stock.IsActive,
-            offer.SupplierSellingUnit,
-            SupplierUnitMeasurement = UomName(offer.SupplierUOMId),
-            RecipeId = 0,
-        };
     }
 }

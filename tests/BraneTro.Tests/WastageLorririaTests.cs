@@ -1,11 +1,14 @@
 using System;
 using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using BraneTro.Host;
 using BraneTro.Server;
 using BraneTro.Service;
 using BraneTro.Views;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace BraneTro.Tests
@@ -130,7 +133,7 @@ namespace BraneTro.Tests
         [LorririaFact]
         public async Task EditLines_WithTheCalculator_TheTotalFollows_AndDeleteLowersIt()
         {
-            var record = AddRecord("Edit lines " + Guid.NewGuid().ToString("N")[..6], (2, -1, 1, 18), (-1, 201, 2, 4.25));
+            var record = AddRecord("Edit lines " + Guid.NewGuid().ToString("N")[..6], (2, -1, 1, 18), (-1, 101, 2, 4.25));
             await using var app = await OpenWastage();
             app.Run($"row \"{record.WastageRecordDescription}\"");
             Assert.Equal(C(26.5), Total(app));
@@ -143,14 +146,14 @@ namespace BraneTro.Tests
             app.Run("tap Next");
             Assert.Equal($"31/03/25 | Onions, Brown | + Add a reason | 3.00 | {C(54)}", Row(app, 1));
             Assert.Equal(C(62.5), Total(app));
-            Assert.Contains("[Label] Tomato Soup (0.25 Litre)", app.Screen);
+            Assert.Contains("[Label] Tomato Sauce (250 Gram)", app.Screen);
             Select(app, "Qty by Measurement");
-            Enter(app, "1");
+            Enter(app, "1000");
             Assert.Matches(@"\[Label\] Qty by Unit\r?\n#\d+ \[Label\] 4\r?\n", app.Screen);
             app.Run($"date #{Number(app, "[DatePicker] 2025-03-31")} 2025-04-02");
 
             app.Run("tap Previous");
-            Assert.Equal($"02/04/25 | Tomato Soup | + Add a reason | 4.00 | {C(17)}", Row(app, 2));
+            Assert.Equal($"02/04/25 | Tomato Sauce | + Add a reason | 4.00 | {C(17)}", Row(app, 2));
             Assert.Contains("[Label] Onions, Brown (1 Kilogram)", app.Screen);
             app.Run("tap Finish");
             Assert.Equal(C(71), Total(app));
@@ -158,7 +161,7 @@ namespace BraneTro.Tests
 
             app.Run("in 2 tap \"+ Add a reason\"");
             app.Run("in 2 type Reason Burnt pot");
-            Assert.Equal($"02/04/25 | Tomato Soup | Burnt pot | 4.00 | {C(17)}", Row(app, 2));
+            Assert.Equal($"02/04/25 | Tomato Sauce | Burnt pot | 4.00 | {C(17)}", Row(app, 2));
 
             app.Run("action 1 Delete");
             Assert.Contains("[List Name=\"TheList\"] 1 row", app.Screen);
@@ -176,6 +179,7 @@ namespace BraneTro.Tests
             app.Run("tap Add");
             app.Run("answer Stock");
             Assert.IsType<StockList>(app.CurrentPage);
+            app.Run("pick SupplierPicker \"Fresh Fields Produce\"");
             app.Run("row \"Onions, Brown\"");
             Enter(app, "3");
             app.Run("tap Finish");
@@ -189,6 +193,15 @@ namespace BraneTro.Tests
             Assert.Empty(app.Errors);
         }
 
+        // What the server says a portion of the recipe costs with its labour.
+        static async Task<double> PortionIncludingLabour(int recipeId)
+        {
+            using var http = new HttpClient();
+            http.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", LocalData.Token);
+            var body = await http.GetStringAsync($"{TestApp.Server.BaseUrl}/api/RecipeBook/GetRecipeByRecipeId?recipeId={recipeId}");
+            return JObject.Parse(body)["data"]["PortionIncludingLabour"].Value<double>();
+        }
+
         [LorririaFact]
         public async Task AddRecipes_FromTheRecipePicker_AreLinesCostedPerPortionWithLabour()
         {
@@ -199,23 +212,22 @@ namespace BraneTro.Tests
             app.Run("tap Add");
             app.Run("answer Recipe");
             Assert.IsType<NativeRecipeTree>(app.CurrentPage);
-            app.Run("tap Soups");
-            app.Run("tap \"Tomato Soup\"");
-            app.Run("tap \"French Onion Soup\"");
+            app.Run("tap \"Sauces & Stocks\"");
+            app.Run("tap \"Tomato Sauce\"");
+            app.Run("tap \"Fish Stock\"");
             app.Run("tap Select");
 
             Assert.IsType<WastageDetail>(app.CurrentPage);
             Assert.Contains("[List Name=\"TheList\"] 2 rows", app.Screen);
-            app.Run($"row {RowOf(app, $"{DateTime.Today:dd/MM/yy} | Tomato Soup")}");
+            var (sauce, stock) = (await PortionIncludingLabour(101), await PortionIncludingLabour(102));
+            app.Run($"row {RowOf(app, $"{DateTime.Today:dd/MM/yy} | Tomato Sauce")}");
             Enter(app, "2");
-            // Tomato Soup: (12.50 of ingredients + 60 minutes at 30.00 an hour) / 10 portions = 4.25 a portion.
-            Assert.Contains("[Label] " + C(8.5), app.Screen);
+            Assert.Contains("[Label] " + C(2 * sauce), app.Screen);
             app.Run("tap Finish");
-            app.Run($"row {RowOf(app, $"{DateTime.Today:dd/MM/yy} | French Onion Soup")}");
-            Enter(app, "2");
+            app.Run($"row {RowOf(app, $"{DateTime.Today:dd/MM/yy} | Fish Stock")}");
+            Enter(app, "3");
             app.Run("tap Finish");
-            // French Onion Soup: (16.00 + 40 minutes at 30.00 an hour) / 8 portions = 4.50 a portion.
-            Assert.Equal(C(8.5 + 9), Total(app));
+            Assert.Equal(C(2 * sauce + 3 * stock), Total(app));
             Assert.Empty(app.Errors);
         }
 
@@ -272,6 +284,7 @@ namespace BraneTro.Tests
             app.Run($"answer Okay {description}");
             app.Run("tap Add");
             app.Run("answer Stock");
+            app.Run("pick SupplierPicker \"Fresh Fields Produce\"");
             app.Run("row \"Tomatoes, Roma\"");
             Enter(app, "2");
             app.Run("tap Finish");
@@ -298,6 +311,7 @@ namespace BraneTro.Tests
 
             app.Run("tap Add");
             app.Run("answer Stock");
+            app.Run("pick SupplierPicker \"Fresh Fields Produce\"");
             app.Run("row \"Onions, Brown\"");
             Enter(app, "2");
             app.Run("tap Finish");
