@@ -189,9 +189,9 @@ namespace BraneTro.Views
                     }
                 }
                 
+                VM.Items.Add(wastageItem);
                 // The stock entry is taken out of the picker list so the same stock cannot be
                 // added twice from one list.
-                VM.Items.Add(wastageItem);
                 list.ViewModel.Stocks.Remove(stock as StockListItemViewModel);
                 VM.UpdateTotal(VM.TotalValue + changedTotal);
                 
