@@ -272,11 +272,28 @@ namespace BraneTro.Host
             var actions = row.Cell.ContextActions;
             var action = string.IsNullOrEmpty(name) && actions.Count == 1 ? actions[0]
                 : actions.FirstOrDefault(a => Same(a.Text, name)) ?? actions.FirstOrDefault(a => Has(a.Text, name ?? ""));
+            // A button drawn in the row itself, when no context action has that name.
+            if (action == null && !string.IsNullOrEmpty(name) && row.Cell is ViewCell { View: View cellView }
+                && Buttons(cellView).FirstOrDefault(b => Same(b.Text, name)) is Button rowButton)
+            {
+                if (!rowButton.IsEnabled) throw new CommandError($"button {rowButton.Text} is disabled");
+                var controller = (IButtonController)rowButton;
+                controller.SendPressed();
+                controller.SendReleased();
+                controller.SendClicked();
+                return;
+            }
             if (action == null)
                 throw new CommandError($"row {row.Number} has no action \"{name}\"" + (actions.Count > 0 ? "; it has: " + string.Join(", ", actions.Select(a => a.Text)) : ""));
             if (!action.IsEnabled) throw new CommandError($"action {action.Text} is disabled");
             ((IMenuItemController)action).Activate();
         }
+
+        static IEnumerable<Button> Buttons(Element element) =>
+            element is VisualElement { IsVisible: false } ? Enumerable.Empty<Button>()
+            : element is Button button ? new[] { button }
+            : element is Layout layout ? ((ILayoutController)layout).Children.SelectMany(Buttons)
+            : Enumerable.Empty<Button>();
 
         static void Menu(Screen screen, string choice)
         {
