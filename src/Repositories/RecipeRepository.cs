@@ -186,7 +186,7 @@ namespace BraneTro.Repositories
                         var ingredient = JsonConvert.DeserializeObject<RecipeIngredientFromRecipeViewModel>(tokenResponseBody.ToString());
                         // The original unit id is taken before anything edits UnitOfMeasurementId.
                         ingredient.OriginalUnitOfMeasurementId = ingredient.UnitOfMeasurementId;
-                        ingredient.OriginalUnitOfMeasurementName = ingredient.OriginalUnitOfMeasurementName;
+                        ingredient.OriginalUnitOfMeasurementName = ingredient.StockUnitOfMeasurementName;
                         // Labour cost is the per-portion labour share times the portion count.
                         // With 5.50 including labour, 4.00 without and 10 portions, it is (5.50 -
                         // 4.00) * 10 = 15.00.
