@@ -55,8 +55,9 @@ namespace BraneTro.ViewModels
                 case State.Searching:
                 {
                     // In search mode the children come from the search result itself, so no
-                    // further repository call is made; a folder whose Children is null would make
-                    // AddRange throw.
+                    // further repository call is made; a folder sent without children has none.
+                    if (folder.Children == null)
+                        folder.Children = new List<RecipeFolderResponse>();
                     AllRecipes.AddRange(folder.Children);
                     return folder.Children;
                 }

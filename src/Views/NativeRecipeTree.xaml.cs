@@ -107,9 +107,9 @@ namespace BraneTro.Views
 				}
 				else if (recipe.RecipeChildrenViews.Count > 0)
 				{
-					// Each child goes right below the folder, so the cached list ends up in
-					// reverse order.
-					foreach (var child in recipe.RecipeChildrenViews)
+					// Each child goes right below the folder, so they are put back last first to
+					// keep their order.
+					foreach (var child in System.Linq.Enumerable.Reverse(recipe.RecipeChildrenViews))
 					{
 						var insertIndex = TheStack.Children.IndexOf(recipe) + 1;
 						TheStack.Children.Insert(insertIndex, child);
@@ -120,16 +120,16 @@ namespace BraneTro.Views
 					// The children are loaded only on the first expand and reused after that.
 					recipe.Recipe.Children = await VM.GetChildren(recipe.Recipe);
 
-					foreach (var child in recipe.Recipe.Children)
+					foreach (var child in System.Linq.Enumerable.Reverse(recipe.Recipe.Children))
 					{
 						var cookingTemplate = new RecipeTemplate(child, this, recipe.Level + 1);
 
-						// Inserting each child straight after the folder puts later children above
-						// earlier ones.
+						// Each child goes straight after the folder, last first, so they keep their
+						// order, and an opened subfolder's rows stay under it.
 						var insertIndex = TheStack.Children.IndexOf(recipe) + 1;
 						TheStack.Children.Insert(insertIndex, cookingTemplate);
 
-						recipe.RecipeChildrenViews.Add(cookingTemplate);
+						recipe.RecipeChildrenViews.Insert(0, cookingTemplate);
 
 						// While searching, subfolders are opened recursively so every match is
 						// shown.
