@@ -53,9 +53,9 @@ namespace BraneTro.Views.Components
         {
             _ingredient = ingredient;
 
-            // UpdateViewModel runs on a worker thread, so this method returns before the fields
-            // are filled.
-            Task.Run(() =>
+            // UpdateViewModel is queued on the main thread, so this method returns before the
+            // fields are filled, and they are filled after the popup has been shown.
+            Device.BeginInvokeOnMainThread(() =>
             {
                 UpdateViewModel();
             });
@@ -66,7 +66,7 @@ namespace BraneTro.Views.Components
             _recipe = recipe;
 
             // Runs in recipe mode; this also returns before the fields are filled.
-            Task.Run(() =>
+            Device.BeginInvokeOnMainThread(() =>
             {
                 UpdateViewModel(false);
             });
