@@ -15,13 +15,13 @@ namespace BraneTro.Views
 	{
 		protected List<RecipeList> RemovedLists { get; set; }
 		/// <summary>
-		/// Phones give each folder column the full page width; other idioms use fixed 400-wide
-		/// columns side by side.
+		/// Phones give each folder column the full page width (the screen's before the page is laid
+		/// out); other idioms use fixed 400-wide columns side by side.
 		/// </summary>
 		public double ItemWidth {
 			get {
 				if (Device.Idiom == TargetIdiom.Phone)
-					return this.Width;
+					return this.Width > 0 ? this.Width : Device.Info.ScaledScreenSize.Width;
 				else
 					return 400;
 			}
