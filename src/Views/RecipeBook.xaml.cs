@@ -34,6 +34,21 @@ namespace BraneTro.Views
                 Order = ToolbarItemOrder.Primary,
                 Command = new Command(obj => Save())
             });
+
+            // The costing's total cost follows the ingredient lines as they are added and removed;
+            // the ingredient tab calls UpdateTotalCost after a line is edited.
+            IngredientTab.VM.Ingredients.CollectionChanged += (sender, args) => UpdateTotalCost();
+            IngredientTab.VM.IngredientsFromRecipe.CollectionChanged += (sender, args) => UpdateTotalCost();
+        }
+
+        /// <summary>
+        /// Sets the costing's total cost to the sum of the ingredient lines' costs, as the server
+        /// works it out when the recipe is read.
+        /// </summary>
+        public void UpdateTotalCost()
+        {
+            CostingTab.VM.TotalCost = IngredientTab.VM.Ingredients.Sum(i => i.CostPerQty)
+                + IngredientTab.VM.IngredientsFromRecipe.Sum(i => i.CostPerQty);
         }
 
         protected override async void OnAppearing()

@@ -56,6 +56,7 @@ namespace BraneTro.Views
             // both lists; each handler captures the index and list of the last tap.
             _ingredientCalc.OnItemEdited = delegate(bool dismissPopup)
             {
+                rootView.UpdateTotalCost();
                 if (dismissPopup)
                 {
                     rootView.DismissPopup();
@@ -115,6 +116,7 @@ namespace BraneTro.Views
 
             _ingredientCalc.OnItemEdited = delegate(bool dismissPopup)
             {
+                rootView.UpdateTotalCost();
                 if (dismissPopup)
                 {
                     rootView.DismissPopup();
@@ -305,6 +307,9 @@ namespace BraneTro.Views
                 // Recipe details are fetched one at a time in selection order, so the list gets
                 // entries in that same order.
                 RecipeDetailResponse recipeFull = await RecipeRepository.GetRecipeDetail(recipe.RecipeId);
+                // A recipe that could not be read is left out; the repository has told the user.
+                if (recipeFull == null)
+                    continue;
 
                 RecipeIngredientFromRecipeViewModel ingredient = new RecipeIngredientFromRecipeViewModel()
                 {
@@ -326,7 +331,10 @@ namespace BraneTro.Views
                     OriginalUnitOfMeasurementName = recipeFull.RecipeUnitOfMeasurementName,
 
                     NoOfPortion = recipeFull.NoOfPortion,
-                    LabourCost = recipeFull.LabourCost
+                    LabourCost = recipeFull.LabourCost,
+                    // The line starts at one portion of the recipe, so it costs one portion.
+                    CostPerQty = recipeFull.CostPerPortion,
+                    CostPerQtyIncludingLabour = recipeFull.PortionIncludingLabour
                 };
 
                 // Each selected recipe is checked on its own, so choosing one already in the list
