@@ -33,30 +33,4 @@ namespace BraneTro.Server
         public string WastageRecordDescription { get; set; }
         public List<WastageRecordDetail> WastageRecordDetails { get; set; } = new();
     }
-
-    // Recipes until the recipes area brings its own (these are a subset of its shapes and seed, with the ingredients'
-    // TotalCost stored instead of worked out from ingredient lines): folders nest under ParentFolderId (0 = the top).
-    public class RecipeFolder
-    {
-        public int RecipeFolderId { get; set; }
-        public int ParentFolderId { get; set; }
-        public string FolderName { get; set; }
-    }
-
-    // TimeTaken is in minutes at CostChefPerHour; TotalCost is the ingredients' cost for NoOfPortion; RecipeDate is d/MM/yyyy.
-    public class Recipe
-    {
-        public int RecipeId { get; set; }
-        public int RecipeFolderId { get; set; }
-        public string RecipeName { get; set; }
-        public string RecipeDate { get; set; }
-        public int NoOfPortion { get; set; }
-        public double PortionSize { get; set; }
-        public int RecipeUnitOfMeasurementId { get; set; }
-        public double CostChefPerHour { get; set; }
-        public double MenuSellingPrice { get; set; }
-        public double TimeTaken { get; set; }
-        public double TotalCost { get; set; }
-        public bool IsActive { get; set; } = true;
-    }
 }

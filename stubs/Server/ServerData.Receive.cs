@@ -29,7 +29,7 @@ namespace BraneTro.Server
             line.MetaData != null && System.Text.Json.Nodes.JsonNode.Parse(line.MetaData) is System.Text.Json.Nodes.JsonObject o
                 ? (string)o["status"] ?? "NONE" : "NONE";
 
-        string UomName(int uomId) => Uoms.FirstOrDefault(u => u.UOMId == uomId)?.UOMShortname;
+        string UomShortName(int uomId) => Uoms.FirstOrDefault(u => u.UOMId == uomId)?.UOMShortname;
 
         // A receipt row of SearchReceivingStockOrders (StockReceiveResponse keys); the total is what was ordered, or the
         // invoice's when nothing was ordered.
@@ -80,7 +80,7 @@ namespace BraneTro.Server
                 ["stockSupplierId"] = line.StockSupplierId, ["ProformaInvoiceDetailId"] = line.ProformaInvoiceDetailId,
                 ["ProformaInvoiceId"] = invoice.ProformaInvoiceId, ["SupplierStockCode"] = offer?.SupplierStockCode,
                 ["StockDesc"] = line.StockDesc ?? stock?.StockDesc, ["StockUnit"] = stock?.StockUnit ?? 0,
-                ["StockUnitOfMeasurementId"] = stock?.UnitOfMeasurementId ?? 0, ["StockUnitOfMeasurementName"] = stock == null ? null : UomName(stock.UnitOfMeasurementId),
+                ["StockUnitOfMeasurementId"] = stock?.UnitOfMeasurementId ?? 0, ["StockUnitOfMeasurementName"] = stock == null ? null : UomShortName(stock.UnitOfMeasurementId),
                 ["stockQty"] = line.StockQty, ["StockId"] = stock?.StockId ?? line.StockId, ["SupplierCost"] = line.SupplierCost,
                 ["DiscountPercentage"] = line.DiscountPercentage, ["IsGstApplied"] = stock?.IsGstApplied ?? false,
                 ["TotalAmountFromInvoiceRipper"] = invoice.TotalAmountFromInvoiceRipper, ["TotalDiscount"] = -invoice.Rounding,
@@ -114,7 +114,7 @@ namespace BraneTro.Server
                         ["priceDifference"] = difference,
                         ["priceDifferencePercentage"] = ordered == null || ordered.StockOrderCost == 0 ? 0 : Math.Round(difference / ordered.StockOrderCost * 100, 2),
                         ["stockSupplierId"] = line.StockSupplierId, ["supplierSellingUnit"] = offer?.SupplierSellingUnit ?? 0,
-                        ["supplierUnitMeasurement"] = offer == null ? "" : UomName(offer.SupplierUOMId), ["supplierCost"] = offer?.SupplierCost ?? line.SupplierCost,
+                        ["supplierUnitMeasurement"] = offer == null ? "" : UomShortName(offer.SupplierUOMId), ["supplierCost"] = offer?.SupplierCost ?? line.SupplierCost,
                         ["isLockedInPricing"] = locked, ["metaData"] = line.MetaData, ["stockUnitOfMeasurementName"] = row["StockUnitOfMeasurementName"],
                     },
                     orderSide = OrderSide(ordered),

@@ -4,8 +4,6 @@ namespace BraneTro.Server
     public partial class ServerData
     {
         public List<WastageRecord> WastageRecords { get; set; } = new();
-        public List<RecipeFolder> RecipeFolders { get; set; } = new();
-        public List<Recipe> Recipes { get; set; } = new();
 
         public string UomName(int uomId) => Uoms.FirstOrDefault(u => u.UOMId == uomId)?.UOMName;
 

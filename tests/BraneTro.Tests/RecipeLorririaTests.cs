@@ -110,6 +110,15 @@ namespace BraneTro.Tests
             return app.Run($"tap #{keys[^1].Groups[1].Value}");
         }
 
+        /// <summary>Taps a stock in the stock list, found among all stocks through its search.</summary>
+        static string TapStock(HostSession app, string description)
+        {
+            app.Run("pick SupplierPicker \"All stocks\"");
+            app.Run($"type SearchDescription {description}");
+            app.Run("tap Search");
+            return app.Run($"row {description}");
+        }
+
         static string Keys(HostSession app, params string[] keys)
         {
             foreach (var key in keys) Key(app, key);
@@ -228,16 +237,16 @@ namespace BraneTro.Tests
 
             app.Run("tap \"Add Stock\"");
             Assert.IsType<StockList>(app.CurrentPage);
-            app.Run("row Tomatoes");
+            TapStock(app, "Tomatoes");
             app.Run("tap \"Add Stock\"");
-            screen = app.Run("row Tomatoes");
+            screen = TapStock(app, "Tomatoes");
             Assert.Equal(1, Rows(screen, "IngredientList").Count(r => r.StartsWith("Tomatoes, Roma | ")));
 
             var parsley = Ingredients(app).Ingredients[1];
             screen = app.Run("action IngredientList 2 Delete");
             Assert.DoesNotContain("Parsley", string.Join("\n", Rows(screen, "IngredientList")));
             app.Run("tap \"Add Stock\"");
-            screen = app.Run("row Parsley");
+            screen = TapStock(app, "Parsley");
             Assert.Contains("Parsley, Flat-leaf (bunch) | 1 ea | 1 ea | ", screen);
 
             app.Run("tap Recipes");
@@ -375,7 +384,7 @@ namespace BraneTro.Tests
             Open(app, folder.FolderName, dish.RecipeName);
 
             app.Run("tap \"Add Stock\"");
-            app.Run("row Tomatoes");
+            TapStock(app, "Tomatoes");
             app.Run("row IngredientList 3");
             Keys(app, "C", ".", "3");
             app.Run("tap Finish");

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -59,6 +60,14 @@ namespace BraneTro.Tests
         static string[] Rows(string screen) =>
             screen.Split('\n').SkipWhile(l => !l.Contains(" [List")).Skip(1).TakeWhile(l => l.StartsWith("    "))
                 .Select(l => Regex.Match(l, @"^    \d+\. (.*)$")).Where(m => m.Success).Select(m => m.Groups[1].Value).ToArray();
+
+        static bool Has(string text, string part) => text != null && text.Contains(part, StringComparison.OrdinalIgnoreCase);
+
+        // The descriptions of the countable stock that a search should find, in the order a stock take lists them.
+        static string[] Matching(Func<Stock, bool> found) => Data.CountableStock().Select(Data.StockOf).Where(found).Select(s => s.StockDesc).ToArray();
+
+        static IEnumerable<string> DryGoods() =>
+            Data.CountableStock().Select(Data.StockOf).Where(s => Data.CategoryName(s.StockCategoryId) == "Dry Goods").Select(s => s.StockDesc);
 
         static string Row(HostSession app, string text) => Rows(app.Screen).First(r => r.Contains(text));
 
@@ -184,7 +193,7 @@ namespace BraneTro.Tests
             Assert.Contains("[Label] " + Money(6 * 4.5), app.Screen);
 
             var screen = app.Run("tap \"Dry Goods\"");
-            Assert.Equal(new[] { "Cling Film 45cm", "Flour, Plain", "Olive Oil, Extra Virgin" }, Rows(screen).Select(r => r.Split(" | ")[0]));
+            Assert.Equal(DryGoods(), Rows(screen).Select(r => r.Split(" | ")[0]));
             app.Run("row Flour");
             screen = Keys(app, "2*12+3");
             Assert.Contains("[Label] 27\n", screen);
@@ -228,7 +237,7 @@ namespace BraneTro.Tests
             app.Run($"row {rows.Length}");
             var screen = app.Run("tap Next");
             var all = Data.CountableStock();
-            Assert.Equal(all.Count, Rows(screen).Length);
+            Assert.Equal(Math.Min(44, all.Count), Rows(screen).Length);
             Assert.Contains("[Label] " + Data.StockOf(all[22]).StockDesc + "\n", screen);
             screen = app.Run("tap Previous");
             Assert.Contains("[Label] " + Data.StockOf(all[21]).StockDesc + "\n", screen);
@@ -308,10 +317,10 @@ namespace BraneTro.Tests
                 app.Run($"pick SearchTypePicker \"{type}\"");
                 return Rows(app.Run($"type SearchEntry {keyword}")).Select(r => r.Split(" | ")[0]).ToArray();
             }
-            Assert.Equal(new[] { "Salmon Fillet, Atlantic" }, Found("Search by description", "salmon"));
-            Assert.StartsWith("Salmon Fillet, Atlantic | 2 |", Row(app, "Salmon"));
-            Assert.Equal(new[] { "Butter, Unsalted", "Eggs, Free Range", "Eggs, Free Range", "Milk, Full Cream" }, Found("Search by stock code", "DA-"));
-            Assert.Equal(new[] { "King Prawns, Green", "Salmon Fillet, Atlantic" }, Found("Search by stock category", "seaf"));
+            Assert.Equal(Matching(s => Has(s.StockDesc, "salmon")), Found("Search by description", "salmon"));
+            Assert.StartsWith("Salmon Fillet, Atlantic | 2 |", Row(app, "Salmon Fillet"));
+            Assert.Equal(Matching(s => Has(s.StockCode, "DA-")), Found("Search by stock code", "DA-"));
+            Assert.Equal(Matching(s => Has(Data.CategoryName(s.StockCategoryId), "seaf")), Found("Search by stock category", "seaf"));
             Assert.Equal(new[] { "Flour, Plain" }, Found("Barcode", "9300601000028"));
 
             var screen = app.Run("tap Clear");
@@ -425,7 +434,7 @@ namespace BraneTro.Tests
             Assert.IsType<StockTakeDetail>(app.CurrentPage);
             Assert.Contains("[Button] Dry Goods", app.Screen);
             Assert.DoesNotContain("[Button] Produce", app.Screen);
-            Assert.Equal(new[] { "Cling Film 45cm", "Flour, Plain", "Olive Oil, Extra Virgin" }, Rows(app.Screen).Select(r => r.Split(" | ")[0]));
+            Assert.Equal(DryGoods(), Rows(app.Screen).Select(r => r.Split(" | ")[0]));
             Assert.StartsWith("Flour, Plain | 0 |", Row(app, "Flour"));
 
             app.Run("row Cling");

@@ -280,24 +280,4 @@ namespace BraneTro.Server
             };
         }
     }
-
-    // The least of the stock list the recipe book's "Add stock" needs: the supplier picker and a
-    // supplier's stock. The ordering area serves these in full; drop these two at the merge.
-    public static class RecipeStockListApi
-    {
-        public static void Map(WebApplication app)
-        {
-            app.MapGet("/api/Supplier/GetAllSuppliers", (ServerData data, string supplierName = "") =>
-                Api.Ok(data.Suppliers.Where(s => string.IsNullOrEmpty(supplierName) || s.SupName.Contains(supplierName, StringComparison.OrdinalIgnoreCase))
-                    .ToList()));
-
-            // supplierId left out means every supplier; description filters by the stock's name.
-            app.MapGet("/api/Stock/GetStockBySupplier", (ServerData data, int start = 0, int limit = 20, int? supplierId = null, string description = "") =>
-                Api.Ok(data.StockSuppliers
-                    .Select(o => (Offer: o, Stock: data.Stocks.FirstOrDefault(s => s.StockId == o.StockId)))
-                    .Where(x => x.Stock is { IsActive: true } && (supplierId == null || x.Offer.SupplierId == supplierId)
-                                && (string.IsNullOrEmpty(description) || x.Stock.StockDesc.Contains(description, StringComparison.OrdinalIgnoreCase)))
-                    .OrderBy(x => x.Stock.StockDesc).Skip(start).Take(limit).Select(x => data.RecipeStockRow(x.Offer)).ToList()));
-        }
-    }
 }
