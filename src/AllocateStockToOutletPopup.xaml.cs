@@ -100,6 +100,7 @@ namespace BraneTro
 
 		private void RegisterEvents()
 		{
+			internetContent.OnNavigationCompleted += RegisterCallbacks;
 		}
 
 		private void RegisterCallbacks(object sender, string e)

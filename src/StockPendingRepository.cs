@@ -74,17 +74,17 @@ namespace BraneTro
             {
                 success = true;
 
-            }, (HttpResponseMessage response) =>
+            }, async (HttpResponseMessage response) =>
             {
                 success = false;
 
                 if (response != null)
                 {
-                    // The error payload is read from the ToString result of the response message,
-                    // and a message-less body shows no toast at all.
-                    BaseResponse obj = JsonConvert.DeserializeObject<BaseResponse>(response.ToString());
+                    // The error payload is read from the response body, and a message-less body
+                    // shows no toast at all.
+                    BaseResponse obj = JsonConvert.DeserializeObject<BaseResponse>(await response.Content.ReadAsStringAsync());
 
-                    if (obj.message != null)
+                    if (obj?.message != null)
                     {
                         Toaster.Toast(obj.message.Info, ToastType.Error, "DeleteTheNewStockItem", "/Users/vsts/agent/2.134.2/work/1/s/BraneTro/BraneTro/Repositories/StockPendingRepository.cs", 68);
                     }
@@ -109,15 +109,15 @@ namespace BraneTro
             {
                 success = true;
 
-            }, (HttpResponseMessage response) =>
+            }, async (HttpResponseMessage response) =>
             {
                 success = false;
 
                 if (response != null)
                 {
-                    BaseResponse obj = JsonConvert.DeserializeObject<BaseResponse>(response.ToString());
+                    BaseResponse obj = JsonConvert.DeserializeObject<BaseResponse>(await response.Content.ReadAsStringAsync());
 
-                    if (obj.message != null)
+                    if (obj?.message != null)
                     {
                         Toaster.Toast(obj.message.Info, ToastType.Error, "AddTheNewStockItem", "/Users/vsts/agent/2.134.2/work/1/s/BraneTro/BraneTro/Repositories/StockPendingRepository.cs", 92);
                     }
@@ -147,15 +147,15 @@ namespace BraneTro
                 success = true;
                 Toaster.Toast("Item Linked Succesfully.", ToastType.Success, "LinkNewStockItemToExistingStockItem", "/Users/vsts/agent/2.134.2/work/1/s/BraneTro/BraneTro/Repositories/StockPendingRepository.cs", 109);
 
-            }, (HttpResponseMessage response) =>
+            }, async (HttpResponseMessage response) =>
             {
                 success = false;
 
                 if (response != null)
                 {
-                    BaseResponse obj = JsonConvert.DeserializeObject<BaseResponse>(response.ToString());
+                    BaseResponse obj = JsonConvert.DeserializeObject<BaseResponse>(await response.Content.ReadAsStringAsync());
 
-                    if (obj.message != null)
+                    if (obj?.message != null)
                     {
                         Toaster.Toast(obj.message.Info, ToastType.Error, "LinkNewStockItemToExistingStockItem", "/Users/vsts/agent/2.134.2/work/1/s/BraneTro/BraneTro/Repositories/StockPendingRepository.cs", 118);
                     }

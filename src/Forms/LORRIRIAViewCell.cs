@@ -15,11 +15,12 @@ namespace BraneTro.Forms
 		}
 
         /// <summary>
-        /// Asks whoever subscribed to recompute this row's height. It does nothing with no
-        /// subscriber.
+        /// Asks the list to lay this row out again at its new Height, and whoever subscribed to
+        /// recompute it.
         /// </summary>
         protected void UpdateRowHeight()
         {
+            ForceUpdateSize();
             if (OnRowResize != null) OnRowResize();
         }
     }

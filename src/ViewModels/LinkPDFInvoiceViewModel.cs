@@ -133,8 +133,8 @@ namespace BraneTro.ViewModels
 			}
 
 			var order = await StockReceiveRepository.GetDummyOrder(ProformaInvoice.ProformaInvoiceId); //Match Order
-			// -1 means no order was returned for the invoice.
-			if (order.stockOrderId != -1)
+			// Null or -1 means no order was returned for the invoice.
+			if (order != null && order.stockOrderId != -1)
 			{
 				var Params = new List<KeyValuePair>();
 				Params.Add(new KeyValuePair("start", "0"));
@@ -205,7 +205,7 @@ namespace BraneTro.ViewModels
                 await Routing.NavPage.PopToRootAsync(false);
 				await Routing.NavPage.PushAsync(ViewFactory.CreatePage(typeof(StockReceiveDetailViewModel), (vm, page) =>
 				{
-					((StockReceiveDetailViewModel)vm).Init(ProformaInvoice, null);
+					((StockReceiveDetailViewModel)vm).Init(ProformaInvoice, new StockReceiveResponse { StockOrderId = SelectedOrder.StockOrderId });
 				}) as StockReceiveDetail);
             }
         }

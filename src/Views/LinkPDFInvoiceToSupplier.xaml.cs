@@ -89,6 +89,7 @@ namespace BraneTro.Views
             // Unlike LinkSupplier, these callbacks are not marshalled to the main thread here.
             ViewModel.HideInvoice(async () => {
                 await Routing.NavPage.PopAsync();
+                (Routing.NavPage.CurrentPage as StockReceiveList).Refresh();
                 PopupController.ShowIndicator(false);
             } , () => {
                 PopupController.ShowIndicator(false);
