@@ -183,11 +183,23 @@ namespace BraneTro.Host
             TapItem(Find(items, target, i => i.View is Button or ImageButton or Switch || TapOwner(i.View) != null, "button, switch or tappable view"));
         }
 
-        /// <summary>Taps a button, switch or tappable view inside a list row: cell [<list>] <row> <target>.</summary>
+        /// <summary>
+        /// Taps a button, switch or tappable view inside a list row: cell [<list>] <row> <target>;
+        /// or chooses in a picker there: cell [<list>] <row> <picker> <choice>.
+        /// </summary>
         static void TapInRow(Screen screen, List<Item> items, Reader reader)
         {
             var (_, row) = FindRow(items, reader, byNumberOnly: true);
-            TapItem(Find(screen.CellItems(row.Cell), reader.Rest(), i => i.View is Button or ImageButton or Switch || TapOwner(i.View) != null, $"button, switch or tappable view in row {row.Number}"));
+            var cellItems = screen.CellItems(row.Cell);
+            var start = reader.Position;
+            var first = reader.Next();
+            if (!reader.AtEnd && cellItems.FirstOrDefault(i => i.View is Picker && (i.Name == first || Same(i.Hint, first))) is Item picker)
+            {
+                Pick(picker, reader.Rest());
+                return;
+            }
+            reader.Position = start;
+            TapItem(Find(cellItems, reader.Rest(), i => i.View is Button or ImageButton or Switch || TapOwner(i.View) != null, $"button, switch or tappable view in row {row.Number}"));
         }
 
         static void TapItem(Item item)
@@ -237,7 +249,10 @@ namespace BraneTro.Host
             if (index < 0)
                 index = picker.Items.IndexOf(picker.Items.FirstOrDefault(c => Has(c, choice)));
             if (index < 0) throw new CommandError($"the picker has no choice \"{choice}\"");
+            // A device's picker takes focus while its list is open and loses it when the choice is made.
+            ((IVisualElementController)picker).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
             picker.SelectedIndex = index;
+            ((IVisualElementController)picker).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
         }
 
         static void SetDate(Item item, string text)
