@@ -291,8 +291,11 @@ namespace BraneTro.Host
                 case "type":
                     TypeInto(Find(inner, reader.Next(), i => i.View is InputView, "entry, editor or search bar"), reader.Rest());
                     break;
+                case "pick":
+                    Pick(Find(inner, reader.Next(), i => i.View is Picker, "picker"), reader.Rest());
+                    break;
                 default:
-                    throw new CommandError("in [<list>] <row> tap <target> | type <target> <text>");
+                    throw new CommandError("in [<list>] <row> tap <target> | type <target> <text> | pick <picker> <choice>");
             }
         }
 

@@ -27,6 +27,14 @@ namespace BraneTro.Server
             {
                 var f = await Api.ReadFields(http.Request);
                 var order = data.FindOrder(http.Caller().OutletId, Int(f, "stockOrderId", 0));
+                // An order waiting to be received (the PDF link page expands those) answers with its ordered lines.
+                if (order == null && data.FindReceivingOrder(Int(f, "stockOrderId", 0)) is ReceivingOrder receiving && receiving.OutletId == http.Caller().OutletId)
+                    return Api.Ok(Page(receiving.Lines, f).Select(l => new Dictionary<string, object>
+                    {
+                        ["StockOrderId"] = receiving.StockOrderId, ["StockSupplierId"] = l.StockSupplierId, ["StockDesc"] = l.StockDesc, ["StockQty"] = l.StockQty,
+                        ["StockOrderCost"] = l.StockOrderCost, ["StockOrderSubtotal"] = Math.Round(l.StockQty * l.StockOrderCost, 2),
+                        ["SupplierStockCode"] = data.StockSuppliers.FirstOrDefault(s => s.StockSupplierId == l.StockSupplierId)?.SupplierStockCode,
+                    }).ToList(), totalCount: receiving.Lines.Count);
                 if (order == null) return Api.Fail($"Order {Text(f, "stockOrderId")} was not found.", data: new List<object>());
                 List<StockOrderLine> lines;
                 lock (data.StockOrders) lines = order.Lines.ToList();
