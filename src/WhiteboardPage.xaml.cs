@@ -24,7 +24,7 @@ namespace BraneTro
         string Source;
         public DateTime CurrentDate = DateTime.Now;
         public bool ShouldUpdateDate;
-        public WhiteBoardViewModel vm;
+        public WhiteBoardViewModel vm = new WhiteBoardViewModel();
         Command RunWhenDateAvailable;
 
 
@@ -41,6 +41,7 @@ namespace BraneTro
         public WhiteboardPage(DateTime date)
         {
             Setup();
+            CurrentDate = date;
             Source = string.Format(WebEndpoint.WhiteboardURL, Device.Idiom, date.ToString( "yyyy-MM-dd" ), LocalData.Token);
             internetContent.Source = Source;
         }
@@ -253,7 +254,7 @@ namespace BraneTro
 			{
 				items.Add(new StockOrderDetailItemViewModel()
 				{
-					Index = i,
+					Index = i++,
 					StockOrderCost = stockOrder.stockOrderCost,
 					StockCategoryName = "",
 					StockDesc = stockOrder.stockDesc,
@@ -273,6 +274,7 @@ namespace BraneTro
             RunWhenDateAvailable = new Command( async obj => {
                 try
                 {
+                    saveOrder.StockOrderDate = CurrentDate;
                     await Routing.NavPage.PushAsync( pg );
                 }
                 catch(Exception)
@@ -421,7 +423,7 @@ namespace BraneTro
 
             try
             {
-                if( internetContent.Source != null && !internetContent.Source.Contains( "Getwhiteboard" ))
+                if( internetContent.Source == null || !internetContent.Source.Contains( "Getwhiteboard" ))
                 {
                     Source = string.Format(WebEndpoint.WhiteboardURL, Device.Idiom, CurrentDate.ToString( @"yyyy-MM-dd" ), LocalData.Token);
                     internetContent.Source = Source;

@@ -346,7 +346,7 @@ namespace BraneTro.Views
 			// choose one. Any other value locks the picker to that supplier.
 			if (_supplierId == -1)
 			{
-				if (SupplierPicker.Items.Count > 1 && _supplierDict.Count > 1)
+				if (SupplierPicker.Items.Count > 1 && _supplierDict.Count > 1 && !IsCategoryOrder && !IsAdvertisementOrder)
 				{
 					// Index 1 skips the "All stocks" entry inserted at position 0, so the first
 					// real supplier is preselected. This relies on the dictionary enumerating in

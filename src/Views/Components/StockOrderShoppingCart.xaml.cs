@@ -461,7 +461,6 @@ namespace BraneTro.Views.Components
             {
                 Toaster.Log("Placing order from ad");
                  await SendAdvertisementOrder();
-                NavigateToWhiteBoard();
             })});
         }
 
@@ -504,6 +503,8 @@ namespace BraneTro.Views.Components
                 // Ad lines are matched to cart items by stock description. The first line with the
                 // same description receives the cart quantity, subtotal and notes.
                 var adOrderItem = AdOrder.orderWrapper.stockOrders.FirstOrDefault(x => x.stockDesc == item.StockDesc);
+                if (adOrderItem == null)
+                    continue;
                 adOrderItem.stockQty = item.StockQty;
                 adOrderItem.stockOrderSubtotal = item.StockOrderSubtotal;
                 adOrderItem.notes = item.Notes;
@@ -877,7 +878,7 @@ namespace BraneTro.Views.Components
         {
             foreach (var item in Items)
             {
-                if (item.StockSupplierId == stock.StockSupplierId)
+                if (item.StockSupplierId == stock.StockSupplierId && item.StockDesc == stock.StockDesc)
                     return item.Index;
             }
             return -1;
