@@ -307,7 +307,6 @@ namespace BraneTro
                 try
                 {
                     var page = new AddSupplier( supplierId );
-                    await Navigation.PopToRootAsync();
                     await Routing.NavPage.PushAsync( page );
                 }
                 catch(Exception)
