@@ -296,10 +296,13 @@ namespace BraneTro.Tests
             app.Run("row Dairy");
             app.Run("tap Next");
 
+            var dairy = Data.StockCategories.Single(c => c.StockCategoryName == "Dairy").StockCategoryId;
+            var suppliers = Data.StockSuppliers.Where(s => Data.Stocks.Any(x => x.StockId == s.StockId && x.StockCategoryId == dairy))
+                .Select(s => Data.FindSupplier(s.SupplierId).SupName).OrderBy(n => n).ToArray();
             app.Run("tap SupplierButton");
-            Assert.Equal(new[] { "Dairy Direct", "Dairy Direct", "Dairy Direct", "Fresh Fields Produce" }, Rows(app, "TheList").Select(r => r.Split(" | ")[1]));
+            Assert.Equal(suppliers, Rows(app, "TheList").Select(r => r.Split(" | ")[1]));
             app.Run("tap SupplierButton");
-            Assert.Equal("Fresh Fields Produce", Rows(app, "TheList")[0].Split(" | ")[1]);
+            Assert.Equal(suppliers.Last(), Rows(app, "TheList")[0].Split(" | ")[1]);
         }
 
         [Fact]
