@@ -33,17 +33,21 @@ namespace BraneTro.Tests
         }
 
         [Fact]
-        public async Task SwitchOutlet_MovesTheSessionAndTheStoredOutlet()
+        public async Task SwitchOutlet_MovesTheSessionAndTheStoredOutlet_AndTheOrderListFollows()
         {
             await using var app = await TestApp.LoggedIn();
             app.Run("menu Outlet");
 
-            app.Run("web updateOutlet 3");
+            app.Run("web updateOutlet 2");
 
-            Assert.Equal(3, TestApp.Server.Data.FindSession(LocalData.Token).OutletId);
-            Assert.Equal("3", await LocalData.GetCurrentOutletId());
-            Assert.Equal("Market Lane Cafe", await LocalData.GetOutletName());
+            Assert.Equal(2, TestApp.Server.Data.FindSession(LocalData.Token).OutletId);
+            Assert.Equal("2", await LocalData.GetCurrentOutletId());
+            Assert.Equal("Harbour Street Kitchen", await LocalData.GetOutletName());
             Assert.True(TestApp.WaitFor(app, () => app.Toasts.Any(t => t.Type == "Success" && t.Description == "Switched successfully")));
+            app.Run("menu \"Electronic Order\"");
+            var orders = TestApp.Server.Data.StockOrders.Where(o => o.OutletId == 2 && !o.IsTemplate).Select(o => o.StockOrderNo).ToList();
+            var list = app.OnMainThread(() => ((BraneTro.Views.StockOrderList)app.CurrentPage).Orders.Select(o => o.StockOrderNo).ToList());
+            Assert.Equal(orders.OrderBy(n => n), list.OrderBy(n => n));
         }
 
         [Fact]
