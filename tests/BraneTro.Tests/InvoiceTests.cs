@@ -305,7 +305,8 @@ namespace BraneTro.Tests
 
             await WaitForToast(app, $"Invoice {number} saved");
             Assert.IsType<PurchaseInvoiceList>(app.CurrentPage);
-            Assert.StartsWith($"    1. {DateTime.Today.AddDays(-2):dd/MM/yyyy} | Pantry Wholesale | {number} | Purchase | ¤56.05 | Detail", Rows(app.Screen));
+            var first = $"    1. {DateTime.Today.AddDays(-2):dd/MM/yyyy} | Pantry Wholesale | {number} | Purchase | ¤56.05 | Detail";
+            Assert.True(TestApp.WaitFor(app, () => Rows(app.Screen).StartsWith(first)), "the refreshed list starts with the saved invoice");
             var invoice = Data.PurchaseInvoices.Single(i => i.InvoiceNo == number);
             Assert.Equal((1, 4, 56.05, 1.2), (invoice.OutletId, invoice.SupplierId, invoice.TotalAmount, invoice.TotalTax));
             Assert.Equal(new[] { 11, 12 }, invoice.Lines.Select(l => l.StockSupplierId));
