@@ -3,7 +3,7 @@ namespace BraneTro.Server
 {
     public sealed class StubServer : IAsyncDisposable
     {
-        readonly WebApplication _app;
+        WebApplication _app;
 
         StubServer(WebApplication app, ServerData data)
         {
@@ -21,6 +21,11 @@ namespace BraneTro.Server
         internal static async Task<StubServer> StartAsync(string url, string seedPath, bool quiet, string[] args)
         {
             var data = ServerData.Load(seedPath);
+            return new StubServer(await Run(url, data, quiet, args), data);
+        }
+
+        static async Task<WebApplication> Run(string url, ServerData data, bool quiet, string[] args)
+        {
             var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions
             {
                 Args = args,
@@ -43,15 +48,26 @@ namespace BraneTro.Server
                 map.Invoke(null, new object[] { app });
 
             await app.StartAsync();
-            return new StubServer(app, data);
+            return app;
+        }
+
+        /// <summary>Stops answering (connections to BaseUrl are refused) until ResumeAsync; the data is kept.</summary>
+        public async Task PauseAsync()
+        {
+            if (_app == null) return;
+            await _app.StopAsync();
+            await _app.DisposeAsync();
+            _app = null;
+        }
+
+        /// <summary>Answers again on the same address with the same data.</summary>
+        public async Task ResumeAsync()
+        {
+            if (_app == null) _app = await Run(BaseUrl, Data, true, Array.Empty<string>());
         }
 
         internal Task WaitForShutdownAsync() => _app.WaitForShutdownAsync();
 
-        public async ValueTask DisposeAsync()
-        {
-            await _app.StopAsync();
-            await _app.DisposeAsync();
-        }
+        public ValueTask DisposeAsync() => new ValueTask(PauseAsync());
     }
 }
