@@ -28,9 +28,9 @@ namespace BraneTro
 
         public static async Task<bool> SaveAllOrders()
         {
-            // Reads up to 10000 cached orders in one page; a null or empty result counts as
+            // Reads up to 10000 offline orders in one page; a null or empty result counts as
             // success so callers report nothing to upload.
-            var orders = await OfflineStockOrderRepository.Instance.GetStockOrders<StockOrderResponse>(0, 10000, -1);
+            var orders = await OfflineStockOrderRepository.Instance.GetStockOrders<StockOrderResponse>(0, 10000, -1, "", true);
             if (orders == null || orders.Count < 1)
                 return true;
 
@@ -60,12 +60,13 @@ namespace BraneTro
             // held, so the upload always sends the cached rows.
             order.items = await OfflineStockOrderRepository.Instance.GetOrderItems<StockOrderItemResponse>(order.StockOrderId, 0, 10000, false);
 
-            // An order with no items or with any zero-quantity line is deleted locally here, yet
-            // the code still continues and tries to upload it below.
+            // An order with no items or with any zero-quantity line is deleted locally and not
+            // uploaded.
             if (order.items.Count == 0 || order.items.Any((x) => x.StockQty == 0))
             {
                 Toaster.Log("11");
                 await OfflineStockOrderRepository.Instance.DeleteOfflineOrder(order.StockOrderId);
+                return newOrderId;
             }
             var saveSuccess = false;
 
@@ -133,7 +134,9 @@ namespace BraneTro
                     saveSuccess = true;
                 });
                 Toaster.Log("14");
-                // Runs even when the save failed, in which case newOrderId is still 0.
+                // A failed save keeps the order for the next reconnect and skips the whiteboard.
+                if (!saveSuccess)
+                    return newOrderId;
                 await StockOrderRepository.UpdateMultiSupplierOrderStatus(newOrderId, async () =>
                 {
                     await OfflineStockOrderRepository.Instance.DeleteOfflineOrder(order.StockOrderId);
@@ -172,6 +175,9 @@ namespace BraneTro
                     saveSuccess = true;
                 });
                 Toaster.Log("16");
+                // A failed save keeps the order for the next reconnect and sends no requisition.
+                if (!saveSuccess)
+                    return newOrderId;
                 await StockOrderRepository.UpdateRequisitionOrderStatus(newOrderId, async (obj) =>
                 {
                     await OfflineStockOrderRepository.Instance.DeleteOfflineOrder(order.StockOrderId);
@@ -249,17 +255,21 @@ namespace BraneTro
         {
             var orders = await OfflineStockOrderRepository.Instance.GetWhiteboardOrders();
             // Each whiteboard order is removed locally only after its own success callback, so
-            // failed ones stay for the next reconnect.
+            // failed ones stay for the next reconnect. The removal is awaited before the next
+            // replay can read the orders again.
             foreach (var order in orders)
             {
-                await StockOrderRepository.AddItemsToWhiteBoard(order, async () =>
+                var added = false;
+                await StockOrderRepository.AddItemsToWhiteBoard(order, () =>
                 {
                     Toaster.Toast("Order Added to whiteboard", ToastType.Success);
-                    await OfflineStockOrderRepository.Instance.DeleteWhiteboardOrder(order.id);
+                    added = true;
                 }, () =>
                 {
                     Toaster.Toast("Order failed to add to whiteboard", ToastType.Error);
                 });
+                if (added)
+                    await OfflineStockOrderRepository.Instance.DeleteWhiteboardOrder(order.id);
             }
             // Always returns 0; success is reported only through toasts.
             return 0;
@@ -278,6 +288,36 @@ namespace BraneTro
             if (!ShouldStop)
                 success = await OfflineStockOrderRepository.Instance.SaveStockOrders(stockOrders, true, false);
             return success;
+        }
+
+        /// <summary>
+        /// A full sync: fills what the offline path reads (orders, suppliers with their stock and
+        /// contacts, templates) and stamps it, so CheckValidity holds for a day.
+        /// </summary>
+        public static async Task DownloadAll()
+        {
+            if (IsBusy)
+                return;
+            IsBusy = true;
+            try
+            {
+                await InternetManager.EnableOfflineMode();
+                await DownloadStockOrderData();
+                var suppliers = await SupplierRepository.GetSuppliers();
+                await OfflineSupplierRepository.Instance.SaveAllSuppliers(suppliers);
+                foreach (var supplier in suppliers)
+                {
+                    await DownloadStocks(supplier.SupId);
+                    await DownloadContacts(supplier.SupId);
+                }
+                await OfflineStockOrderRepository.Instance.SaveStockOrderTemplates(await StockOrderRepository.GetStockOrderTemplates());
+                await OrderDatabase.SetLastFullSync(DateTime.Now);
+            }
+            catch (Exception e)
+            {
+                Toaster.Log("Offline data not downloaded " + e);
+            }
+            IsBusy = false;
         }
     }
 }

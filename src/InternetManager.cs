@@ -32,9 +32,9 @@ namespace BraneTro
         {
             RunOffline = false;
 
-            // Only the first 22 orders decide whether processing starts; SaveAllOrders then
+            // Only the first 22 offline orders decide whether processing starts; SaveAllOrders then
             // reloads up to 10000.
-            var offlineOrders = await OfflineStockOrderRepository.Instance.GetStockOrders<StockOrderResponse>(0, 22, -1);
+            var offlineOrders = await OfflineStockOrderRepository.Instance.GetStockOrders<StockOrderResponse>(0, 22, -1, "", true);
             var offlineWhiteboardOrders = await OfflineStockOrderRepository.Instance.GetWhiteboardOrders();
 
             if (offlineOrders.Count > 0 || offlineWhiteboardOrders.Count > 0)

@@ -331,9 +331,10 @@ namespace BraneTro
             try
             {
                 // GetAsync throws when the id is not stored. The catch turns that into a log
-                // entry, so deleting a missing order does nothing.
+                // entry, so deleting a missing order does nothing. Its lines go with it.
                 StockOrderResponse item = await db.GetAsync<StockOrderResponse>(stockOrderId);
                 await db.DeleteAsync(item);
+                await db.Table<StockOrderItemResponse>().DeleteAsync(x => x.StockOrderId == stockOrderId);
             }
             catch (Exception e)
             {
@@ -350,6 +351,7 @@ namespace BraneTro
             {
                 WhiteboardStockItemRequest item = await db.GetAsync<WhiteboardStockItemRequest>(stockOrderId);
                 await db.DeleteAsync(item);
+                await db.Table<WhiteboardStockItemDetailsRequest>().DeleteAsync(x => x.whiteboardStockItemRequestId == stockOrderId);
             }
             catch (Exception e)
             {

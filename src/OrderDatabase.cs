@@ -36,7 +36,9 @@ namespace BraneTro
             }
 
             var path = await GetFilePath();
-            _Connection = new SQLiteAsyncConnection(path, true);
+            // Without FullMutex each call takes the connection's lock, so a background read cannot
+            // hold the tables while a sync drops and refills them ("database table is locked").
+            _Connection = new SQLiteAsyncConnection(path, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create, true);
             await _Connection.CreateTablesAsync<StockResponse, StockOrderResponse, StockOrderItemResponse, SupplierContactResponse>();
             await _Connection.CreateTablesAsync<StockOrderItemResponse, SupplierResponse, WhiteboardStockItemRequest, WhiteboardStockItemDetailsRequest>();
             await _Connection.CreateTableAsync<OrderingMetadata>();

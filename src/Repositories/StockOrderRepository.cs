@@ -144,6 +144,13 @@ namespace BraneTro.Repositories
 
         internal static async Task<int> SaveOfflineOrder(StockOrderResponse order, Action<int> success = null, Action<JObject> fail = null)
         {
+            // An unreachable server leaves the offline order as it is for the next reconnect,
+            // rather than storing it offline again.
+            if (!(await CrossConnectivity.Current.IsRemoteReachable(WebEndpoint.Server, 80, 5000)))
+            {
+                InternetManager.GoOffline();
+                return -1;
+            }
             // Ids of zero or below are all sent as -1, so the save creates a new order on the
             // server.
             int stockOrderId = order.StockOrderId > 0 ? order.StockOrderId : -1;
@@ -328,8 +335,8 @@ namespace BraneTro.Repositories
 
         public async static Task DeleteStockOrder(StockOrderDeleteRequest data, Action success = null, Action<string> fail = null)
         {
-            // Only ids below -1 are offline orders and are removed from local storage. The whole
-            // request, offline ids included, is still posted to the server afterwards.
+            // Only ids below -1 are offline orders and are removed from local storage; the server
+            // is asked only when the request holds an order of its own.
             foreach (var id in data.ListOfNumbers)
             {
                 if (id < -1)
@@ -337,6 +344,11 @@ namespace BraneTro.Repositories
                     await OfflineStockOrderRepository.Instance.DeleteOfflineOrder(id);
                 }
 
+            }
+            if (data.ListOfNumbers.All(id => id < -1))
+            {
+                success?.Invoke();
+                return;
             }
             await Service.WebClient.PostJSON( WebEndpoint.StockOrderDelete,  JsonConvert.SerializeObject(data),
                     (responseBody) =>
@@ -411,6 +423,7 @@ namespace BraneTro.Repositories
             if (stockOrderId < 1)
             {
                 await OfflineStockOrderRepository.Instance.UpdateRequisitionOrderStatus(stockOrderId, success, failure);
+                return;
             }
             var keyValuePairList = new List<Service.KeyValuePair>
             {
@@ -450,6 +463,13 @@ namespace BraneTro.Repositories
 
         public async static Task DeleteStockOrderDetailItem(List<int> stockOrderDetailItemIDs, Action successAction, Action failAction)
         {
+            // Lines the server has not saved (ids below 1), and any line while offline, leave the
+            // cart without a call.
+            if (InternetManager.RunOffline || stockOrderDetailItemIDs.All(id => id < 1))
+            {
+                successAction?.Invoke();
+                return;
+            }
             await Service.WebClient.PostJSON(WebEndpoint.StockOrderDetailDelete, JsonConvert.SerializeObject(stockOrderDetailItemIDs),
                     (responseBody) =>
                     {
@@ -477,9 +497,9 @@ namespace BraneTro.Repositories
         public async static Task<List<StockOrderResponse>> GetStockOrders<T>(int start = 0, int limit = 22, int searchType = -1, string keyWord = "",bool syncCall=false,Action successAction = null, Action failAction = null) where T : StockOrderResponse
         {
             List<StockOrderResponse> list = new List<StockOrderResponse>();
-            // With no connection, a sync call only probes the server and still goes on to the web
-            // request. Any other call switches the app offline.
-            if (!CrossConnectivity.Current.IsConnected)
+            // With no connection or a server that does not answer, a sync call only probes the
+            // server and still goes on to the web request. Any other call switches the app offline.
+            if (!CrossConnectivity.Current.IsConnected || !(await CrossConnectivity.Current.IsRemoteReachable(WebEndpoint.Server, 80, 5000)))
             {
                 if (syncCall)
                 {
@@ -496,7 +516,7 @@ namespace BraneTro.Repositories
             }
             else
             {
-                // A live connection brings the app back online in the background. The request
+                // A server that answers brings the app back online in the background. The request
                 // below does not wait for that.
                 InternetManager.BackgroundGoOnline();
             }
@@ -581,6 +601,8 @@ namespace BraneTro.Repositories
 
         public async static Task<List<OrderTemplateResponse>> GetStockOrderTemplates(string keyword = "")
         {
+            if (InternetManager.RunOffline)
+                return await OfflineStockOrderRepository.Instance.GetStockOrderTemplates(keyword);
             var templates = new List<OrderTemplateResponse>();
             var keyValuePairList = new List<Service.KeyValuePair>();
             keyValuePairList.Add(new Service.KeyValuePair("start", "0"));

@@ -122,6 +122,9 @@ namespace BraneTro.Repositories
         }
         public async static Task<List<StockListItemViewModel>> GetStocksVM(int supplierId, bool includeRecipes, int start, int limit, string description = "", int timeOut = 15)
         {
+            // Offline, the supplier's stock of the last full sync.
+            if (InternetManager.RunOffline)
+                return (await OfflineStockRepository.Instance.GetStocks(supplierId, includeRecipes, start, limit, description)).Select(StockListItemViewModel.GetVM).ToList();
             return await GetStocks<StockListItemViewModel>(supplierId, includeRecipes, start, limit, description, timeOut);
         }
 

@@ -145,6 +145,9 @@ namespace BraneTro.Repositories
 		/// </summary>
 		public async static Task<List<SupplierResponse>> GetSuppliers(string name = "")
 		{
+			// Offline, the suppliers of the last full sync.
+			if (InternetManager.RunOffline)
+				return await OfflineSupplierRepository.Instance.GetSuppliers(name);
 			var dataKeys = new List<KeyValuePair>();
 			dataKeys.Add(new KeyValuePair("supplierName", name));
 
@@ -185,6 +188,8 @@ namespace BraneTro.Repositories
 		/// </summary>
 		public async static Task<SupplierResponse> GetSupplierById(int id = -1)
 		{
+			if (InternetManager.RunOffline)
+				return await OfflineSupplierRepository.Instance.GetSupplierById(id);
 			var dataKeys = new List<KeyValuePair>();
 			dataKeys.Add(new KeyValuePair("supplierId", id.ToString()));
 			SupplierResponse supplier = null;

@@ -1,5 +1,6 @@
 using BraneTro.Models.UI;
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using BraneTro.Forms;
@@ -36,8 +37,9 @@ namespace BraneTro.Views
 				return new Command(
 					async () => {
 						// Loading more appends after the last loaded order rather than reloading
-						// from zero.
-						await GetData(Orders.Count);
+						// from zero. Online, the offline orders shown in front of each page are not
+						// counted in the server's offset.
+						await GetData(InternetManager.RunOffline ? Orders.Count : Orders.Count(o => o.Status != "OFFLINE_ORDER"));
 					},
 					() => !IsBusy
 				);
@@ -134,6 +136,11 @@ namespace BraneTro.Views
 				// The flag is cleared only when the load completes, through the finished callback.
 				DataLoaded = GetData(0, () => _isFirstTimeAppear = false);
 				Toaster.Log(DataLoaded.Status);
+				await DataLoaded;
+				// Offline ordering reads what the last full sync cached; a stale or incomplete cache
+				// is downloaded again while the server answers.
+				if (!InternetManager.RunOffline && !await InternetManager.CheckValidity())
+					await ElectronicOrderCaching.DownloadAll();
 			}
 		}
 	
