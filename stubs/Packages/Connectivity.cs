@@ -13,6 +13,11 @@ namespace Plugin.Connectivity
 
     public class Connectivity
     {
+        static int _checking;
+
+        /// <summary>Reachability checks in flight; the platform host waits for them as it does for HTTP requests.</summary>
+        public static int Checking => System.Threading.Volatile.Read(ref _checking);
+
         public bool IsConnected => NetworkInterface.GetIsNetworkAvailable();
 
         public Task<bool> IsReachable(string host, int msTimeout = 5000) => IsRemoteReachable(host, 80, msTimeout);
@@ -25,6 +30,7 @@ namespace Plugin.Connectivity
                 host = uri.Host;
                 port = uri.Port;
             }
+            System.Threading.Interlocked.Increment(ref _checking);
             try
             {
                 using (var client = new TcpClient())
@@ -36,6 +42,10 @@ namespace Plugin.Connectivity
             catch (Exception)
             {
                 return false;
+            }
+            finally
+            {
+                System.Threading.Interlocked.Decrement(ref _checking);
             }
         }
     }
