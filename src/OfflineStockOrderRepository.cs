@@ -283,6 +283,8 @@ namespace BraneTro
             // how GetOrderItems finds the items later.
             await db.CreateTableAsync<StockOrderResponse>();
             await db.InsertOrReplaceAsync(stockorder);
+            // An order saved again replaces its lines rather than adding them a second time.
+            await db.Table<StockOrderItemResponse>().DeleteAsync(x => x.StockOrderId == stockOrderId);
             await SaveStockOrderItems(dbitems);
             Toaster.Toast("Order Saved To This Device. You need to Go Online to save to BraneTro", ToastType.Success);
             successAction?.Invoke(stockOrderId);
