@@ -234,6 +234,31 @@ namespace BraneTro.Tests
         }
 
         [Fact]
+        public async Task OfflineOrder_OpenedAndSavedAgainOffline_KeepsEachLineOnce_AndNotTheOneDeleted()
+        {
+            await using var app = await Synced();
+            try
+            {
+                await GoOffline(app);
+                var number = NewNumber();
+                SaveOrder(app, "Fresh Fields Produce", new DateTime(2035, 1, 22), number, "Coriander", "Mint", "Celery");
+                var id = OfflineOrder(number).StockOrderId;
+
+                Run(app, $"row {Array.FindIndex(Rows(app), r => r.StartsWith("22/01/35")) + 1}", () => On<StockOrderDetail>(app) && Rows(app, "theList").Length == 3);
+                Assert.StartsWith("Coriander (bunch) | 1", Rows(app, "theList")[1]);
+                Run(app, "action theList 2 Delete", () => Rows(app, "theList").Length == 2);
+                ToList(app, "tap Save");
+
+                Assert.Equal(id, OfflineOrder(number).StockOrderId);
+                Assert.Equal(new[] { (735, 1.0), (736, 1.0) }, OfflineLines(id));
+            }
+            finally
+            {
+                await Restore(app);
+            }
+        }
+
+        [Fact]
         public async Task SendAndAddToWhiteboardOffline_AreQueuedWithTheirOrders_TheMailKept()
         {
             await using var app = await Synced();
