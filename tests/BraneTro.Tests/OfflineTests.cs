@@ -74,8 +74,8 @@ namespace BraneTro.Tests
         static string NewNumber() => "OFF-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         /// <summary>
-        /// Runs a command and waits for what it leads to: the host waits for the main thread and HTTP, not for the
-        /// device's database and the reachability checks, which run on other threads.
+        /// Runs a command and waits for what it leads to: the host waits for the main thread, HTTP and reachability
+        /// checks, not for the device's database, which works on other threads.
         /// </summary>
         static string Run(HostSession app, string command, Func<bool> until)
         {
