@@ -283,6 +283,8 @@ namespace BraneTro
             // how GetOrderItems finds the items later.
             await db.CreateTableAsync<StockOrderResponse>();
             await db.InsertOrReplaceAsync(stockorder);
+            // An order saved again replaces its lines rather than adding them a second time.
+            await db.Table<StockOrderItemResponse>().DeleteAsync(x => x.StockOrderId == stockOrderId);
             await SaveStockOrderItems(dbitems);
             Toaster.Toast("Order Saved To This Device. You need to Go Online to save to BraneTro", ToastType.Success);
             successAction?.Invoke(stockOrderId);
@@ -331,9 +333,10 @@ namespace BraneTro
             try
             {
                 // GetAsync throws when the id is not stored. The catch turns that into a log
-                // entry, so deleting a missing order does nothing.
+                // entry, so deleting a missing order does nothing. Its lines go with it.
                 StockOrderResponse item = await db.GetAsync<StockOrderResponse>(stockOrderId);
                 await db.DeleteAsync(item);
+                await db.Table<StockOrderItemResponse>().DeleteAsync(x => x.StockOrderId == stockOrderId);
             }
             catch (Exception e)
             {
@@ -350,6 +353,7 @@ namespace BraneTro
             {
                 WhiteboardStockItemRequest item = await db.GetAsync<WhiteboardStockItemRequest>(stockOrderId);
                 await db.DeleteAsync(item);
+                await db.Table<WhiteboardStockItemDetailsRequest>().DeleteAsync(x => x.whiteboardStockItemRequestId == stockOrderId);
             }
             catch (Exception e)
             {

@@ -535,7 +535,7 @@ namespace BraneTro.Tests
             var items = new ObservableCollection<StockOrderDetailItemViewModel>();
             // Pushed as StockOrderAdd does for a requisition supplier (the ordering screens are another area's).
             _ = app.OnMainThread(() => Routing.NavPage.PushAsync((Page)ViewFactory.CreatePage(typeof(StockListViewModel), (vm, page) =>
-                ((StockList)page).InitOrder(items, new StockOrderResponse { SupplierId = 50, SupplierName = "Central Kitchen" }, true, true))));
+                ((StockList)page).InitOrder(items, new StockOrderResponse { SupplierId = 50, SupplierName = "Head Office Kitchen" }, true, true))));
             app.Run("screen");
 
             app.Run("tap \"Add Recipe\"");
@@ -549,7 +549,7 @@ namespace BraneTro.Tests
             Assert.IsType<StockList>(app.CurrentPage);
             var expected = new[] { "Salmon Fillet, Atlantic", "Butter, Unsalted", "Tomatoes, Roma", "Onions, Brown", "Olive Oil, Extra Virgin", "Parsley, Flat-leaf (bunch)" };
             Assert.Equal(expected.OrderBy(d => d), app.OnMainThread(() => items.Select(i => i.StockDesc).OrderBy(d => d).ToList()));
-            Assert.All(app.OnMainThread(() => items.ToList()), i => Assert.Equal((1.0, "Central Kitchen"), (i.StockQty, i.SupplierName)));
+            Assert.All(app.OnMainThread(() => items.ToList()), i => Assert.Equal((1.0, "Head Office Kitchen"), (i.StockQty, i.SupplierName)));
             Assert.Empty(app.Errors);
         }
     }

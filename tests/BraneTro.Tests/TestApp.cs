@@ -49,9 +49,9 @@ namespace BraneTro.Tests
         /// <summary>
         /// Waits for what the app shows after a delay of its own, such as a toast queued behind another.
         /// </summary>
-        public static bool WaitFor(HostSession app, Func<bool> condition)
+        public static bool WaitFor(HostSession app, Func<bool> condition, int seconds = 10)
         {
-            for (var tries = 0; tries < 50 && !condition(); tries++)
+            for (var tries = 0; tries < seconds * 5 && !condition(); tries++)
             {
                 System.Threading.Thread.Sleep(200);
                 app.Run("screen");
