@@ -34,13 +34,6 @@ namespace BraneTro.Tests
 
         internal static Task<HostSession> LoggedIn() => TestApp.LoggedIn();
 
-        static async Task WaitForToast(HostSession app, string text)
-        {
-            for (var i = 0; i < 150 && !app.Toasts.Any(t => t.Description == text); i++)
-                await Task.Delay(100);
-            Assert.Contains(text, app.Toasts.Select(t => t.Description));
-        }
-
         static int Number = Environment.TickCount % 10000;
 
         static string NewNumber(string prefix) => $"{prefix}-T{++Number}";
@@ -162,7 +155,7 @@ namespace BraneTro.Tests
             Assert.Contains("[Image Name=\"RecieptImageView\"] (StreamImageSource)", app.Screen);
             app.Run("tap Save");
 
-            await WaitForToast(app, $"Receipt attached to invoice {invoice.InvoiceNo}");
+            await TestApp.WaitForToast(app, $"Receipt attached to invoice {invoice.InvoiceNo}");
             Assert.IsType<PurchaseInvoiceList>(app.CurrentPage);
             Assert.Contains($"1. {DateTime.Today:dd/MM/yyyy} | Dairy Direct | {invoice.InvoiceNo} | Purchase | ¤27.30 | Detail", app.Screen);
             Assert.Equal(Photo, Data.ReceiptImages[invoice.PdfFile]);
@@ -186,7 +179,7 @@ namespace BraneTro.Tests
 
             app.Run("tap Save");
 
-            await WaitForToast(app, $"Invoice {invoice.InvoiceId} was not found.");
+            await TestApp.WaitForToast(app, $"Invoice {invoice.InvoiceId} was not found.");
             Assert.Equal("Error", app.Toasts.Last(t => t.Description == $"Invoice {invoice.InvoiceId} was not found.").Type);
             Assert.IsType<PurchaseInvoiceDetail>(app.CurrentPage);
             Assert.Contains("toolbar: [Save]", app.Screen);
@@ -202,7 +195,7 @@ namespace BraneTro.Tests
 
             app.Run("tap Submit");
 
-            await WaitForToast(app, $"Invoice {number} sent to Receive Order");
+            await TestApp.WaitForToast(app, $"Invoice {number} sent to Receive Order");
             Assert.IsType<StockReceiveList>(app.CurrentPage);
             Assert.StartsWith($"    1. Receipt | {DateTime.Today:dd/MM/yy} | Dairy Direct | ¤45.50 | INCOMPLETE_INVOICE", Rows(app.Screen));
             var invoice = Data.ProformaInvoices.Single(p => p.InvoiceNumber == number);
@@ -225,20 +218,20 @@ namespace BraneTro.Tests
 
             app.Run("type TotalAmountTextBox 12,5x");
             app.Run("tap Submit");
-            await WaitForToast(app, "Wrong number in total box");
+            await TestApp.WaitForToast(app, "Wrong number in total box");
 
             app.Run("type TotalAmountTextBox 12.5");
             app.Run("tap Submit");
-            await WaitForToast(app, "Please input an invoice number");
+            await TestApp.WaitForToast(app, "Please input an invoice number");
 
             app.Run($"type InvoiceNumberTextBox {NewNumber("FF")}");
             app.Run("tap Submit");
-            await WaitForToast(app, "Please select a supplier");
+            await TestApp.WaitForToast(app, "Please select a supplier");
             Assert.Contains($"[List Name=\"TheSupplierList\"] {Data.Suppliers.Count} rows", app.Screen);
 
             app.Run("row TheSupplierList \"Fresh Fields Produce\"");
             app.Run("tap Submit");
-            await WaitForToast(app, "Please attach a photo");
+            await TestApp.WaitForToast(app, "Please attach a photo");
             Assert.Equal("Attach a photo", app.Dialog?.Title);
             app.Run("answer cancel");
 
@@ -276,7 +269,7 @@ namespace BraneTro.Tests
 
             app.Run("tap \"Finish partially\"");
 
-            await WaitForToast(app, $"Invoice {number} sent to Receive Order");
+            await TestApp.WaitForToast(app, $"Invoice {number} sent to Receive Order");
             Assert.IsType<StockReceiveList>(app.CurrentPage);
             Assert.StartsWith($"    1. Receipt | {DateTime.Today:dd/MM/yy} | Pantry Wholesale | ¤92.15 | INCOMPLETE_INVOICE", Rows(app.Screen));
             var invoice = Data.ProformaInvoices.Single(p => p.InvoiceNumber == number);
@@ -296,14 +289,14 @@ namespace BraneTro.Tests
             app.Run("row TheList \"Olive Oil\"");
 
             app.Run("tap \"Complete invoice\"");
-            await WaitForToast(app, "Total price must match invoice total price");
+            await TestApp.WaitForToast(app, "Total price must match invoice total price");
             Assert.IsType<StockList>(app.CurrentPage);
             Assert.Equal(saved, Data.PurchaseInvoices.Count);
 
             app.Run("row TheList \"Cling Film\"");
             app.Run("tap \"Complete invoice\"");
 
-            await WaitForToast(app, $"Invoice {number} saved");
+            await TestApp.WaitForToast(app, $"Invoice {number} saved");
             Assert.IsType<PurchaseInvoiceList>(app.CurrentPage);
             var first = $"    1. {DateTime.Today.AddDays(-2):dd/MM/yyyy} | Pantry Wholesale | {number} | Purchase | ¤56.05 | Detail";
             Assert.True(TestApp.WaitFor(app, () => Rows(app.Screen).StartsWith(first)), "the refreshed list starts with the saved invoice");

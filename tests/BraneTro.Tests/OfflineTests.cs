@@ -122,9 +122,6 @@ namespace BraneTro.Tests
             return Enumerable.Range(0, cells.Count).Select(i => (((StockOrderResponse)cells[i].BindingContext).Status, ((ViewCell)cells[i]).View.BackgroundColor)).ToArray();
         });
 
-        static bool Toasted(HostSession app, string text, int seconds = 15) =>
-            TestApp.WaitFor(app, () => app.Toasts.Any(t => (t.Description ?? "").Contains(text)), seconds);
-
         static string Row(DateTime date, string supplier, string status, double total) => $"{date:dd/MM/yy} | {supplier} | {status} | ¤{total:0.00}";
 
         /// <summary>A new order sent from its cart to the address typed; offline, the send page's alert is answered.</summary>
@@ -152,13 +149,7 @@ namespace BraneTro.Tests
         public async Task GoOffline_TheListShowsTheCachedOrders()
         {
             var date = new DateTime(2035, 1, 9);
-            lock (Data.StockOrders)
-                Data.StockOrders.Add(new StockOrder
-                {
-                    StockOrderId = Data.StockOrders.Max(o => o.StockOrderId) + 1, OutletId = 1, StockOrderDate = date, StockOrderNo = NewNumber(),
-                    SupplierId = 2, Status = ServerData.OrderSaved, CreatedDate = DateTime.Now, CreatedBy = "test",
-                    Lines = { new StockOrderLine { StockOrderDetailId = Data.StockOrders.SelectMany(o => o.Lines).Max(l => l.StockOrderDetailId) + 1, StockSupplierId = 4, StockQty = 2, StockOrderCost = 32, Notes = "" } },
-                });
+            OrderTests.Arrange(1, ServerData.OrderSaved, date, (4, 2));
             await using var app = await Synced();
             try
             {
@@ -197,7 +188,7 @@ namespace BraneTro.Tests
                 app.Run("row TheList Garlic");
                 app.Run("in theList 1 tap -");
                 app.Run("tap Save");
-                Assert.True(Toasted(app, "You can not save an empty order."));
+                Assert.True(TestApp.Toasted(app, "You can not save an empty order.", 15));
                 app.Run("row TheList Tomatoes");
                 app.Run("row TheList Tomatoes");
                 app.Run("row TheList Onions");
@@ -206,7 +197,7 @@ namespace BraneTro.Tests
                 ToList(app, "tap Save");
 
                 Assert.Contains(Row(new DateTime(2035, 1, 10), "Fresh Fields Produce", "OFFLINE_ORDER", 9), Rows(app));
-                Assert.True(Toasted(app, "Order Saved To This Device. You need to Go Online to save to BraneTro"));
+                Assert.True(TestApp.Toasted(app, "Order Saved To This Device. You need to Go Online to save to BraneTro", 15));
                 var kept = OfflineOrder(number);
                 Assert.True(kept.StockOrderId < -1);
                 Assert.Equal(new[] { (1, 2.0), (725, 0.0) }, OfflineLines(kept.StockOrderId));
@@ -292,7 +283,7 @@ namespace BraneTro.Tests
                 app.Run("row TheList Basil");
                 app.Run("row TheList Basil");
                 Run(app, "tap \"Add To Whiteboard\"", () => Device.GetWhiteboardOrders().Result.Count == 1);
-                Assert.True(Toasted(app, "Order saved locally, will be added to Whiteboard when next online."));
+                Assert.True(TestApp.Toasted(app, "Order saved locally, will be added to Whiteboard when next online.", 15));
                 var stock = (await Device.GetWhiteboardOrders()).Single();
                 Assert.Equal((new DateTime(2035, 1, 16), 733, 2.0), (stock.whiteboardDate.Date, stock.whiteboardStockOrderDetails.Single().stockSupplierId, stock.whiteboardStockOrderDetails.Single().stockQty));
                 Run(app, "menu \"Electronic Order\"", () => Rows(app).Count(r => r.Contains("OFFLINE_ORDER")) == 3);
@@ -301,8 +292,8 @@ namespace BraneTro.Tests
 
                 await TestApp.Server.ResumeAsync();
 
-                Assert.True(Toasted(app, "All Offline Orders Saved Successfully", 45), "no reconnect");
-                Assert.True(Toasted(app, "Order Added to whiteboard"));
+                Assert.True(TestApp.Toasted(app, "All Offline Orders Saved Successfully", 45), "no reconnect");
+                Assert.True(TestApp.Toasted(app, "Order Added to whiteboard", 15));
                 Assert.True(TestApp.WaitFor(app, () => Rows(app).Contains(Row(new DateTime(2035, 1, 13), "Fresh Fields Produce", "SAVED", 9)), 10), "the list was not refreshed");
                 Assert.Equal(new[] { Row(new DateTime(2035, 1, 15), "Dairy Direct", "MULTI_SUPPLIERS_ORDER", 54), Row(new DateTime(2035, 1, 14), "Fresh Fields Produce", "EMAIL_SENT", 7.9) },
                     Rows(app).Where(r => r.StartsWith("15/01/35") || r.StartsWith("14/01/35")));
@@ -339,10 +330,10 @@ namespace BraneTro.Tests
 
                 ToList(app, "tap \"Send requisition order\"");
 
-                Assert.True(Toasted(app, "Requisition order will send when next online"), "not queued");
+                Assert.True(TestApp.Toasted(app, "Requisition order will send when next online", 15), "not queued");
                 Assert.True(TestApp.WaitFor(app, () => OfflineOrder(number)?.ReconnectAction == OrderReconnectAction.SendRequisition, 5));
                 Assert.Equal(new[] { (701, 1.0), (702, 1.0) }, OfflineLines(OfflineOrder(number).StockOrderId));
-                Assert.False(Toasted(app, "Error occurred while sending requisition order", 6));
+                Assert.False(TestApp.Toasted(app, "Error occurred while sending requisition order", 6));
 
                 await TestApp.Server.ResumeAsync();
                 app.Run("menu \"Electronic Order\"");
@@ -352,7 +343,7 @@ namespace BraneTro.Tests
                 Assert.Equal((2, 70), (order.OutletId, order.SupplierId));
                 Assert.Equal(new[] { 711, 712 }, order.Lines.Select(l => l.StockSupplierId).OrderBy(i => i));
                 Assert.True(TestApp.WaitFor(app, () => OfflineOrders().Result.Count == 0, 10), "offline order left");
-                Assert.True(Toasted(app, "All Offline Orders Saved Successfully"));
+                Assert.True(TestApp.Toasted(app, "All Offline Orders Saved Successfully", 15));
             }
             finally
             {
@@ -375,7 +366,7 @@ namespace BraneTro.Tests
 
                 var screen = Run(app, $"action {row} Delete", () => !Rows(app).Any(r => r.StartsWith("17/01/35")));
 
-                Assert.True(Toasted(app, "Item deleted successfully"));
+                Assert.True(TestApp.Toasted(app, "Item deleted successfully", 15));
                 Assert.Null(OfflineOrder(number));
                 Assert.Empty(OfflineLines(id));
             }
@@ -476,7 +467,7 @@ namespace BraneTro.Tests
 
                 Run(app, "action 1 Delete", () => !Rows(app).Any(r => r.StartsWith("21/01/35")));
 
-                Assert.True(Toasted(app, "Item deleted successfully"));
+                Assert.True(TestApp.Toasted(app, "Item deleted successfully", 15));
                 Assert.Null(OfflineOrder(number));
             }
             finally

@@ -35,7 +35,11 @@ namespace BraneTro.Tests
         static string NewNumber() => "T-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         /// <summary>An order of the outlet put straight into the server's store, as if made elsewhere.</summary>
-        static StockOrder Arrange(int outletId, DateTime date, params (int StockSupplierId, double Qty)[] lines)
+        static StockOrder Arrange(int outletId, DateTime date, params (int StockSupplierId, double Qty)[] lines) =>
+            Arrange(outletId, ServerData.OrderSaved, date, lines);
+
+        /// <summary>An order of the outlet with that status put straight into the server's store.</summary>
+        internal static StockOrder Arrange(int outletId, string status, DateTime date, params (int StockSupplierId, double Qty)[] lines)
         {
             lock (Data.StockOrders)
             {
@@ -43,7 +47,7 @@ namespace BraneTro.Tests
                 var order = new StockOrder
                 {
                     StockOrderId = Data.StockOrders.Max(o => o.StockOrderId) + 1, OutletId = outletId, StockOrderDate = date, StockOrderNo = NewNumber(),
-                    Status = ServerData.OrderSaved, CreatedDate = DateTime.Now, CreatedBy = "test",
+                    Status = status, CreatedDate = DateTime.Now, CreatedBy = "test",
                     SupplierId = Data.FindStockSupplier(lines[0].StockSupplierId).SupplierId,
                     Lines = lines.Select(l => new StockOrderLine
                     {
@@ -99,15 +103,6 @@ namespace BraneTro.Tests
             return app.Run($"tap {match.Groups[1].Value}");
         }
 
-        /// <summary>Whether the toast shows within 5 s (the app shows queued toasts 2 s apart).</summary>
-        static bool Toasted(HostSession app, string text)
-        {
-            for (var i = 0; i < 50; i++, System.Threading.Thread.Sleep(100))
-                if (app.Toasts.Any(t => (t.Description ?? "").Contains(text)))
-                    return true;
-            return false;
-        }
-
         static string Label(HostSession app, string name) =>
             Regex.Match(app.Screen, $@"^#\d+ \[Label Name=""{name}""\] ?(.*)$", RegexOptions.Multiline).Groups[1].Value.Trim();
 
@@ -138,7 +133,7 @@ namespace BraneTro.Tests
             var screen = app.Run($"action {RowOf(app, "03/03/32 | Fresh Fields Produce")} Delete");
 
             Assert.DoesNotContain("03/03/32", screen);
-            Assert.True(Toasted(app, "Item deleted successfully"));
+            Assert.True(TestApp.Toasted(app, "Item deleted successfully", 5));
             Assert.Null(Data.FindOrder(1, order.StockOrderId));
         }
 
@@ -342,7 +337,7 @@ namespace BraneTro.Tests
             screen = app.Run("tap Send");
 
             Assert.IsType<StockOrderDetail>(app.CurrentPage);
-            Assert.True(Toasted(app, Data.DeliveryRefusal(2, order.StockOrderDate)));
+            Assert.True(TestApp.Toasted(app, Data.DeliveryRefusal(2, order.StockOrderDate), 5));
             Assert.Equal(mails, Data.Mails.Count);
         }
 
@@ -383,7 +378,7 @@ namespace BraneTro.Tests
             app.Run("type ContactEntry orders@freshfields.example; not-an-address");
             var screen = app.Run("tap Send");
 
-            Assert.True(Toasted(app, "Email address is invalid"));
+            Assert.True(TestApp.Toasted(app, "Email address is invalid", 5));
             Assert.IsType<StockOrderSend>(app.CurrentPage);
             Assert.Equal(mails, Data.Mails.Count);
         }
@@ -400,7 +395,7 @@ namespace BraneTro.Tests
 
             screen = app.Run("tap \"Send requisition order\"");
 
-            Assert.True(Toasted(app, "Requsition order sent successfully"));
+            Assert.True(TestApp.Toasted(app, "Requsition order sent successfully", 5));
             var order = Saved(number);
             Assert.Equal((2, 70, ServerData.RequisitionSent), (order.OutletId, order.SupplierId, order.Status));
             // The stock list's items (702, 701) are the central kitchen's own; the order holds the outlet's ids for them.

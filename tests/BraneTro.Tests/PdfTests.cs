@@ -79,13 +79,6 @@ namespace BraneTro.Tests
             return app;
         }
 
-        static async Task WaitForToast(HostSession app, string text)
-        {
-            for (var i = 0; i < 150 && !app.Toasts.Any(t => t.Description == text); i++)
-                await Task.Delay(100);
-            Assert.Contains(text, app.Toasts.Select(t => t.Description));
-        }
-
         /// <summary>The number of the order's row on LinkPDFInvoice.</summary>
         static int RowOf(HostSession app, ReceivingOrder order)
         {
@@ -143,14 +136,14 @@ namespace BraneTro.Tests
 
             Assert.IsType<StockReceiveDetail>(app.CurrentPage);
             Assert.Contains("Pantry Wholesale - Invoice #PW-10456", screen);
-            await WaitForToast(app, $"Invoice PW-10456 linked to order {near.StockOrderNo}");
+            await TestApp.WaitForToast(app, $"Invoice PW-10456 linked to order {near.StockOrderNo}");
             Assert.Equal(near.StockOrderId, invoice.StockOrderId);
             Assert.DoesNotContain(placeholder, Data.ReceivingOrders);
 
             // A data-entry request names the order the invoice now belongs to.
             var requests = Data.DataEntryRequests.Count;
             app.Run("tap \"Request Data Entry\"");
-            await WaitForToast(app, "Data entry requested successfully");
+            await TestApp.WaitForToast(app, "Data entry requested successfully");
             Assert.Equal((near.StockOrderId, invoice.ProformaInvoiceId), Data.DataEntryRequests.Skip(requests).Select(r => (r.stockOrderId, r.proformaInvoiceId)).Single());
             Assert.Empty(app.Errors);
         }
@@ -167,11 +160,11 @@ namespace BraneTro.Tests
             app.Run("row 1");
 
             app.Run("tap \"Link order\"");
-            await WaitForToast(app, "You must select an order first");
+            await TestApp.WaitForToast(app, "You must select an order first");
 
             SelectOrder(app, taken);
             app.Run("tap \"Link order\"");
-            await WaitForToast(app, $"Order {taken.StockOrderNo} already has invoice {other.InvoiceNumber}.");
+            await TestApp.WaitForToast(app, $"Order {taken.StockOrderNo} already has invoice {other.InvoiceNumber}.");
             Assert.IsType<LinkPDFInvoice>(app.CurrentPage);
             Assert.Equal(placeholder.StockOrderId, invoice.StockOrderId);
             Assert.Contains(placeholder, Data.ReceivingOrders);
@@ -194,7 +187,7 @@ namespace BraneTro.Tests
             app.Run("row 1");
             Data.Hide(placeholder);
             app.Run("tap \"No match order\"");
-            await WaitForToast(app, "Unexpected error happened");
+            await TestApp.WaitForToast(app, "Unexpected error happened");
             Assert.IsType<LinkPDFInvoice>(app.CurrentPage);
             Assert.Empty(app.Errors);
         }
@@ -210,7 +203,7 @@ namespace BraneTro.Tests
             Assert.IsType<LinkPDFInvoiceToSupplier>(app.CurrentPage);
             Assert.Contains("/files/ProformaInvoice?fileName=PW-10456.pdf", screen);
             app.Run("tap \"Link supplier\"");
-            await WaitForToast(app, "Please select a supplier");
+            await TestApp.WaitForToast(app, "Please select a supplier");
             app.Run("row TheSupplierList \"Dairy Direct\"");
             screen = app.Run("tap \"Link supplier\"");
 
@@ -220,7 +213,7 @@ namespace BraneTro.Tests
 
             app.Run("row \"Anonymous Supplier\"");
             app.Run("tap \"Delete invoice\"");
-            await WaitForToast(app, "Delete succeeded");
+            await TestApp.WaitForToast(app, "Delete succeeded");
             Assert.IsType<StockReceiveList>(app.CurrentPage);
             Assert.Contains(hidden, Data.HiddenStockOrders);
             Assert.DoesNotContain(hidden, Data.ReceivingOrders);
@@ -240,7 +233,7 @@ namespace BraneTro.Tests
                 Assert.Contains($"1. Harbour Street Kitchen | {paper.StockCode} | Baking Paper 30m | 1 | Each | Box", app.Screen);
                 Assert.Contains($"3. [This item exists in the coporate database.", app.Screen);
                 app.Run("tap Finished");
-                await WaitForToast(app, "You need to process all new stock items before receiving the invoice.");
+                await TestApp.WaitForToast(app, "You need to process all new stock items before receiving the invoice.");
 
                 app.Run("in 1 pick ActionPicker Edit");
                 app.Run($"type {paper.StockCode} DD-BP30-{paper.StockPendingId}");
@@ -323,19 +316,19 @@ namespace BraneTro.Tests
                 app.Run("tap Save");
                 app.Run("in 1 pick ActionPicker Add");
                 app.Run("answer Yes");
-                await WaitForToast(app, "Dairy Direct already has stock code DD-BUT-250.");
+                await TestApp.WaitForToast(app, "Dairy Direct already has stock code DD-BUT-250.");
 
                 // No description.
                 app.Run("in 2 pick ActionPicker Edit");
                 app.Run("type \"Sourdough Loaf 800g\" \"\"");
                 app.Run("tap Save");
-                await WaitForToast(app, "The stock code and description are required.");
+                await TestApp.WaitForToast(app, "The stock code and description are required.");
 
                 // Deleted meanwhile by someone else.
                 Data.Resolve(loaf, "DELETED", "manager");
                 app.Run("in 2 pick ActionPicker Delete");
                 app.Run("answer Yes");
-                await WaitForToast(app, "Sourdough Loaf 800g has already been deleted.");
+                await TestApp.WaitForToast(app, "Sourdough Loaf 800g has already been deleted.");
 
                 Assert.Contains("DD-BUT-250 | Baking Paper 30m", app.Screen);
                 Assert.Contains("Sourdough Loaf 800g", app.Screen);
@@ -368,7 +361,7 @@ namespace BraneTro.Tests
             Assert.Contains("js: try { requestIds(); }", app.Run("tap Allocate"));
             screen = app.Run("web sendIds [2]");
 
-            await WaitForToast(app, "Item Allocated Successfully");
+            await TestApp.WaitForToast(app, "Item Allocated Successfully");
             Assert.DoesNotContain("FormsWebView", screen);
             var allocation = Assert.Single(Data.StockAllocations.Skip(allocations));
             Assert.Equal((Dairy, items[2].StockSupplierId, ChefOutlet, "chef"), (allocation.SupplierId, allocation.StockSupplierId, allocation.OutletId, allocation.UserName));

@@ -62,13 +62,6 @@ namespace BraneTro.Tests
             return app;
         }
 
-        static async Task WaitForToast(HostSession app, string text)
-        {
-            for (var i = 0; i < 150 && !app.Toasts.Any(t => t.Description == text); i++)
-                await Task.Delay(100);
-            Assert.Contains(text, app.Toasts.Select(t => t.Description));
-        }
-
         /// <summary>The number of the view shown after the label, on the last screen.</summary>
         static int After(HostSession app, string label, int step = 1) =>
             int.Parse(Regex.Match(app.Screen, $@"#(\d+) \[Label\] {Regex.Escape(label)}\n").Groups[1].Value) + step;
@@ -145,7 +138,7 @@ namespace BraneTro.Tests
 
             app.Run("row \"06/06/25 | Fresh Fields Produce\"");
             Assert.IsType<StockReceiveList>(app.CurrentPage);
-            await WaitForToast(app, "Couldn't find the Proforma Invoice");
+            await TestApp.WaitForToast(app, "Couldn't find the Proforma Invoice");
         }
 
         [Fact]
@@ -180,7 +173,7 @@ namespace BraneTro.Tests
             app.Run($"type {After(app, "Total from invoice ($)")} 120");
             app.Run("tap Save");
 
-            await WaitForToast(app, "Proforma invoice saved successfully");
+            await TestApp.WaitForToast(app, "Proforma invoice saved successfully");
             Assert.IsType<StockReceiveList>(app.CurrentPage);
             Assert.Equal(new[] { "CHECKED", "CHECKED", "PARKED" }, invoice.Lines.Select(Status));
             var onions = invoice.Lines[1];
@@ -201,19 +194,19 @@ namespace BraneTro.Tests
             await using var app = await OpenNewReceiptAt(invoice);
 
             app.Run("tap Save");
-            await WaitForToast(app, "Please check off/park at least one item to proceed further.");
+            await TestApp.WaitForToast(app, "Please check off/park at least one item to proceed further.");
 
             app.Run("in 1 tap Check");
             app.Run("tap ToggleTotalBarButton");
             app.Run("type InvoicNumberEntry \"\"");
             app.Run("tap Save");
             Assert.Contains("[Entry Name=\"InvoicNumberEntry\" placeholder=\"....\"]", app.Screen);
-            await WaitForToast(app, "Invoice number can't be empty");
+            await TestApp.WaitForToast(app, "Invoice number can't be empty");
 
             app.Run("type InvoicNumberEntry FF-88121");
             app.Run($"type {After(app, "Total from invoice ($)")} 90");
             app.Run("tap Save");
-            await WaitForToast(app, "Total from paper invoice does not match actual invoice");
+            await TestApp.WaitForToast(app, "Total from paper invoice does not match actual invoice");
 
             Assert.IsType<StockReceiveDetail>(app.CurrentPage);
             Assert.All(invoice.Lines, l => Assert.Null(l.MetaData));
@@ -323,7 +316,7 @@ namespace BraneTro.Tests
             Assert.Contains("[List Name=\"InvoiceItemList\"] 0 rows", screen);
             app.Run("tap \"Request Data Entry\"");
 
-            await WaitForToast(app, "Data entry requested successfully");
+            await TestApp.WaitForToast(app, "Data entry requested successfully");
             var request = Assert.Single(Data.DataEntryRequests.Skip(requests));
             Assert.Equal(("DD-2231.pdf", 5003, 7003, (int?)1, "manager"), (request.fileName, request.stockOrderId, request.proformaInvoiceId, request.outletId, request.UserName));
         }
@@ -342,7 +335,7 @@ namespace BraneTro.Tests
             app.Run("type MessageEditor Parsley short by one bunch");
             app.Run("tap \"Send Email\"");
 
-            await WaitForToast(app, "Email sent successfully");
+            await TestApp.WaitForToast(app, "Email sent successfully");
             Assert.IsType<StockReceiveList>(app.CurrentPage);
             var mail = Assert.Single(Data.Mails.Skip(mails), m => m.Recipients == "support@kitchen-ledger.example");
             Assert.Equal(("Fresh Fields Produce - Invoice #FF-88121 cannot be linked", "2"), (mail.Subject, mail.ReportCode));
@@ -381,7 +374,7 @@ namespace BraneTro.Tests
             Assert.DoesNotContain("Select action", screen);
 
             app.Run("tap Finish");
-            await WaitForToast(app, "Moved proforma invoice successfully");
+            await TestApp.WaitForToast(app, "Moved proforma invoice successfully");
             Assert.IsType<StockReceiveList>(app.CurrentPage);
             Assert.Null(app.Dialog);
             var moved = Assert.Single(Data.PurchaseInvoices, i => i.ProformaInvoiceId == invoice.ProformaInvoiceId);
@@ -416,7 +409,7 @@ namespace BraneTro.Tests
             Assert.Equal(new[] { "kg", "kg" }, ListItems<StockOrderDetailItemViewModel>(app).Select(i => i.StockUnitOfMeasurementName));
 
             app.Run("tap Save");
-            await WaitForToast(app, "Moved proforma invoice successfully");
+            await TestApp.WaitForToast(app, "Moved proforma invoice successfully");
             Assert.IsType<StockReceiveList>(app.CurrentPage);
             var saved = Assert.Single(Data.StockOrders, o => o.MetaData != null && (int?)JsonNode.Parse(o.MetaData)["proformaInvoiceId"] == invoice.ProformaInvoiceId);
             Assert.True((bool)JsonNode.Parse(saved.MetaData)["isCreditNoteOrder"]);
@@ -439,7 +432,7 @@ namespace BraneTro.Tests
             app.Run("tap Finish");
             app.Run("answer No");
 
-            await WaitForToast(app, "Moved proforma invoice successfully");
+            await TestApp.WaitForToast(app, "Moved proforma invoice successfully");
             Assert.IsType<StockReceiveList>(app.CurrentPage);
             Assert.Contains(Data.PurchaseInvoices, i => i.ProformaInvoiceId == invoice.ProformaInvoiceId);
             Assert.DoesNotContain(Data.StockOrders, o => o.MetaData != null && (int?)JsonNode.Parse(o.MetaData)["proformaInvoiceId"] == invoice.ProformaInvoiceId);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using BraneTro.Host;
 using BraneTro.Server;
@@ -57,6 +58,18 @@ namespace BraneTro.Tests
                 app.Run("screen");
             }
             return condition();
+        }
+
+        /// <summary>Whether a toast containing the text shows within the time (the app shows queued toasts 2 s apart).</summary>
+        public static bool Toasted(HostSession app, string text, int seconds = 10) =>
+            WaitFor(app, () => app.Toasts.Any(t => (t.Description ?? "").Contains(text)), seconds);
+
+        /// <summary>Waits up to 15 s for a toast with exactly the text.</summary>
+        public static async Task WaitForToast(HostSession app, string text)
+        {
+            for (var i = 0; i < 150 && !app.Toasts.Any(t => t.Description == text); i++)
+                await Task.Delay(100);
+            Assert.Contains(text, app.Toasts.Select(t => t.Description));
         }
 
         public static string LogIn(HostSession app, string user, string password)

@@ -25,26 +25,8 @@ namespace BraneTro.Tests
         static ServerData Data => TestApp.Server.Data;
 
         /// <summary>A whiteboard order of the head office put straight into the server's store.</summary>
-        internal static StockOrder Arrange(DateTime date, params (int StockSupplierId, double Qty)[] lines)
-        {
-            lock (Data.StockOrders)
-            {
-                var detailId = Data.StockOrders.SelectMany(o => o.Lines).Max(l => l.StockOrderDetailId);
-                var order = new StockOrder
-                {
-                    StockOrderId = Data.StockOrders.Max(o => o.StockOrderId) + 1, OutletId = 1, StockOrderDate = date, StockOrderNo = NewNumber(),
-                    Status = ServerData.MultiSuppliersOrder, CreatedDate = DateTime.Now, CreatedBy = "test",
-                    SupplierId = Data.FindStockSupplier(lines[0].StockSupplierId).SupplierId,
-                    Lines = lines.Select(l => new StockOrderLine
-                    {
-                        StockOrderDetailId = ++detailId, StockSupplierId = l.StockSupplierId, StockQty = l.Qty, Notes = "",
-                        StockOrderCost = Data.FindStockSupplier(l.StockSupplierId).SupplierCost,
-                    }).ToList(),
-                };
-                Data.StockOrders.Add(order);
-                return order;
-            }
-        }
+        internal static StockOrder Arrange(DateTime date, params (int StockSupplierId, double Qty)[] lines) =>
+            OrderTests.Arrange(1, ServerData.MultiSuppliersOrder, date, lines);
 
         static string NewNumber() => "W-" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
@@ -91,9 +73,6 @@ namespace BraneTro.Tests
 
         static string[] Columns(HostSession app, string list, int count) =>
             Rows(app, list).Select(r => string.Join(" | ", r.Split(" | ").Take(count))).ToArray();
-
-        static bool Toasted(HostSession app, string text) =>
-            TestApp.WaitFor(app, () => app.Toasts.Any(t => (t.Description ?? "").Contains(text)));
 
         /// <summary>The rows of a supplier's section of the whiteboard page: item, quantity, unit, cost, subtotal, order.</summary>
         static string[] Section(string html, string supplier) =>
@@ -209,7 +188,7 @@ namespace BraneTro.Tests
             app.Run("row TheList Garlic");
             app.Run("tap \"Add To Whiteboard\"");
 
-            Assert.True(Toasted(app, "Order added to whiteboard"));
+            Assert.True(TestApp.Toasted(app, "Order added to whiteboard"));
             Assert.IsType<WhiteboardPage>(app.CurrentPage);
             Assert.Contains("&date=2033-02-07&token=", Source(app));
             var garlic = Data.StockSuppliers.Single(s => s.SupplierId == 1 && Data.Stocks.Single(x => x.StockId == s.StockId).StockDesc == "Garlic");
@@ -239,7 +218,7 @@ namespace BraneTro.Tests
             app.Run("row TheList Flour");
             app.Run("tap \"Add To Whiteboard\"");
 
-            Assert.True(Toasted(app, "Order added to whiteboard"));
+            Assert.True(TestApp.Toasted(app, "Order added to whiteboard"));
             Assert.Contains("&date=2033-02-14&token=", Source(app));
             var added = Data.WhiteboardOrders(1, date).Single(o => o.SupplierId == 4);
             Assert.Equal(new[] { (10, 1.0) }, added.Lines.Select(l => (l.StockSupplierId, l.StockQty)));
@@ -263,7 +242,7 @@ namespace BraneTro.Tests
             app.Run("type PhoneEntry 02 5550 3003");
             app.Run("tap Save");
 
-            Assert.True(Toasted(app, "Contact saved"));
+            Assert.True(TestApp.Toasted(app, "Contact saved"));
             Assert.IsType<WhiteboardPage>(app.CurrentPage);
             var contact = Data.Contacts.Single(c => c.Email == email);
             Assert.Equal((2, 1, name, "02 5550 3003", true), (contact.SupplierId, contact.OutletId, contact.ContactFirstName, contact.PhoneNo, contact.IsActive));
@@ -288,12 +267,12 @@ namespace BraneTro.Tests
             app.Run($"web dateCallback {Iso(DateTime.Today)}");
             app.Run("type NameEntry Nobody");
             app.Run("tap Save");
-            Assert.True(Toasted(app, "Email address cannot be empty."));
+            Assert.True(TestApp.Toasted(app, "Email address cannot be empty."));
 
             app.Run("type EmailEntry nobody@nowhere.example");
             app.Run("tap Save");
 
-            Assert.True(Toasted(app, "Contact not saved"));
+            Assert.True(TestApp.Toasted(app, "Contact not saved"));
             Assert.IsType<AddSupplier>(app.CurrentPage);
             Assert.Contains("[Entry Name=\"EmailEntry\" placeholder=\"Email\"] nobody@nowhere.example", app.Run("screen"));
             Assert.Equal(contacts, Data.Contacts.Count);
@@ -341,7 +320,7 @@ namespace BraneTro.Tests
 
             app.Run("tap Send");
 
-            Assert.True(Toasted(app, "You can not send an empty order."));
+            Assert.True(TestApp.Toasted(app, "You can not send an empty order."));
             Assert.IsType<StockList>(app.CurrentPage);
             Assert.Equal(placed, Data.AdOrders.Count);
         }
@@ -421,7 +400,7 @@ namespace BraneTro.Tests
 
             app.Run("tap \"Add To Whiteboard\"");
 
-            Assert.True(Toasted(app, "You can not save an empty order."));
+            Assert.True(TestApp.Toasted(app, "You can not save an empty order."));
             Assert.IsType<StockList>(app.CurrentPage);
             lock (Data.StockOrders) Assert.DoesNotContain(Data.StockOrders, o => o.StockOrderNo == number);
         }
