@@ -93,9 +93,9 @@ namespace BraneTro.Host
 
         bool IsIdle(int quietMs) =>
             Volatile.Read(ref _busy) == 0 && HttpActivity.Active == 0 && Plugin.Connectivity.Connectivity.Checking == 0 &&
-            Environment.TickCount64 - Interlocked.Read(ref _lastActivity) >= quietMs;
+            ThreadPool.PendingWorkItemCount == 0 && Environment.TickCount64 - Interlocked.Read(ref _lastActivity) >= quietMs;
 
-        /// <summary>Waits until no work is queued or running, no HTTP request or reachability check is open and nothing was posted for quietMs.</summary>
+        /// <summary>Waits until no work is queued or running (on the main thread or the thread pool), no HTTP request or reachability check is open and nothing was posted for quietMs.</summary>
         public bool WaitIdle(DateTime deadline, int quietMs = 150)
         {
             while (!IsIdle(quietMs))

@@ -39,9 +39,6 @@ namespace BraneTro.Tests
         static async Task GoOffline(HostSession app)
         {
             await TestApp.Server.PauseAsync();
-            // Every answered request starts a background GoOnline, which clears RunOffline first thing: those of
-            // the download are let run before the app finds the server gone.
-            TestApp.WaitFor(app, () => System.Threading.ThreadPool.PendingWorkItemCount == 0, 10);
             app.Run("menu Dashboard");
             app.Run("menu \"Electronic Order\"");
             Assert.True(TestApp.WaitFor(app, () => InternetManager.RunOffline && Rows(app).Length > 0, 10), "not offline");
