@@ -306,7 +306,7 @@ namespace BraneTro.Tests
             var order = Data.AdOrders.Skip(placed).Single();
             Assert.Equal((Data.Advertisements[0].AdvId, 1, "Maria Rossi", 1755.0), (order.AdvertisementId, order.OutletId, order.CustomerName, order.Total));
             Assert.Equal(new[] { ("Cold Chain Monitor", 1.0), ("Temperature Sensor", 3.0) }, order.Lines.Select(l => (l.ProductName, l.Quantity)));
-            Assert.Contains($"Ordered {DateTime.Today:dd/MM/yyyy} ({order.OrderNo}): 1 x Cold Chain Monitor, 3 x Temperature Sensor, total 1755.00", await Page(app));
+            Assert.Contains($"Ordered {order.Created:dd/MM/yyyy} ({order.OrderNo}): 1 x Cold Chain Monitor, 3 x Temperature Sensor, total 1755.00", await Page(app));
         }
 
         [Fact]
@@ -367,7 +367,7 @@ namespace BraneTro.Tests
             Assert.Equal((Data.Advertisements[1].AdvId, "Please quote a quarterly clean of two hoods.", "Maria Rossi", "manager", "BraneTro Dining Group", 1),
                 (message.AdvertisementId, message.ContactContents, message.ContactName, message.ContactEmail, message.ContactCompany, message.OutletId));
             app.Run("back");
-            Assert.Contains($"Message sent {DateTime.Today:dd/MM/yyyy}: {subject}", await Page(app));
+            Assert.Contains($"Message sent {message.Sent:dd/MM/yyyy}: {subject}", await Page(app));
         }
 
         [Fact]
