@@ -133,7 +133,6 @@ namespace BraneTro.ViewModels
 		{
 			get
 			{
-				// IsDifferenceVisible always returns true, so this is always false.
 				return !IsDifferenceVisible;
 			}
 		}
@@ -142,7 +141,7 @@ namespace BraneTro.ViewModels
 		{
 			get
 			{
-				return true;
+				return string.IsNullOrEmpty(Message);
 			}
 		}
 

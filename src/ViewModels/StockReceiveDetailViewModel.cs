@@ -191,19 +191,19 @@ namespace BraneTro.ViewModels
 			}
 		}
 		/// <summary>
-		/// The getter is true when any item is checked, not all of them. The setter pushes the
-		/// value onto every item.
+		/// The getter is true when there are items and every one is checked. The setter pushes a
+		/// value other than the getter's onto every item.
 		/// </summary>
 		public bool CheckedAllItems
 		{
 			get
 			{
-				var result = false;
+				var result = Items.Count > 0;
 				foreach (var item in Items)
 				{
-					if (item.IsChecked)
+					if (!item.IsChecked)
 					{
-						result = true;
+						result = false;
 						break;
 					}
 				}
@@ -211,6 +211,8 @@ namespace BraneTro.ViewModels
 			}
 			set
 			{
+				if (value == CheckedAllItems)
+					return;
 				foreach (var item in Items)
 				{
 					item.IsChecked = value;
@@ -314,8 +316,8 @@ namespace BraneTro.ViewModels
 			NotifyPropertyChanged(nameof(TypeName));
 		}
 		/// <summary>
-		/// Passing false clears every item's check through the CheckedAllItems setter. Passing true
-		/// sets all items checked only when every item already is.
+		/// Passing false clears every item's check through the CheckedAllItems setter when every
+		/// item is checked. Passing true changes no item.
 		/// </summary>
 		public void UpdateCheckedAllItems(bool itemChecked = true)
 		{

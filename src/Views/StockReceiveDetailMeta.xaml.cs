@@ -33,8 +33,6 @@ namespace BraneTro.Views
                 pickerDictionary = new Dictionary<string, InvoiceItemViewModel>();
                 TemperaturePicker.Items.Clear();
                 TemperaturePicker.Items.Add("Please select an item");
-                // Picker index 0 is the prompt, so item rows start at 1.
-                var index = 1; // 0 is "Please select an item"
                 foreach (var item in viewModel.StockReceiveDetail.Items)
                 {
                     var key = $"{item.StockDesc} ({item.StockUnit} {item.StockUnitOfMeasurementName})";
@@ -44,14 +42,10 @@ namespace BraneTro.Views
                         TemperaturePicker.Items.Add(key);
                     }
 
-                    // The index counts every item, including ones skipped as duplicate captions,
-                    // so after a duplicate it can point past the matching picker row.
                     if (viewModel.StockReceiveDetail.CheckedTemperatureStockId == item.StockSupplierId)
                     {
-                        TemperaturePicker.SelectedIndex = index;
+                        TemperaturePicker.SelectedIndex = TemperaturePicker.Items.IndexOf(key);
                     }
-
-                    index++;
                 }
 
                 if (viewModel.StockReceiveDetail.ProformaInvoice != null)

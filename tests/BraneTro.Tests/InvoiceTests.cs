@@ -134,6 +134,8 @@ namespace BraneTro.Tests
             Assert.Contains("[Label Name=\"TabletSupplierLabel\"] Pantry Wholesale", screen);
             Assert.Contains("[Label] PW-30254\n#8 [Label] 17/06/2025\n#9 [Label] 212.6\n#10 [Label] 7.9", screen);
             Assert.Contains($"[WebView Name=\"InvoicePdfView\"] {TestApp.Server.BaseUrl}/files/Invoice?fileName=PW-30254.pdf", screen);
+            var pdf = await new HttpClient().GetAsync($"{TestApp.Server.BaseUrl}/files/Invoice?fileName=PW-30254.pdf");
+            Assert.Equal("application/pdf", pdf.Content.Headers.ContentType?.MediaType);
 
             app.Run("back");
             app.Run("row 1");

@@ -251,9 +251,10 @@ namespace BraneTro.Tests
             Assert.Equal("116.80", ValueAfter(app, "Total [ACTUAL] ($)"));
             app.Run("in 3 tap Check");
             app.Run($"type {After(app, "Total from invoice ($)")} 116.80");
-            app.Run("tap Save");
+            screen = app.Run("tap Save");
 
             Assert.IsType<StockReceiveComparing>(app.CurrentPage);
+            Assert.Contains("3. Cling Film 45cm | 0 | ¤0.00 | 2 | ¤21.00 | Not in order | Approve changes", screen);
             var added = invoice.Lines.Last();
             Assert.Equal((12, 2.0, 21.0, "CHECKED"), (added.StockSupplierId, added.StockQty, added.SupplierCost, Status(added)));
             Assert.Equal(3, invoice.Lines.Select(l => l.ProformaInvoiceDetailId).Distinct().Count());
@@ -263,7 +264,16 @@ namespace BraneTro.Tests
         public async Task Checklist_IsSavedWithTheReceipt_AndShowsAgainWhenReopened()
         {
             var (_, invoice) = NewReceipt(5007);
+            // Flour stands twice, with Olive Oil between (the second at no cost, so the totals stay).
+            invoice.Lines.Add(new ProformaInvoiceLine { ProformaInvoiceDetailId = invoice.Lines[1].ProformaInvoiceDetailId + 1, StockSupplierId = 10, SupplierCost = 16.5 });
             await using var app = await OpenNewReceiptAt(invoice);
+
+            // One line checked of three: not all goods are received, and opening the checklist checks no other line.
+            app.Run("in 1 tap Check");
+            Assert.Contains("[Label] All goods received\n#13 [Switch] off", app.Run("tap Details"));
+            var screen = app.Run("back");
+            Assert.Contains("2. Olive Oil, Extra Virgin | (1 | L) | off | Park | off | Check", screen);
+            Assert.Contains("3. Flour, Plain | (1 | kg) | off | Park | off | Check", screen);
 
             app.Run("tap Details");
             Assert.IsType<StockReceiveDetailMeta>(app.CurrentPage);
@@ -271,8 +281,8 @@ namespace BraneTro.Tests
             app.Run($"tap {After(app, "All goods received")}");
             app.Run($"tap {After(app, "Temperature checked")}");
             app.Run($"type {After(app, "Temperature")} 3.5");
-            app.Run("pick TemperaturePicker \"Olive Oil\"");
-            var screen = app.Run("tap TypeSwitch");
+            app.Run("pick TemperaturePicker Flour");
+            screen = app.Run("tap TypeSwitch");
             Assert.Contains("[Switch Name=\"TypeSwitch\"] on\n#9 [Label] Return", screen);
             app.Run("type DiscountEntry 1.5");
 
@@ -288,7 +298,7 @@ namespace BraneTro.Tests
             Assert.Equal("Sam Receiver", (string)checklist["inputPersonName"]);
             Assert.True((bool)checklist["checkedAllGoodsHaveBeenReceived"]);
             Assert.True((bool)checklist["isCheckedTemperatures"]);
-            Assert.Equal((3.5, 11), ((double)checklist["productTemperatures"][0]["productTemperature"], (int)checklist["productTemperatures"][0]["stockSupplierId"]));
+            Assert.Equal((3.5, 10), ((double)checklist["productTemperatures"][0]["productTemperature"], (int)checklist["productTemperatures"][0]["stockSupplierId"]));
             Assert.Equal((true, -1.5), (invoice.IsReturned, invoice.Rounding));
 
             app.Run("back");
@@ -300,7 +310,7 @@ namespace BraneTro.Tests
             Assert.Contains("[Label] All goods received\n#13 [Switch] on", screen);
             Assert.Contains("[Label] Temperature checked\n#15 [Switch] on", screen);
             Assert.Contains("[Label] Temperature\n#17 [Entry] 3.5", screen);
-            Assert.Contains("[Picker Name=\"TemperaturePicker\"] Olive Oil, Extra Virgin (1 L)", screen);
+            Assert.Contains("[Picker Name=\"TemperaturePicker\"] Flour, Plain (1 kg)", screen);
             Assert.Contains("[Entry Name=\"DiscountEntry\"] 1.5", screen);
         }
 
@@ -364,13 +374,13 @@ namespace BraneTro.Tests
             Assert.Contains("Order No: PO-5001", screen);
             Assert.Contains("1. Tomatoes, Roma | 10 | ¤4.50 | 10 | ¤4.50 | $0.00 | 0.00% | Approve changes", screen);
             Assert.Contains("2. Onions, Brown | 2 | ¤18.00 | 2 | ¤19.00 | +$1.00 | +5.56% | Approve changes", screen);
-            Assert.Contains("3. Parsley, Flat-leaf (bunch) | 6 | ¤2.20 | 5 | ¤2.20 | $0.00 | 0.00% | Approve changes", screen);
+            Assert.Contains("3. Parsley, Flat-leaf (bunch) | 6 | ¤2.20 | 5 | ¤2.20 | Incorrect quantity | Approve changes", screen);
             var rows = ListItems<StockReceiveComparingItemViewModel>(app);
             Assert.Equal(new[] { Color.FromHex("f1f1f1"), Color.Red, Color.FromHex("f1f1f1") }, rows.Select(r => r.DifferenceColor));
 
             app.Run("in 3 tap \"Approve changes\"");
             screen = app.Run("tap \"Substituted product\"");
-            Assert.Contains("3. Parsley, Flat-leaf (bunch) | 6 | ¤2.20 | 5 | ¤2.20 | $0.00 | 0.00% | Substituted product", screen);
+            Assert.Contains("3. Parsley, Flat-leaf (bunch) | 6 | ¤2.20 | 5 | ¤2.20 | Incorrect quantity | Substituted product", screen);
             Assert.DoesNotContain("Select action", screen);
 
             app.Run("tap Finish");

@@ -51,10 +51,14 @@ namespace BraneTro.Server
 
         public static void Map(WebApplication app)
         {
-            // An uploaded receipt photo, at the address UploadReceipt answered.
+            // An uploaded receipt photo, at the address UploadReceipt answered, or the PDF of an invoice that came with one.
             app.MapGet("/files/Invoice", (ServerData data, string fileName) =>
                 fileName != null && data.ReceiptImages.TryGetValue(fileName, out var image)
-                    ? Results.File(image, fileName.EndsWith(".png") ? "image/png" : "image/jpeg") : Results.NotFound());
+                    ? Results.File(image, fileName.EndsWith(".png") ? "image/png" : "image/jpeg")
+                    : data.PurchaseInvoices.FirstOrDefault(i => i.PdfFile != null && i.PdfFile == fileName) is PurchaseInvoice invoice
+                        ? Results.Bytes(data.InvoicePdf(new ProformaInvoice { SupplierId = invoice.SupplierId, InvoiceNumber = invoice.InvoiceNo,
+                            InvoiceDate = invoice.InvoiceDate ?? default, TotalAmountFromInvoiceRipper = invoice.TotalAmount }), "application/pdf")
+                        : Results.NotFound());
 
             // Keeps the photo and answers its address; an existing invoice (invoiceId > 0) of the caller's outlet gets it as its file.
             app.MapPost("/api/Invoice/UploadReceipt", async (HttpContext http, ServerData data, string invoiceId) =>
