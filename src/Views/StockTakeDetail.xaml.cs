@@ -257,7 +257,7 @@ namespace BraneTro.Views
             SearchContainer.IsVisible = true;
         }
 
-        private async void StopAllocating()
+        private async System.Threading.Tasks.Task StopAllocating()
         {
             // The view model state is reset before the UI is restored, so the category bar
             // reappears over restored data.
@@ -299,7 +299,8 @@ namespace BraneTro.Views
                     await StockRepository.AddBarcode(item.StockSupplierId, barcode, ViewModel.Filter.StockTakeId);
                     item.barcodes.Add(barcode);
                     Toaster.Log("adding finished");
-                    StopAllocating();
+                    await StopAllocating();
+                    item = ViewModel.Items.FirstOrDefault(x => x.StockSupplierId == item.StockSupplierId) ?? item;
                 }
                 else
                 {

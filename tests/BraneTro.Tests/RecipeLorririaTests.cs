@@ -272,6 +272,8 @@ namespace BraneTro.Tests
         public async Task Calculator_SetsPortionUnitCostAndWastage_PreviousNextFinishWriteBack_AndTheCostingFollows()
         {
             var (folder, dish, _) = Kitchen();
+            lock (Data.Recipes)
+                Data.RecipeStockLines.Add(new S.RecipeStockLine { RecipeDetailId = Data.NewRecipeLineId(), RecipeId = dish.RecipeId, StockSupplierId = 1, PortionWeight = 100, UnitOfMeasurementId = 2, CostPerUnit = 4.5, IngredientDescription = "Tomatoes, Roma" });
             await using var app = await LoggedIn();
             Open(app, folder.FolderName, dish.RecipeName);
             var calculator = app.OnMainThread(() => (Views.Components.StockIngredientCalculator)typeof(RecipeIngredient)
@@ -296,15 +298,22 @@ namespace BraneTro.Tests
 
             app.Run("tap Next");
             Keys(app, "C", "2");
+            // The third line, in g, takes kg: the unit chosen on the first line can be chosen again.
+            app.Run("tap Next");
+            Keys(app, "C", ".", "1");
+            Field(app, "Measurement");
+            app.Run("row MeasurementList kg");
+            app.Run("tap Previous");
             screen = app.Run("tap Previous");
             Assert.Contains("[Label] 0.2\n", screen.Replace("\r", ""));
             screen = app.Run("tap Finish");
 
             var parsleyCost = 2 / 1.0 * 2.2 * 1 * (0.1 / 0.9 + 1);
             Assert.Equal(new[] { $"Salmon Fillet, Atlantic | 0.2 kg | 1 kg | {Money(30)} | 0 | {Money(6)}",
-                $"Parsley, Flat-leaf (bunch) | 2 ea | 1 ea | {Money(2.2)} | 10 | {Money(parsleyCost)}" }, Rows(screen, "IngredientList").Select(r => r.Replace(" {Delete}", "")));
+                $"Parsley, Flat-leaf (bunch) | 2 ea | 1 ea | {Money(2.2)} | 10 | {Money(parsleyCost)}",
+                $"Tomatoes, Roma | 0.1 kg | 1 kg | {Money(4.5)} | 0 | {Money(0.45)}" }, Rows(screen, "IngredientList").Select(r => r.Replace(" {Delete}", "")));
             Assert.DoesNotContain("[Label] Ingredient cost", screen);
-            var total = 6 + parsleyCost + Ingredients(app).IngredientsFromRecipe.Single().CostPerQty;
+            var total = 6 + parsleyCost + 0.45 + Ingredients(app).IngredientsFromRecipe.Single().CostPerQty;
             Assert.Equal(total, Costing(app).TotalCost, 6);
             Assert.Matches($@"\[Label\] Total cost\r?\n#\d+ \[Label\] {Regex.Escape(Money(total))}", screen);
             Assert.Empty(offMainThread);

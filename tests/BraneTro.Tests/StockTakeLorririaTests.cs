@@ -409,7 +409,9 @@ namespace BraneTro.Tests
             screen = app.Run("answer yes");
             Assert.Contains("[Label] Ginger Beer 330ml\n", screen);
             Assert.Contains(Data.StockBarcodes, b => b.Barcode == code && b.StockSupplierId == Supplier("Ginger Beer 330ml").StockSupplierId);
+            Keys(app, "3");
             app.Run("tap Finish");
+            Assert.StartsWith("Ginger Beer 330ml | 3 |", Row(app, "Ginger Beer"));
 
             app.Run("scan " + code);
             screen = app.Run("tap Scan");
@@ -421,6 +423,8 @@ namespace BraneTro.Tests
             Assert.Null(app.Dialog);
             Assert.DoesNotContain("Count by Unit", screen);
             Assert.Equal(mails, Data.Mails.Count);
+            app.Run("tap Save");
+            Assert.Equal(3, Line(take.StockTakeId, "Ginger Beer 330ml").QtyCount);
             Assert.Empty(app.Errors);
         }
 

@@ -140,7 +140,9 @@ namespace BraneTro.Tests
 
             app.Run("row 1");
             Assert.Contains("[Label] Onions, Brown (1 Kilogram)", app.Screen);
-            Enter(app, "3");
+            // A second point is refused, and the quantity keeps its last good value.
+            Enter(app, "3..");
+            await Toasted(app, "Warning", "Value is invalid");
             Assert.Contains("[Label] " + C(54), app.Screen);
 
             app.Run("tap Next");

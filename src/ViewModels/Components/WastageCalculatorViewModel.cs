@@ -250,13 +250,15 @@ namespace BraneTro.ViewModels.Components
 
             if (CurrentInput == WastageCalculatorInput.Quantity)
             {
-                UpdateStringByCalculator(clickedText, ref _quantityString);
-                QuantityString = _quantityString;
+                var quantityString = _quantityString;
+                UpdateStringByCalculator(clickedText, ref quantityString);
+                QuantityString = quantityString;
             }
             else if (CurrentInput == WastageCalculatorInput.Qbm)
             {
-                UpdateStringByCalculator(clickedText, ref _qbmString);
-                QbmString = _qbmString;
+                var qbmString = _qbmString;
+                UpdateStringByCalculator(clickedText, ref qbmString);
+                QbmString = qbmString;
             }
             OnPropertyChanged("QuantityString");
             OnPropertyChanged("QbmString");

@@ -145,6 +145,9 @@ namespace BraneTro.Views.Components
             // Closing the list runs first; it also resets CurrentInput to None.
             ToggleMeasurementList(false);
             _viewModel.Measurement = args.SelectedItem as MeasurementResponse;
+            // Cleared so the same unit can be chosen again on the next item; the null selection
+            // this raises is dropped by the Measurement setter.
+            MeasurementList.SelectedItem = null;
         }
 
         protected async void ToggleMeasurementList(bool value)
