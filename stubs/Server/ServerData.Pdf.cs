@@ -98,13 +98,19 @@ namespace BraneTro.Server
             p.ActionTakenByUser = userName;
         }
 
-        // The invoice as a one-page PDF: supplier, number, date and the total read from it.
-        public byte[] InvoicePdf(ProformaInvoice invoice)
+        public byte[] InvoicePdf(ProformaInvoice invoice) =>
+            InvoicePdf(invoice.SupplierId, invoice.InvoiceNumber, invoice.InvoiceDate, InvoiceTotal(invoice));
+
+        public byte[] InvoicePdf(PurchaseInvoice invoice) =>
+            InvoicePdf(invoice.SupplierId, invoice.InvoiceNo, invoice.InvoiceDate, invoice.TotalAmount);
+
+        // An invoice as a one-page PDF: supplier, number, date and total.
+        byte[] InvoicePdf(int supplierId, string invoiceNumber, DateTime? invoiceDate, double total)
         {
             var lines = new[]
             {
-                "TAX INVOICE", SupplierNameOf(invoice.SupplierId), $"Invoice No: {invoice.InvoiceNumber}",
-                $"Date: {invoice.InvoiceDate:dd/MM/yyyy}", $"Total: {InvoiceTotal(invoice):0.00}",
+                "TAX INVOICE", SupplierNameOf(supplierId), $"Invoice No: {invoiceNumber}",
+                $"Date: {invoiceDate:dd/MM/yyyy}", $"Total: {total:0.00}",
             };
             var text = string.Concat(lines.Select((l, i) =>
                 $"BT /F1 14 Tf 60 {780 - 24 * i} Td ({new string(l.Select(c => c < 128 ? c : '?').ToArray()).Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)")}) Tj ET\n"));

@@ -145,8 +145,9 @@ namespace BraneTro.Views.Components
             // Closing the list runs first; it also resets CurrentInput to None.
             ToggleMeasurementList(false);
             _viewModel.Measurement = args.SelectedItem as MeasurementResponse;
-            // Cleared so the same unit can be chosen again on the next item; the null selection
-            // this raises is dropped by the Measurement setter.
+            // Cleared so the same unit can be chosen again on the next item. The null selection
+            // this raises runs this handler again: the list, already closing, is closed again, and
+            // the Measurement setter drops the null.
             MeasurementList.SelectedItem = null;
         }
 

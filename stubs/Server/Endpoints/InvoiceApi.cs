@@ -56,8 +56,7 @@ namespace BraneTro.Server
                 fileName != null && data.ReceiptImages.TryGetValue(fileName, out var image)
                     ? Results.File(image, fileName.EndsWith(".png") ? "image/png" : "image/jpeg")
                     : data.PurchaseInvoices.FirstOrDefault(i => i.PdfFile != null && i.PdfFile == fileName) is PurchaseInvoice invoice
-                        ? Results.Bytes(data.InvoicePdf(new ProformaInvoice { SupplierId = invoice.SupplierId, InvoiceNumber = invoice.InvoiceNo,
-                            InvoiceDate = invoice.InvoiceDate ?? default, TotalAmountFromInvoiceRipper = invoice.TotalAmount }), "application/pdf")
+                        ? Results.Bytes(data.InvoicePdf(invoice), "application/pdf")
                         : Results.NotFound());
 
             // Keeps the photo and answers its address; an existing invoice (invoiceId > 0) of the caller's outlet gets it as its file.
