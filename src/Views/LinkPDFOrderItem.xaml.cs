@@ -33,8 +33,12 @@ namespace BraneTro.Views
 				return;
 
 			// Cells are reused, so every rebind starts collapsed regardless of the previous
-			// order's state.
+			// order's state, with only this order's detail rows.
 			ViewModel.IsDetailsShowing = false;
+			ExpandButton.Text = "+";
+			TheLayout.HeightRequest = PARRENT_ROW_HEIGHT;
+			DetailsContainer.Opacity = 0;
+			DetailsContainer.Children.Clear ();
 
 			// Detail rows sit below the 50-unit header at 40 units each: the third item (i = 2)
 			// starts at 2 * 40 + 50 = 130.

@@ -13,11 +13,11 @@ namespace BraneTro.Views
         public PendingInvoiceItem()
         {
             InitializeComponent();
-            // Cells are recycled, so this runs on every rebind; Selected is set only when empty,
-            // so a hook already on the item stays attached to the first cell that claimed it.
+            // Cells are recycled, so this runs on every rebind; the item's hook moves to the cell
+            // now showing it.
             BindingContextChanged += (object sender, EventArgs e) =>
             {
-                if (ViewModel != null && ViewModel.Selected == null)
+                if (ViewModel != null)
                 {
                     ViewModel.Selected = this.DisplayPicker;
                 }
@@ -26,7 +26,7 @@ namespace BraneTro.Views
 
         /// <summary>
         /// Wired to Unfocused, so an action runs only once the picker closes; closing with nothing
-        /// chosen does nothing.
+        /// chosen does nothing, since the choice is cleared once taken.
         /// </summary>
         void ActionSelected(object sender, FocusEventArgs e)
         {
@@ -34,6 +34,7 @@ namespace BraneTro.Views
             if (selectedItem != null)
             {
                 string action = selectedItem.ToString();
+                ActionPicker.SelectedIndex = -1;
                 UnallocatedItemsPage.ProcessAction(BindingContext as PendingStockItem, action);
             }
         }

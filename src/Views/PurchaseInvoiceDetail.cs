@@ -167,6 +167,11 @@ namespace BraneTro.Views
 
         protected void ExpandSupplierList()
         {
+            // The list is made only for an invoice opened without a supplier.
+            if (supplierList == null)
+            {
+                return;
+            }
             supplierList.IsVisible = true;
             // Both animations share the handle "Loop", so starting one replaces a running expand
             // or collapse. Height goes 0 to 400 in 500 ms, stepping every 16 ms.

@@ -80,6 +80,7 @@ namespace BraneTro.Views
                         DisplayAlert("Error", response.StatusCode.ToString(), "OK");
 						PopupController.ShowIndicator(false);
 	            	} catch(Exception ex) {
+                        PopupController.ShowIndicator(false);
                         Toaster.Toast("Internet Connection Interrupted. Please try again");
                         SendEmailRepository.SendError(35603, "Internet exception: " + ex, "GetStockReceives");
                     }
@@ -98,8 +99,8 @@ namespace BraneTro.Views
             var sl = (sender as ListView);
             sl.SelectedItem = null;
             var order = e.Item as StockReceiveResponse;
-            // The indicator is hidden only in the two callbacks; if the failure callback throws
-            // before its hide call, the indicator is left showing.
+            // The indicator is hidden only in the two callbacks, in the failure one also when
+            // showing the reason throws.
             PopupController.ShowIndicator(true);
             await WebClient.Get(WebEndpoint.ProformaInvoiceUnprocessed, q, responseBody =>
             {
@@ -157,6 +158,7 @@ namespace BraneTro.Views
                 }
                 catch (Exception ex)
                 {
+                    PopupController.ShowIndicator(false);
                     Toaster.Toast("Internet Connection Interrupted. Please try again");
                     SendEmailRepository.SendError(303222, "Internet exception: " + ex, "OnItemTapped");
                 }

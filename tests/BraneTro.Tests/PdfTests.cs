@@ -131,6 +131,16 @@ namespace BraneTro.Tests
             Assert.Equal(1, resized);
             Assert.Equal(180, app.OnMainThread(() => ((Grid)((ViewCell)cell).View).HeightRequest));
 
+            // A list reusing the expanded cell for another order shows that order's lines alone, collapsed.
+            var nearOrder = app.OnMainThread(() => cell.BindingContext);
+            var earlierRow = RowOf(app, earlier);
+            var earlierOrder = app.OnMainThread(() => ((ITemplatedItemsView<Cell>)cell.Parent).TemplatedItems[earlierRow - 1].BindingContext);
+            app.OnMainThread(() => cell.BindingContext = earlierOrder);
+            Assert.Matches($@"{row}\. Flour, Plain \| 4 \| ¤16.50 \| Cling Film 45cm \| 2 \| ¤21.00 \| \+ \| {earlier.StockOrderNo} \|", app.Run("screen"));
+            Assert.Equal(50, app.OnMainThread(() => ((Grid)((ViewCell)cell).View).HeightRequest));
+            app.OnMainThread(() => cell.BindingContext = nearOrder);
+            app.Run("screen");
+
             Assert.Contains($"| {near.StockOrderNo} | {near.StockOrderDate:dd/MM/yy} | ¤108.00 | ✓", SelectOrder(app, near));
             screen = app.Run("tap \"Link order\"");
 
@@ -234,6 +244,27 @@ namespace BraneTro.Tests
                 Assert.Contains($"3. [This item exists in the coporate database.", app.Screen);
                 app.Run("tap Finished");
                 await TestApp.WaitForToast(app, "You need to process all new stock items before receiving the invoice.");
+
+                // A row's picker opened and closed without a choice runs no action, not the last one taken.
+                app.Run("in 1 pick ActionPicker Delete");
+                app.Run("answer No");
+                var cells = app.OnMainThread(() => ((ITemplatedItemsView<Cell>)((Page)app.CurrentPage).FindByName<ListView>("UnallocatedItemsList")).TemplatedItems.Cast<ViewCell>().ToList());
+                var pickers = cells.Select(c => ((Grid)c.View).Children.OfType<Picker>().Single()).ToList();
+                app.OnMainThread(() =>
+                {
+                    ((IVisualElementController)pickers[0]).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+                    ((IVisualElementController)pickers[0]).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+                });
+                Assert.Null(app.Dialog);
+
+                // Tapping a row opens the picker of the cell showing it, also after the list swapped two cells' items.
+                var opened = new List<Picker>();
+                pickers.ForEach(p => p.FocusChangeRequested += (sender, _) => opened.Add((Picker)sender));
+                var (first, second) = app.OnMainThread(() => (cells[0].BindingContext, cells[1].BindingContext));
+                app.OnMainThread(() => (cells[0].BindingContext, cells[1].BindingContext) = (second, first));
+                app.Run("row 1");
+                Assert.Equal(new[] { 0 }, opened.Select(p => pickers.IndexOf(p)));
+                app.OnMainThread(() => (cells[0].BindingContext, cells[1].BindingContext) = (first, second));
 
                 app.Run("in 1 pick ActionPicker Edit");
                 app.Run($"type {paper.StockCode} DD-BP30-{paper.StockPendingId}");
