@@ -230,10 +230,9 @@ namespace BraneTro.Repositories
                 (responseBody) =>
                 {
                     var json = JObject.Parse(responseBody);
-                    // A 2xx reply still counts as failure unless message.IsSuccess is true. If the
-                    // call succeeds but no success callback was given, failure is invoked instead.
-                    if (json["message"]["IsSuccess"].ToObject<bool>() && success != null)
-                        success.Invoke();
+                    // A 2xx reply still counts as failure unless message.IsSuccess is true.
+                    if (json["message"]["IsSuccess"].ToObject<bool>())
+                        success?.Invoke();
                     else if (failure != null)
                         failure.Invoke();
                 },
@@ -285,8 +284,8 @@ namespace BraneTro.Repositories
                 (responseBody) =>
                 {
                     var json = JObject.Parse(responseBody);
-                    if (json["message"]["IsSuccess"].ToObject<bool>() && success != null)
-                        success.Invoke();
+                    if (json["message"]["IsSuccess"].ToObject<bool>())
+                        success?.Invoke();
                     else if (failure != null)
                         failure.Invoke();
                 },
@@ -327,8 +326,8 @@ namespace BraneTro.Repositories
                 (responseBody) =>
                 {
                     var json = JObject.Parse(responseBody);
-                    if (json["message"]["IsSuccess"].ToObject<bool>() && success != null)
-                        success.Invoke();
+                    if (json["message"]["IsSuccess"].ToObject<bool>())
+                        success?.Invoke();
                     else if (failure != null)
                         failure.Invoke();
                 },
@@ -376,8 +375,8 @@ namespace BraneTro.Repositories
                 {
                     var json = JObject.Parse(responseBody);
 
-                    if (json["message"]["IsSuccess"].ToObject<bool>() && success != null)
-                        success.Invoke();
+                    if (json["message"]["IsSuccess"].ToObject<bool>())
+                        success?.Invoke();
                     else if (failure != null)
                         failure.Invoke();
                 },
@@ -434,8 +433,8 @@ namespace BraneTro.Repositories
                 (responseBody) =>
                 {
                     var json = JObject.Parse(responseBody);
-                    if (json["message"]["IsSuccess"].ToObject<bool>() && success != null)
-                        success.Invoke();
+                    if (json["message"]["IsSuccess"].ToObject<bool>())
+                        success?.Invoke();
                     else if (failure != null)
                         failure.Invoke();
                 },
@@ -488,8 +487,8 @@ namespace BraneTro.Repositories
                 (responseBody) =>
                 {
                     var json = JObject.Parse(responseBody);
-                    if (json["message"]["IsSuccess"].ToObject<bool>() && success != null)
-                        success.Invoke();
+                    if (json["message"]["IsSuccess"].ToObject<bool>())
+                        success?.Invoke();
                     else if (failure != null)
                         failure.Invoke();
                 },
@@ -526,8 +525,8 @@ namespace BraneTro.Repositories
                 (responseBody) =>
                 {
                     var json = JObject.Parse(responseBody);
-                    if (json["message"]["IsSuccess"].ToObject<bool>() && success != null)
-                        success.Invoke();
+                    if (json["message"]["IsSuccess"].ToObject<bool>())
+                        success?.Invoke();
                     else if (failure != null)
                         failure.Invoke();
                 },

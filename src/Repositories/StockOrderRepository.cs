@@ -581,8 +581,9 @@ namespace BraneTro.Repositories
                 supplierId = supplierId
             };
 
-            // This default is returned as it is if neither callback runs. On failure, Info is
-            // overwritten with the response text while IsSuccess stays true.
+            // This default is returned as it is if neither callback runs. On failure, Info takes
+            // the reason; an error answer refuses the date, while no answer at all (reported as
+            // RequestTimeout, as when offline) leaves IsSuccess true so the order can go ahead.
             var result = new message { Info = "Did this work?", IsSuccess = true };
             await Service.WebClient.PostJSON(WebEndpoint.DoesSupplierAcceptDeliveryOnDate, JsonConvert.SerializeObject(request),
                     (obj) =>
@@ -592,7 +593,8 @@ namespace BraneTro.Repositories
                     },
                     (obj) =>
                     {
-                        result.Info = obj.ToString();
+                        result.Info = obj.ReasonPhrase;
+                        result.IsSuccess = obj.StatusCode == System.Net.HttpStatusCode.RequestTimeout;
                     }
                 );
 
@@ -710,7 +712,7 @@ namespace BraneTro.Repositories
                 if (success)
                 {
                     Toaster.Toast("Order saved locally, will be added to Whiteboard when next online.", ToastType.Success);
-                    failure?.Invoke();
+                    successAction?.Invoke();
                 }
                 else
                     Toaster.Toast("Order failed to save locally, please connect to internet and try again", ToastType.Error);

@@ -146,15 +146,21 @@ namespace BraneTro.Repositories
                                     ? WebEndpoint.StockTakeSave
                                     : WebEndpoint.StockTakeSaveByTemplate, JsonConvert.SerializeObject(requestData), (responseBody) =>
             {
-                // Only a true IsSuccess triggers the toast and successAction. A false flag in a
-                // successful response does nothing, and failureAction is never called by this
-                // method.
-                bool isSuccess = JObject.Parse(responseBody)["message"]["IsSuccess"].ToObject<bool>();
+                // Only a true IsSuccess triggers the toast and successAction. A false flag shows
+                // the server's reason and calls failureAction.
+                var message = JObject.Parse(responseBody)["message"];
+                bool isSuccess = message["IsSuccess"].ToObject<bool>();
                 if (isSuccess)
                 {
                     Toaster.Toast("Stocktake saved successfully", ToastType.Success);
                     if (successAction != null)
                         successAction();
+                }
+                else
+                {
+                    Toaster.Toast(message["Info"].ToString(), ToastType.Warning);
+                    if (failureAction != null)
+                        failureAction();
                 }
             }, async (response) =>
             {

@@ -236,9 +236,9 @@ namespace BraneTro.Service
                         Toaster.Log("Response is not a fail response" + e.StackTrace);
                     }
 
-                    // A null deserialization result would throw here; that exception is caught
-                    // below as a general failure and reported with code 8101.
-                    if (failDetails.message == "Authorization has been denied for this request.")
+                    // An empty body deserializes to null, which counts as no denial, so the
+                    // response still reaches failureAction.
+                    if (failDetails?.message == "Authorization has been denied for this request.")
                     {
                         // On the login page or any other non-master page, an auth denial is
                         // swallowed so no prompt stacks over login. Only a failed request to the

@@ -226,6 +226,24 @@ namespace BraneTro.Tests
         }
 
         [LorririaFact]
+        public async Task Save_RefusedByTheServer_ShowsWhy_AndStaysOnTheCount()
+        {
+            var take = AddStockTake("Refused " + Guid.NewGuid().ToString("N")[..6], ("Tomatoes, Roma", 6));
+            await using var app = await OpenList();
+            app.Run($"row \"{take.StocktakeDesc}\"");
+            app.Run("row Flour");
+            Keys(app, "3");
+            app.Run("tap Finish");
+            // Another device deletes the stock take meanwhile.
+            lock (Data.StockTakes) Data.StockTakes.Remove(take);
+
+            app.Run("tap Save");
+            Assert.IsType<StockTakeDetail>(app.CurrentPage);
+            Assert.True(TestApp.Toasted(app, "No such stocktake."), app.Screen);
+            Assert.Empty(app.Errors);
+        }
+
+        [LorririaFact]
         public async Task Count_NextAtTheEndOfAPageLoadsTheNextPage_AndPreviousGoesBack()
         {
             var take = AddStockTake("Paging " + Guid.NewGuid().ToString("N")[..6]);
