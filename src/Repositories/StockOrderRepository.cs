@@ -432,14 +432,17 @@ namespace BraneTro.Repositories
             await Service.WebClient.Get(WebEndpoint.StockOrderSendRequisition, keyValuePairList,
                     (responseBody) =>
                     {
-                        // success runs only when IsSuccess is true. A false result calls neither
-                        // callback.
-                        var isSuccess = JObject.Parse(responseBody)["message"]["IsSuccess"].ToObject<bool>();
+                        // success runs only when IsSuccess is true; a false result hands the
+                        // server's reason to failure.
+                        var message = JObject.Parse(responseBody)["message"];
+                        var isSuccess = message["IsSuccess"].ToObject<bool>();
                         if (isSuccess)
                         {
                             //to trigger project refresh
                             success?.Invoke("Requsition order sent successfully");
                         }
+                        else
+                            failure?.Invoke(message["Info"].ToString());
                     },
                     async (response) => {
                         try
