@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
@@ -42,7 +43,7 @@ namespace BraneTro
         {
             Setup();
             CurrentDate = date;
-            Source = string.Format(WebEndpoint.WhiteboardURL, Device.Idiom, date.ToString( "yyyy-MM-dd" ), LocalData.Token);
+            Source = string.Format(WebEndpoint.WhiteboardURL, Device.Idiom, date.ToString( "yyyy-MM-dd", CultureInfo.InvariantCulture ), LocalData.Token);
             internetContent.Source = Source;
         }
 
@@ -69,7 +70,7 @@ namespace BraneTro
         void Refresh()
         {
             PopupController.ShowIndicator( true );
-            Source = string.Format(WebEndpoint.WhiteboardURL, Device.Idiom, CurrentDate.ToString( @"yyyy-MM-dd" ), LocalData.Token);
+            Source = string.Format(WebEndpoint.WhiteboardURL, Device.Idiom, CurrentDate.ToString( @"yyyy-MM-dd", CultureInfo.InvariantCulture ), LocalData.Token);
             internetContent.Source = "https://whiteboard-app.example";
             internetContent.Source = Source;
         }
@@ -390,7 +391,7 @@ namespace BraneTro
 
         public void UpdateDate( DateTime date )
         {
-            var js = string.Format(@"window.reloadWhiteboard('{0}');", date );
+            var js = string.Format(@"window.reloadWhiteboard('{0}');", date.ToString( "yyyy-MM-dd", CultureInfo.InvariantCulture ) );
             InjectJS(js);
         }
 
@@ -424,7 +425,9 @@ namespace BraneTro
             {
                 if( internetContent.Source == null || !internetContent.Source.Contains( "Getwhiteboard" ))
                 {
-                    Source = string.Format(WebEndpoint.WhiteboardURL, Device.Idiom, CurrentDate.ToString( @"yyyy-MM-dd" ), LocalData.Token);
+                    // OnDisappearing cleared the page and took off its load handler; both come back.
+                    internetContent.OnContentLoaded += PageLoaded;
+                    Source = string.Format(WebEndpoint.WhiteboardURL, Device.Idiom, CurrentDate.ToString( @"yyyy-MM-dd", CultureInfo.InvariantCulture ), LocalData.Token);
                     internetContent.Source = Source;
                 }
             }

@@ -99,10 +99,13 @@ namespace BraneTro.Views
 			{
 				if (recipe.IsExpanded)
 				{
-					// Only direct children are removed, so rows from opened subfolders stay in the
-					// stack.
+					// An opened subfolder is closed first, so its rows leave the stack with it.
 					foreach (var child in recipe.RecipeChildrenViews)
+					{
+						if (child.IsExpanded)
+							RecipeSelected(child);
 						TheStack.Children.Remove(child);
+					}
 
 				}
 				else if (recipe.RecipeChildrenViews.Count > 0)
@@ -118,7 +121,12 @@ namespace BraneTro.Views
 				else
 				{
 					// The children are loaded only on the first expand and reused after that.
-					recipe.Recipe.Children = await VM.GetChildren(recipe.Recipe);
+					var children = await VM.GetChildren(recipe.Recipe);
+					// A second tap while the first load was under way finds the rows already in
+					// place and leaves them open.
+					if (recipe.RecipeChildrenViews.Count > 0)
+						return;
+					recipe.Recipe.Children = children;
 
 					foreach (var child in System.Linq.Enumerable.Reverse(recipe.Recipe.Children))
 					{

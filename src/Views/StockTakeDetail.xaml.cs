@@ -391,10 +391,12 @@ namespace BraneTro.Views
         {
             try
             {
-                // Skips the whole refresh once, just for the return from the scanner page.
+                // Skips the whole refresh once, just for the return from the scanner page; autosave,
+                // stopped when the page disappeared, starts again.
                 if (returningFromScanner == true)
                 {
                     returningFromScanner = false;
+                    ViewModel.StartAutoSave();
                     return;
                 }
 

@@ -372,8 +372,9 @@ namespace BraneTro.Views
                 async responseBody => {
 	                // Success is read from message.IsSuccess in the response body. A missing field
 	                // throws here.
-	                var response = JObject.Parse(responseBody)
-		                .GetValue("message")["IsSuccess"]
+	                var message = JObject.Parse(responseBody)
+		                .GetValue("message");
+	                var response = message["IsSuccess"]
 		                .ToObject<bool>();
 
 	                if (response)
@@ -393,8 +394,11 @@ namespace BraneTro.Views
 		                Toaster.Toast("Wastage saved successfully", ToastType.Success);
 	                }
 	                else
-		                // A refused save can be tried again.
+	                {
+		                // A refused save says why and can be tried again.
 		                saveInProgress = false;
+		                Toaster.Toast(message["Info"].ToString(), ToastType.Error);
+	                }
                 },
                 async response =>
                 {

@@ -24,15 +24,16 @@ namespace BraneTro.Views
         {
             base.OnBindingContextChanged();
             var context = BindingContext as WastageItemResponse;
-            // Both controls start hidden in XAML and this branch only ever shows one. A recycled
-            // cell keeps whatever the previous row made visible, so a later context can show both
-            // the button and the editor.
+            // Both controls start hidden in XAML and each context shows one and hides the other,
+            // so a recycled cell never keeps what the previous row made visible.
             if (context == null || string.IsNullOrWhiteSpace(context.Reason))
             {
                 AddReasonButton.IsVisible = true;
+                Reason.IsVisible = false;
             }
             else
             {
+                AddReasonButton.IsVisible = false;
                 Reason.IsVisible = true;
             }
         }

@@ -185,13 +185,14 @@ namespace BraneTro.Views
             async response => {
 
                 // logic when failed calling the server
+                // The indicator goes first, so it also goes away when the body cannot be read.
+                PopupController.ShowIndicator(false);
                 try 
                 {
                     var responseContent = JObject.Parse(await response.Content.ReadAsStringAsync());
                     JToken message;
                     // The error text is read from "Message". Without it, no toast is shown.
                     responseContent.TryGetValue("Message", out message);
-                    PopupController.ShowIndicator(false);
                     if (message != null) 
                         Toaster.Toast(message.ToString(), ToastType.Error);
                 }

@@ -465,6 +465,20 @@ namespace BraneTro.Tests
 
             Assert.Equal(new[] { "Desserts", "Mains", "Sauces & Stocks" }, TreeRows(app).Take(3));
             Assert.DoesNotContain("Fish Stock", TreeRows(app));
+            // A double tap opens a folder once; closing it closes its opened subfolder too.
+            app.OnMainThread(() =>
+            {
+                var mains = ((NativeRecipeTree)app.CurrentPage).FindByName<StackLayout>("TheStack").Children.OfType<RecipeTemplate>().Single(r => r.label.Text == "Mains");
+                var tap = mains.GestureRecognizers.OfType<TapGestureRecognizer>().Single();
+                tap.SendTapped(mains);
+                tap.SendTapped(mains);
+            });
+            Assert.True(TestApp.WaitFor(app, () => TreeRows(app).Contains("Seafood")));
+            TestApp.WaitFor(app, () => TreeRows(app).Count(r => r == "Seafood") > 1, 1);
+            app.Run("tap Seafood");
+            Assert.Equal(new[] { "Desserts", "Mains", "Seafood", "Prawn Linguine", "Salmon with Tomato Sauce", "Sauces & Stocks" }, TreeRows(app).Take(6));
+            app.Run("tap Mains");
+            Assert.Equal(new[] { "Desserts", "Mains", "Sauces & Stocks" }, TreeRows(app).Take(3));
             app.Run("tap \"Sauces & Stocks\"");
             var rows = TreeRows(app);
             Assert.Equal(new[] { "Sauces & Stocks", "Fish Stock", "Herb Butter", "Tomato Sauce" }, rows.Skip(rows.IndexOf("Sauces & Stocks")).Take(4));

@@ -269,6 +269,7 @@ namespace BraneTro.Tests
             var data = TestApp.NewDataFolder();
             var app = await OpenList(data);
             app.Run($"row \"{take.StocktakeDesc}\"");
+            app.Run("tap Scan");
             app.Run("tap Filter");
             app.Run("back");
             app.Run("row Milk");

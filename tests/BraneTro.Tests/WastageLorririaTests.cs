@@ -134,9 +134,11 @@ namespace BraneTro.Tests
         public async Task EditLines_WithTheCalculator_TheTotalFollows_AndDeleteLowersIt()
         {
             var record = AddRecord("Edit lines " + Guid.NewGuid().ToString("N")[..6], (2, -1, 1, 18), (-1, 101, 2, 4.25));
+            record.Details[0].Reason = "Dropped";
             await using var app = await OpenWastage();
             app.Run($"row \"{record.WastageRecordDescription}\"");
             Assert.Equal(C(26.5), Total(app));
+            Assert.Equal($"31/03/25 | Onions, Brown | Dropped | 1.00 | {C(18)}", Row(app, 1));
 
             app.Run("row 1");
             Assert.Contains("[Label] Onions, Brown (1 Kilogram)", app.Screen);
@@ -146,7 +148,7 @@ namespace BraneTro.Tests
             Assert.Contains("[Label] " + C(54), app.Screen);
 
             app.Run("tap Next");
-            Assert.Equal($"31/03/25 | Onions, Brown | + Add a reason | 3.00 | {C(54)}", Row(app, 1));
+            Assert.Equal($"31/03/25 | Onions, Brown | Dropped | 3.00 | {C(54)}", Row(app, 1));
             Assert.Equal(C(62.5), Total(app));
             Assert.Contains("[Label] Tomato Sauce (250 Gram)", app.Screen);
             Select(app, "Qty by Measurement");
@@ -268,6 +270,7 @@ namespace BraneTro.Tests
             record.IsActive = false;
             app.Run("tap Save");
             Assert.IsType<WastageDetail>(app.CurrentPage);
+            await Toasted(app, "Error", $"Wastage record {record.WastageRecordId} has been deleted.");
             Assert.Equal(2, record.Details[0].Quantity);
 
             record.IsActive = true;
@@ -324,6 +327,27 @@ namespace BraneTro.Tests
             app.Run("tap Save");
             Assert.Equal(2, record.Details.Count);
             Assert.Equal((2d, true), (onions.Quantity, onions.IsActive));
+        }
+
+        [LorririaFact]
+        public async Task Delete_WhenTheServerAnswersAnErrorPage_ToastsAndHidesTheBusyIndicator()
+        {
+            var record = AddRecord("Error page " + Guid.NewGuid().ToString("N")[..6], (1, -1, 2, 4.5));
+            await using var app = await OpenWastage();
+            var session = Data.FindSession(LocalData.Token);
+            try
+            {
+                session.OutletId = 999;
+                var screen = app.Run($"action {RowOf(app, record.WastageRecordDescription)} Delete");
+
+                Assert.DoesNotContain("[Busy", screen);
+                await Toasted(app, "Error", "Internet Connection Interrupted. Please try again");
+                Assert.True(record.IsActive);
+            }
+            finally
+            {
+                session.OutletId = 1;
+            }
         }
 
         [LorririaFact]

@@ -388,6 +388,7 @@ namespace BraneTro.Tests
             Assert.IsType<WhiteboardPage>(app.CurrentPage);
             Assert.Contains("&date=2033-05-09&token=", Source(app));
             Assert.Contains("js: try { window.currentDate = new Date(2033, 4, 9) }", screen);
+            Assert.DoesNotContain("[Busy", screen);
             Assert.Equal(new[] { $"King Prawns, Green | 2 | box | 140.00 | 280.00 | {other.StockOrderNo}" }, Section(await Page(app), "Harbour Seafood Co"));
         }
 

@@ -3,6 +3,9 @@ namespace BraneTro.Server
 {
     public static class WastageApi
     {
+        // What the real server answers when the caller's outlet is gone from the store.
+        static IResult ErrorPage() => Results.Text("<html><body><h1>Server Error in '/' Application.</h1></body></html>", "text/html", statusCode: 500);
+
         public static void Map(WebApplication app)
         {
             var g = app.MapGroup("/api/WastageRecord");
@@ -12,7 +15,7 @@ namespace BraneTro.Server
             g.MapGet("/SearchWastageRecords", (HttpContext http, ServerData data, int start = 0, int limit = 20) =>
             {
                 if (data.FindOutlet(http.Caller().OutletId) == null)
-                    return Results.Text("<html><body><h1>Server Error in '/' Application.</h1></body></html>", "text/html", statusCode: 500);
+                    return ErrorPage();
                 var records = data.WastageRecordsFor(http.Caller().OutletId);
                 return Api.Ok(records.Skip(start).Take(limit).Select(data.WastageRow).ToList(), totalCount: records.Count);
             });
@@ -30,9 +33,11 @@ namespace BraneTro.Server
             });
 
             // A JSON array of records. Id -1 adds one to the caller's outlet; isActive false deletes a record, or a
-            // line. The total the app sends is not kept: it is worked out from the lines.
+            // line. The total the app sends is not kept: it is worked out from the lines. A gone outlet gets the error page.
             g.MapPost("/SaveWastageRecords", async (HttpContext http, ServerData data) =>
             {
+                if (data.FindOutlet(http.Caller().OutletId) == null)
+                    return ErrorPage();
                 var sent = await Api.ReadBody<List<WastageSaveRecord>>(http.Request);
                 if (sent == null || sent.Count == 0)
                     return Api.Fail("No wastage record was sent.");
