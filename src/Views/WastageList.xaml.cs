@@ -181,6 +181,9 @@ namespace BraneTro.Views
                     RecalculateIndexFrom(index);
                     Toaster.Toast("Wastage record deleted successfully", ToastType.Success);
                 }
+                else
+                    // A refused delete says why; the row stays.
+                    Toaster.Toast(jsonObject["message"]["Info"].ToString(), ToastType.Error);
             }, 
             async response => {
 

@@ -103,6 +103,12 @@ namespace BraneTro.Tests
             var record = AddRecord("Delete me " + Guid.NewGuid().ToString("N")[..6], (1, -1, 2, 4.5));
             await using var app = await OpenWastage();
 
+            record.IsActive = false;
+            app.Run($"action {RowOf(app, record.WastageRecordDescription)} Delete");
+            await Toasted(app, "Error", $"Wastage record {record.WastageRecordId} has been deleted.");
+            Assert.Contains(record.WastageRecordDescription, app.Screen);
+
+            record.IsActive = true;
             app.Run($"action {RowOf(app, record.WastageRecordDescription)} Delete");
 
             Assert.DoesNotContain(record.WastageRecordDescription, app.Screen);
