@@ -57,8 +57,8 @@ namespace BraneTro
 		public AdvertisementOrder(Advertisement ad)
 		{
 			StockOrderNo = DateTime.Now.ToString("yyyyMMddHHmmssffff");
-			SupplierGUID = ad.AdvId;
-			SupplierName = ad.AdvDescription;
+			SupplierGUID = ad.AdvSupplierId;
+			SupplierName = ad.AdvSupplierCompany;
 			SupplierABNNo = ad.AdvSupplierABNNo;
 			SupplierWebsite = ad.AdvProLink;
 			StockOrders = new List<StockOrderWrapper>();

@@ -23,12 +23,13 @@ namespace BraneTro
 			foreach (var p in getProperties)
 			{
 				var value = p.GetValue(input);
-				if (value != null && setProperties.FirstOrDefault(x => x.Name == p.Name && x.PropertyType == p.PropertyType) != null)
+				var target = setProperties.FirstOrDefault(x => x.Name == p.Name && x.PropertyType == p.PropertyType);
+				if (value != null && target != null)
 					try{
-						// Sets via the source's PropertyInfo, so a target of a different runtime
-						// type may throw here; failures are logged and the remaining properties
+						// Sets via the target's own PropertyInfo, so a target of another class
+						// takes the value too; failures are logged and the remaining properties
 						// still copy.
-						p.SetValue(output, value);
+						target.SetValue(output, value);
 					}catch(Exception ex){
 						Toaster.Log("Conversion Exception" + ex);
 					}

@@ -146,8 +146,10 @@ namespace BraneTro.ViewModels
 				Toaster.Log("Stream point 6");
                 var source = await MediaRepository.GetImageAsStream(mediaId);
 				Toaster.Log("Stream point 7");
-                // The factory hands back the same stream on every call.
-                Image = ImageSource.FromStream(() => source);
+                var bytes = new MemoryStream();
+                source?.CopyTo(bytes);
+                // The factory hands a new stream over the same bytes on every call.
+                Image = ImageSource.FromStream(() => new MemoryStream(bytes.ToArray()));
                
             }
 			catch (Exception e)

@@ -15,6 +15,7 @@ namespace BraneTro.ViewModels
 
         protected string _orderNumber;
         protected DateTime _orderDate;
+        protected List<StockCategoryResponse> _categories;
 
         /// <summary>
         /// Stock Order Number
@@ -47,7 +48,15 @@ namespace BraneTro.ViewModels
         /// <summary>
         /// List of categories
         /// </summary>
-        public List<StockCategoryResponse> Categories { get; set; }
+        public List<StockCategoryResponse> Categories
+        {
+            get => _categories;
+            set
+            {
+                _categories = value;
+                OnPropertyChanged("Categories");
+            }
+        }
 
         /// <summary>
         /// Selected category
@@ -79,8 +88,8 @@ namespace BraneTro.ViewModels
         /// <returns></returns>
         private async Task GetCategories()
         {
-            // Categories gets no change notification when it is assigned, so a view bound before
-            // this point is not told of the list.
+            // Categories raises its change when it is assigned, so a view bound before this point
+            // is told of the list.
             Categories = await StockRepository.GetCategories(-1, false, false);
         }
 

@@ -77,8 +77,9 @@ namespace BraneTro.ViewModels
 		public async Task Finish()
 		{
 			// Only damaged, incorrect product, incorrect quantity and overcharged rows go to the
-			// return order. CreditNoteItems is cleared only when the view disappears, so calling
-			// this twice adds the same rows again.
+			// return order. CreditNoteItems is gathered afresh on each call, so finishing again
+			// adds no row twice.
+			CreditNoteItems.Clear();
 			foreach (var item in Items)
 			{
 				if (item.Action == StockReceiveItemRequiredAction.DAMAGED_PRODUCT

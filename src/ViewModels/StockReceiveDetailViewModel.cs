@@ -114,7 +114,8 @@ namespace BraneTro.ViewModels
 			}
 			set
 			{
-				_discount = Convert.ToDouble(value);
+				// Text that does not parse, such as a cleared field, counts as no discount.
+				double.TryParse(value, out _discount);
 				NotifyPropertyChanged(nameof(TotalTax));
 				NotifyPropertyChanged(nameof(Discount));
 				NotifyPropertyChanged(nameof(DiscountAsString));

@@ -539,7 +539,7 @@ namespace BraneTro.Views
 				var categoryLabel = new Label { Text = "Category", FontSize = fontSize };
 				CategoryList = new ListView { Margin = new Thickness(140, 0, 0, 0), SeparatorVisibility = SeparatorVisibility.None };
 
-				CategoryList.ItemsSource = _viewModel.Categories;
+				CategoryList.SetBinding(ListView.ItemsSourceProperty, "Categories");
 				CategoryList.ItemTemplate = new DataTemplate(typeof(CategoryCell));
 
 				// Added before the label so the label is drawn on top of the list's left margin.

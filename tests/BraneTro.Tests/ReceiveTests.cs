@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text.Json;
@@ -71,10 +72,11 @@ namespace BraneTro.Tests
             Regex.Match(app.Screen, $@"\[Label\] {Regex.Escape(label)}\n#\d+ \[Entry[^\]]*\] ([^ \n]*)").Groups[1].Value;
 
         /// <summary>Keys typed on the receiving calculator's keypad.</summary>
-        static void Keys(HostSession app, string keys)
+        static string Keys(HostSession app, string keys)
         {
             foreach (var key in keys)
                 app.Run("tap " + Regex.Match(app.Screen, $@"#(\d+) \[Button\] {Regex.Escape(key.ToString())}\n").Groups[1].Value);
+            return app.Screen;
         }
 
         static List<T> ListItems<T>(HostSession app) => app.OnMainThread(() =>
@@ -145,6 +147,8 @@ namespace BraneTro.Tests
         public async Task CheckParkAndEditLines_SaveWithAParkedLine_StoresThemAndGoesBackToTheList()
         {
             var (_, invoice) = NewReceipt(5001);
+            // A line whose metadata names a status only inside another key loads as unchecked.
+            invoice.Lines[0].MetaData = "{\"statusNote\":\"late\"}";
             await using var app = await OpenNewReceiptAt(invoice);
 
             app.Run("in 1 tap SwitchCheck");
@@ -154,6 +158,8 @@ namespace BraneTro.Tests
             Assert.Contains("[Label] Onions, Brown\n#8 [Label] (1 kg)", app.Screen);
             Keys(app, "C3");
             app.Run($"tap {After(app, "Unit Price ($)", 2)}");
+            // A second decimal point is ignored.
+            Assert.Matches(@"\[Label\] Unit Price \(\$\)\n#\d+ \[Label\] 1\.5\n", Keys(app, "C1..5"));
             Keys(app, "C19.5");
             app.Run($"tap {After(app, "Tax ($)", 2)}");
             Keys(app, "C1");
@@ -284,6 +290,9 @@ namespace BraneTro.Tests
             app.Run("pick TemperaturePicker Flour");
             screen = app.Run("tap TypeSwitch");
             Assert.Contains("[Switch Name=\"TypeSwitch\"] on\n#9 [Label] Return", screen);
+            // A cleared discount counts as none.
+            app.Run("type DiscountEntry \"\"");
+            Assert.Empty(app.Errors);
             app.Run("type DiscountEntry 1.5");
 
             screen = app.Run("back");
@@ -407,6 +416,12 @@ namespace BraneTro.Tests
             Assert.Contains("1. Salmon Fillet, Atlantic | 3 | ¤32.00 | 3 | ¤34.00 | +$2.00 | +6.25% | Locked in price - Overcharged", screen);
             app.Run("in 2 tap \"Approve changes\"");
             app.Run("tap \"Damaged product\"");
+            // Declined while the move fails, then finished again: each line goes to the return order once.
+            invoice.Status = "PROCESSED";
+            app.Run("tap Finish");
+            app.Run("answer No");
+            Assert.IsType<StockReceiveComparing>(app.CurrentPage);
+            invoice.Status = "UNPROCESSED";
 
             app.Run("tap Finish");
             Assert.Equal("Credit Note", app.Dialog?.Title);
@@ -428,6 +443,26 @@ namespace BraneTro.Tests
             Assert.Equal(saved.StockOrderId, (int)JsonNode.Parse(invoice.MetaData)["creditNoteStockOrderId"]);
             Assert.Contains(Data.PurchaseInvoices, i => i.ProformaInvoiceId == invoice.ProformaInvoiceId);
             Assert.Equal("ORDER_RECEIVED", order.Status);
+        }
+
+        [Fact]
+        public async Task Calculator_OnADeviceWithADecimalComma_TakesTheKeypadsPoint()
+        {
+            var (_, invoice) = NewReceipt(5001);
+            await using var app = await OpenNewReceiptAt(invoice);
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                app.Run("row InvoiceItemList 2");
+                app.Run($"tap {After(app, "Unit Price ($)", 2)}");
+                Keys(app, "C19.5");
+                app.Run("tap Finish");
+                Assert.Equal(19.5, ListItems<InvoiceItemViewModel>(app)[1].SupplierCost);
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
         }
 
         [Fact]

@@ -203,6 +203,8 @@ namespace BraneTro.Tests
 
             var detail = app.OnMainThread(() => Book(app).FindByName<RecipeDetail>("DetailTab"));
             var photo = app.OnMainThread(() => ((RecipeDetailViewModel)detail.BindingContext).Image as StreamImageSource);
+            // Each read of the photo, as on a redisplay, gives the whole image.
+            foreach (var read in new[] { 1, 2 })
             using (var stream = await photo.Stream(CancellationToken.None))
             using (var bytes = new MemoryStream())
             {
@@ -287,6 +289,8 @@ namespace BraneTro.Tests
                 Assert.Contains($"[Label] {shown}\n", screen.Replace("\r", ""));
             Assert.Empty(offMainThread);
 
+            // A second decimal point is ignored.
+            Assert.Contains("[Label] 1.5\n", Keys(app, "C", "1", ".", ".", "5").Replace("\r", ""));
             Keys(app, "C", ".", "2");
             Field(app, "Measurement");
             app.Run("row MeasurementList kg");

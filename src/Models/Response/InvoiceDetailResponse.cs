@@ -76,11 +76,13 @@ namespace BraneTro.Models.Response
             set {
                 _metaData = value;
                 // A plain text search for "status" first, so text that does not mention it is
-                // never parsed; text that contains it but is not valid JSON makes JObject.Parse
-                // throw.
+                // never parsed; text that is not a JSON object, or has no top-level "status", is
+                // read as no status.
                 if (_metaData != null && _metaData.IndexOf("status") != -1)
                 {
-                        var status = Newtonsoft.Json.Linq.JObject.Parse(_metaData)["status"].ToObject<string>();
+                        JObject metaData = null;
+                        try { metaData = JObject.Parse(_metaData); } catch (JsonReaderException) { }
+                        var status = metaData?["status"]?.ToObject<string>();
                         if (!String.IsNullOrEmpty(status))
                         {
                             // An unrecognised non-empty status leaves both flags as they were.

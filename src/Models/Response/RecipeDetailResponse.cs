@@ -40,7 +40,7 @@ namespace BraneTro.Models.Response
             // day, so a value written here parses back. A null DateString makes ParseExact throw
             // on read.
             get => DateTime.ParseExact(DateString, "d/MM/yyyy", CultureInfo.InvariantCulture);
-            set => DateString = value.ToString("dd/MM/yyyy");
+            set => DateString = value.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
         }
 
         public string RecipeDesc { get; set; }

@@ -121,9 +121,11 @@ namespace BraneTro.Models.Response
         public override Object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
 
-            // Checks the raw token text against the enum names before handing it to the base
-            // converter, which would throw on an unknown name.
-            if (!Enum.IsDefined(objectType, reader.Value.ToString()))
+            // Checks the raw token text against the enum names, or an integer against the enum
+            // values, before handing it to the base converter, which would throw on an unknown
+            // name.
+            var value = reader.TokenType == JsonToken.Integer ? Enum.ToObject(objectType, reader.Value) : reader.Value.ToString();
+            if (!Enum.IsDefined(objectType, value))
             {
                 // Only these two enum types have an UNKNOWN fallback; any other undefined value
                 // still goes to the base converter.

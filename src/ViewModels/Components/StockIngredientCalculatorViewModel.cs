@@ -5,6 +5,7 @@ namespace BraneTro.ViewModels.Components
     using MvvmHelpers;
 
     using System.Collections.ObjectModel;
+    using System.Globalization;
     using System.Threading.Tasks;
     using BraneTro.Models.Response;
     using BraneTro.Service;
@@ -232,10 +233,11 @@ namespace BraneTro.ViewModels.Components
         {
             get
             {
-                // An empty string gives 0; a trailing "." such as "3." still parses as 3.
+                // An empty string gives 0; a trailing "." such as "3." still parses as 3. The
+                // keypad's point is the decimal separator whatever the device's culture.
                 if (PortionUnitString != "")
                 {
-                    return double.Parse(PortionUnitString);
+                    return double.Parse(PortionUnitString, CultureInfo.InvariantCulture);
                 }
                 return 0;
             }
@@ -261,7 +263,7 @@ namespace BraneTro.ViewModels.Components
             {
                 if (CostPerUnitString != "")
                 {
-                    return double.Parse(CostPerUnitString);
+                    return double.Parse(CostPerUnitString, CultureInfo.InvariantCulture);
                 }
                 return 0;
             }
@@ -287,7 +289,7 @@ namespace BraneTro.ViewModels.Components
             {
                 if (WastageString != "")
                 {
-                    return double.Parse(WastageString);
+                    return double.Parse(WastageString, CultureInfo.InvariantCulture);
                 }
                 return 0;
             }
@@ -362,14 +364,16 @@ namespace BraneTro.ViewModels.Components
         /// <summary>
         /// Appends a key to the field text. "C" resets to "0". While the value is still zero with
         /// no decimal point, the key replaces the text instead, so "0" then "5" gives "5", and "."
-        /// gives "0.".
+        /// gives "0.". A second decimal point is ignored.
         /// </summary>
         protected void UpdateStringByCalculator(string clickedText, ref string property)
         {
+            if (clickedText == "." && property.Contains("."))
+                return;
             if (clickedText != "C")
             {
                 double newValue;
-                double.TryParse(property + clickedText, out newValue);
+                double.TryParse(property + clickedText, NumberStyles.Float, CultureInfo.InvariantCulture, out newValue);
 
                 // An unparsable concatenation also leaves newValue at 0, so a bad key replaces a
                 // zero-valued field rather than extending it.
@@ -389,8 +393,8 @@ namespace BraneTro.ViewModels.Components
         }
 
         /// <summary>
-        /// Assigns value to the field only if it parses; a trailing "." is checked with a "0" added
-        /// so an entry in progress such as "12." is accepted.
+        /// Assigns value to the field only if it parses as the amount getters read it; an entry in
+        /// progress such as "12." is accepted, a lone "." is not.
         /// </summary>
         protected void ConvertToDouble(string value, ref string property)
         {
@@ -400,12 +404,12 @@ namespace BraneTro.ViewModels.Components
                 {
                     if (!string.IsNullOrEmpty(value))
                     {
-                        double.Parse(value + "0");
+                        double.Parse(value, CultureInfo.InvariantCulture);
                     }
                 }
                 else if (!string.IsNullOrEmpty(value))
                 {
-                    double.Parse(value);
+                    double.Parse(value, CultureInfo.InvariantCulture);
                 }
             }
             catch (System.Exception)

@@ -1,5 +1,6 @@
 using MvvmHelpers;
 using System;
+using System.Globalization;
 using BraneTro.ViewModels;
 using Xamarin.Forms;
 
@@ -135,10 +136,11 @@ namespace BraneTro.ViewModels.Components
         {
             get
             {
-                // An empty string counts as 0; any other unparsable text throws.
+                // An empty string counts as 0; any other unparsable text throws. The keypad's
+                // point is the decimal separator whatever the device's culture.
                 if (this.PriceString != "")
                 {
-                    return double.Parse(this.PriceString);
+                    return double.Parse(this.PriceString, CultureInfo.InvariantCulture);
                 }
                 return (double)0;
             }
@@ -163,7 +165,7 @@ namespace BraneTro.ViewModels.Components
             {
                 if (this.QuantityString != "")
                 {
-                    return double.Parse(this.QuantityString);
+                    return double.Parse(this.QuantityString, CultureInfo.InvariantCulture);
                 }
                 return (double)0;
             }
@@ -188,7 +190,7 @@ namespace BraneTro.ViewModels.Components
             {
                 if (this.TaxString != "")
                 {
-                    return double.Parse(this.TaxString);
+                    return double.Parse(this.TaxString, CultureInfo.InvariantCulture);
 
                 }
                 return (double)0;
@@ -214,7 +216,7 @@ namespace BraneTro.ViewModels.Components
             {
                 if (this.DiscountString != "")
                 {
-                    return double.Parse(this.DiscountString);
+                    return double.Parse(this.DiscountString, CultureInfo.InvariantCulture);
 
                 }
                 return (double)0;
@@ -275,13 +277,16 @@ namespace BraneTro.ViewModels.Components
         }
         protected void UpdateStringByCalculator(string clickedText, ref string property)
         {
+            // A second decimal point is ignored.
+            if (clickedText == "." && property.Contains("."))
+                return;
             if (clickedText != "C")
             {
 
                 double tempNumb;
                 // A failed parse leaves 0, so an unparsable append is replaced by the key, while
                 // any value starting with "0" is always appended to.
-                double.TryParse(property + clickedText, out tempNumb);
+                double.TryParse(property + clickedText, NumberStyles.Float, CultureInfo.InvariantCulture, out tempNumb);
                 if (tempNumb != 0 || property.StartsWith("0"))
                 {
                     property = property + clickedText;
@@ -302,20 +307,20 @@ namespace BraneTro.ViewModels.Components
         {
             try
             {
-                // A trailing "." is allowed while typing: "3." is checked as "3.0" and then stored
-                // as typed.
+                // A trailing "." is allowed while typing: "3." parses as 3 and is then stored as
+                // typed; a lone "." does not parse, as in the number getters.
                 if (value.EndsWith("."))
                 {
                     if (!string.IsNullOrEmpty(value))
                     {
-                        double.Parse(value + "0");
+                        double.Parse(value, CultureInfo.InvariantCulture);
                     }
                 }
                 else
                 {
                     if (!string.IsNullOrEmpty(value))
                     {
-                        double.Parse(value);
+                        double.Parse(value, CultureInfo.InvariantCulture);
                     }
                 }
             }

@@ -5,6 +5,7 @@ namespace BraneTro.ViewModels.Components
     using MvvmHelpers;
 
     using System;
+    using System.Globalization;
     using Xamarin.Forms;
 
     #endregion using
@@ -115,12 +116,12 @@ namespace BraneTro.ViewModels.Components
                 ConvertToDouble(value, ref _quantityString);
 
                 double quantity;
-                double.TryParse(_quantityString, out quantity);
+                double.TryParse(_quantityString, NumberStyles.Float, CultureInfo.InvariantCulture, out quantity);
 
                 // Keeps Qbm in step: quantity 3 with stockUnit 0.5 gives Qbm 1.5. A rejected entry
                 // still recomputes from the previous text.
                 double qbm = quantity * stockUnit;
-                _qbmString = qbm.ToString();
+                _qbmString = qbm.ToString(CultureInfo.InvariantCulture);
 
                 OnPropertyChanged("QbmString");
                 OnPropertyChanged("QuantityString");
@@ -139,13 +140,13 @@ namespace BraneTro.ViewModels.Components
                 ConvertToDouble(value, ref _qbmString);
 
                 double qbm;
-                double.TryParse(_qbmString, out qbm);
+                double.TryParse(_qbmString, NumberStyles.Float, CultureInfo.InvariantCulture, out qbm);
 
                 // Inverse of the quantity conversion; with stockUnit 0, dividing a non-zero amount
                 // gives infinity, shown as "0". 0/0 gives NaN, which is not caught here.
                 var quantity = qbm / stockUnit;
 
-                _quantityString = Double.IsInfinity(quantity) ? "0" : quantity.ToString();
+                _quantityString = Double.IsInfinity(quantity) ? "0" : quantity.ToString(CultureInfo.InvariantCulture);
                 OnPropertyChanged("QbmString");
                 OnPropertyChanged("QuantityString");
                 OnPropertyChanged("Cost");
@@ -158,7 +159,7 @@ namespace BraneTro.ViewModels.Components
             {
                 if (QuantityString != "")
                 {
-                    return double.Parse(QuantityString);
+                    return double.Parse(QuantityString, CultureInfo.InvariantCulture);
                 }
                 return 0;
             }
@@ -170,7 +171,7 @@ namespace BraneTro.ViewModels.Components
             {
                 if (QbmString != "")
                 {
-                    return double.Parse(QbmString);
+                    return double.Parse(QbmString, CultureInfo.InvariantCulture);
                 }
                 return 0;
             }
@@ -196,7 +197,7 @@ namespace BraneTro.ViewModels.Components
             {
                 if (CostPerUnitString != "")
                 {
-                    return double.Parse(CostPerUnitString);
+                    return double.Parse(CostPerUnitString, CultureInfo.InvariantCulture);
                 }
                 return 0;
             }
@@ -274,7 +275,7 @@ namespace BraneTro.ViewModels.Components
             if (clickedText != "C")
             {
                 double newValue;
-                double.TryParse(property + clickedText, out newValue);
+                double.TryParse(property + clickedText, NumberStyles.Float, CultureInfo.InvariantCulture, out newValue);
 
                 if (newValue == 0 && !property.Contains("."))
                 {
@@ -299,12 +300,12 @@ namespace BraneTro.ViewModels.Components
                 {
                     if (!string.IsNullOrEmpty(value))
                     {
-                        double.Parse(value + "0");
+                        double.Parse(value, CultureInfo.InvariantCulture);
                     }
                 }
                 else if (!string.IsNullOrEmpty(value))
                 {
-                    double.Parse(value);
+                    double.Parse(value, CultureInfo.InvariantCulture);
                 }
             }
             catch (Exception e)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading.Tasks;
 using BraneTro.ViewModels;
 using BraneTro.Service;
@@ -78,9 +79,9 @@ namespace BraneTro.Views.Components
 
             if (isEditingIngredient)
             {
-                _viewModel.PortionUnitString = _ingredient.PortionWeight.ToString();
-                _viewModel.CostPerUnitString = _ingredient.CostPerUnit.ToString();
-                _viewModel.WastageString = _ingredient.StockWastage.ToString();
+                _viewModel.PortionUnitString = _ingredient.PortionWeight.ToString(CultureInfo.InvariantCulture);
+                _viewModel.CostPerUnitString = _ingredient.CostPerUnit.ToString(CultureInfo.InvariantCulture);
+                _viewModel.WastageString = _ingredient.StockWastage.ToString(CultureInfo.InvariantCulture);
                 _viewModel.Description = _ingredient.StockDesc;
                 _viewModel.Packaging = _ingredient.UnitSize;
                 _viewModel.OriginalPortionSize = _ingredient.StockUnit;
@@ -89,8 +90,8 @@ namespace BraneTro.Views.Components
             }
             else
             {
-                _viewModel.PortionUnitString = _recipe.PortionWeight.ToString();
-                _viewModel.CostPerUnitString = _recipe.CostPerPortion.ToString();
+                _viewModel.PortionUnitString = _recipe.PortionWeight.ToString(CultureInfo.InvariantCulture);
+                _viewModel.CostPerUnitString = _recipe.CostPerPortion.ToString(CultureInfo.InvariantCulture);
                 // Recipe lines carry no wastage, so the field is fixed at zero.
                 _viewModel.WastageString = "0";
                 _viewModel.Description = _recipe.RecipeName;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using BraneTro.ViewModels;
@@ -31,10 +32,10 @@ namespace BraneTro.Views.Components
         public void SetInvoice(ref InvoiceItemViewModel invoice)
         {
             _invoice = invoice;
-            _viewModel.PriceString = _invoice.SupplierCost.ToString();
-            _viewModel.QuantityString = _invoice.StockQty.ToString();
-            _viewModel.TaxString = _invoice.InvoiceDetailTax.ToString();
-            _viewModel.DiscountString = _invoice.DiscountPercentage.ToString();
+            _viewModel.PriceString = _invoice.SupplierCost.ToString(CultureInfo.InvariantCulture);
+            _viewModel.QuantityString = _invoice.StockQty.ToString(CultureInfo.InvariantCulture);
+            _viewModel.TaxString = _invoice.InvoiceDetailTax.ToString(CultureInfo.InvariantCulture);
+            _viewModel.DiscountString = _invoice.DiscountPercentage.ToString(CultureInfo.InvariantCulture);
             _viewModel.Description = _invoice.StockDesc;
             // For example, StockUnit 12 and unit name "kg" give "(12 kg)".
             _viewModel.Packaging = string.Format("({0} {1})", _invoice.StockUnit, _invoice.StockUnitOfMeasurementName);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -58,8 +59,8 @@ namespace BraneTro.Views.Components
 			_viewModel.CurrentInput = WastageCalculatorInput.Quantity;
 			_viewModel.unitOfMeasurementName = _wastageItem.unitOfMeasurementName;
 			_viewModel.stockUnit = _wastageItem.stockUnit;
-			_viewModel.CostPerUnitString = _wastageItem.Cost.ToString();
-			_viewModel.QuantityString = _wastageItem.Quantity.ToString();
+			_viewModel.CostPerUnitString = _wastageItem.Cost.ToString(CultureInfo.InvariantCulture);
+			_viewModel.QuantityString = _wastageItem.Quantity.ToString(CultureInfo.InvariantCulture);
 			// Baseline for the reported difference. For example, a cost of 2.50 and a quantity of
 			// 4 give 10.
 			_viewModel.OriginalCost = _wastageItem.Cost * _wastageItem.Quantity;
