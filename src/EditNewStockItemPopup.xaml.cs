@@ -61,9 +61,10 @@ namespace BraneTro
             var measurement = this.measurementPicker.SelectedItem as MeasurementResponse;
             var cat = this.CategoryPicker.SelectedItem as StockCategoryResponse;
             var pack = this.packagingPicker.SelectedItem as MeasurementResponse;
-            // Item is the caller's wrapper, so these writes change it directly before it is sent.
-            Item.unitOfMeasurementId = measurement.Id;
-            Item.stockCategoryId = cat.StockCategoryId;
+            // Item is the caller's wrapper, so these writes change it directly before it is sent. A
+            // unit or category left unselected keeps the item's own.
+            Item.unitOfMeasurementId = measurement?.Id ?? Item.unitOfMeasurementId;
+            Item.stockCategoryId = cat?.StockCategoryId ?? Item.stockCategoryId;
             Item.supplierUnitMeasurement = pack.Name;
             Toaster.Log(Item);
             await StockPendingRepository.EditTheNewStockItem(Item, StockPendingId);

@@ -70,8 +70,13 @@ namespace BraneTro
 
         async void Link_Clicked(object sender, EventArgs e)
         {
-            var stockId = (TheList.SelectedItem as StockListItemViewModel).StockSupplierId;
-            await ViewModel.Link(stockId);
+            var stock = TheList.SelectedItem as StockListItemViewModel;
+            if (stock == null)
+            {
+                Toaster.Toast("Please select a stock item", ToastType.Warning);
+                return;
+            }
+            await ViewModel.Link(stock.StockSupplierId);
             // The popup closes only after Link has finished.
             Dismiss();
         }

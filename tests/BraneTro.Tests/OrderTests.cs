@@ -325,6 +325,7 @@ namespace BraneTro.Tests
             var refusal = Data.DeliveryRefusal(2, monday);
             Assert.StartsWith("Harbour Seafood Co does not deliver on Mondays", refusal);
             var order = Arrange(1, new DateTime(2032, 5, 3), (4, 2));
+            Arrange(1, new DateTime(2032, 5, 4), (4, 2));
             await using var app = await OrderList();
 
             var screen = NewOrder(app, "Harbour Seafood Co", monday, NewNumber());
@@ -339,6 +340,15 @@ namespace BraneTro.Tests
             Assert.IsType<StockOrderDetail>(app.CurrentPage);
             Assert.True(TestApp.Toasted(app, Data.DeliveryRefusal(2, order.StockOrderDate), 5));
             Assert.Equal(mails, Data.Mails.Count);
+
+            // On a delivery day a saved order goes to the send page, and its own page is not left busy.
+            app.Run("back");
+            app.Run("row \"04/05/32\"");
+            app.Run("tap Send");
+            Assert.IsType<StockOrderSend>(app.CurrentPage);
+            screen = app.Run("back");
+            Assert.IsType<StockOrderDetail>(app.CurrentPage);
+            Assert.DoesNotContain("[Busy", screen);
         }
 
         [Fact]

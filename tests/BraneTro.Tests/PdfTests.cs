@@ -283,6 +283,9 @@ namespace BraneTro.Tests
                 app.Run("in 1 pick ActionPicker Link");
                 screen = app.Run("tap \"Show All\"");
                 Assert.Contains("Baking Paper 30m roll | Produce | 1 | ea | ea | ¤12.50", screen);
+                app.Run("tap Link");
+                await TestApp.WaitForToast(app, "Please select a stock item");
+                Assert.Contains("Link Stock Item", app.Screen);
                 app.Run("row TheList \"Butter, Unsalted\"");
                 screen = app.Run("tap Link");
                 Assert.DoesNotContain("Sourdough", screen);
@@ -336,6 +339,8 @@ namespace BraneTro.Tests
         {
             var (_, _, items) = NewPdfReceipt(Dairy, newItems: true);
             var (paper, loaf) = (items[0], items[1]);
+            // Read from the invoice with no unit, so Edit opens with no unit chosen.
+            paper.UnitOfMeasurementId = 0;
             try
             {
                 await using var app = await ChefOnReceipts();
@@ -345,6 +350,7 @@ namespace BraneTro.Tests
                 app.Run("in 1 pick ActionPicker Edit");
                 app.Run($"type {paper.StockCode} DD-BUT-250");
                 app.Run("tap Save");
+                Assert.Equal(("DD-BUT-250", 0), (paper.EditedStockCode, paper.UnitOfMeasurementId));
                 app.Run("in 1 pick ActionPicker Add");
                 app.Run("answer Yes");
                 await TestApp.WaitForToast(app, "Dairy Direct already has stock code DD-BUT-250.");

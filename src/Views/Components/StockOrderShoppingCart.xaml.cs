@@ -619,6 +619,7 @@ namespace BraneTro.Views.Components
                         }
                 else
                 {
+                    PopupController.ShowIndicator(false);
                     OpenSendEmailPage();
                 }
                 }
