@@ -72,7 +72,7 @@ namespace BraneTro.Forms
 		public void AddOulets(List<OutletResponse> items)
 		{
 			//Evaluate Javascript
-			this.OutletsAdded(items);
+			if (this.OutletsAdded != null) this.OutletsAdded(items);
 		}
 
 		public void SelectOutlet(string id)

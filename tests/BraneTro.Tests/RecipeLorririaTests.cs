@@ -273,7 +273,7 @@ namespace BraneTro.Tests
         [LorririaFact]
         public async Task Calculator_SetsPortionUnitCostAndWastage_PreviousNextFinishWriteBack_AndTheCostingFollows()
         {
-            var (folder, dish, _) = Kitchen();
+            var (folder, dish, salt) = Kitchen();
             lock (Data.Recipes)
                 Data.RecipeStockLines.Add(new S.RecipeStockLine { RecipeDetailId = Data.NewRecipeLineId(), RecipeId = dish.RecipeId, StockSupplierId = 1, PortionWeight = 100, UnitOfMeasurementId = 2, CostPerUnit = 4.5, IngredientDescription = "Tomatoes, Roma" });
             await using var app = await LoggedIn();
@@ -321,6 +321,18 @@ namespace BraneTro.Tests
             Assert.Equal(total, Costing(app).TotalCost, 6);
             Assert.Matches($@"\[Label\] Total cost\r?\n#\d+ \[Label\] {Regex.Escape(Money(total))}", screen);
             Assert.Empty(offMainThread);
+
+            // A line with no unit: Finish asks for one, and the calculator stays open until one is chosen.
+            lock (Data.Recipes) Data.RecipeStockLines.Single(l => l.RecipeId == salt.RecipeId).UnitOfMeasurementId = 0;
+            Open(app, folder.FolderName, salt.RecipeName);
+            app.Run("row IngredientList 1");
+            Keys(app, "C", "3");
+            app.Run("tap Finish");
+            Assert.True(await Toasted(app, "Warning", "Please select a unit"));
+            Field(app, "Measurement");
+            app.Run("row MeasurementList ea");
+            screen = app.Run("tap Finish");
+            Assert.StartsWith("Parsley, Flat-leaf (bunch) | 3 ea | ", Rows(screen, "IngredientList").Single());
             Assert.Empty(app.Errors);
         }
 

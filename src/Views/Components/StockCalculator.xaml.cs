@@ -175,11 +175,14 @@ namespace BraneTro.Views.Components {
             };
             if (dismissPopup) {
                 var listingPage = NavPage.CurrentPage as StockList;
-                // With pending temp items, the current entry joins them and every pending item
-                // with a positive quantity becomes an order line, numbered on from the current
-                // order count.
+                // With pending temp items, the current entry joins them (a pending entry for the
+                // same stock takes its quantity instead) and every pending item with a positive
+                // quantity becomes an order line, numbered on from the current order count.
                 if (_tempItems.Count > 0) {
-                    if (order.StockQty > 0) {
+                    var pending = _tempItems.FirstOrDefault (x => x.StockSupplierId == order.StockSupplierId);
+                    if (pending != null) {
+                        pending.StockQty = order.StockQty;
+                    } else if (order.StockQty > 0) {
                         _tempItems.Add (order);
                     }
 

@@ -191,9 +191,7 @@ namespace BraneTro.Views.Components
         protected void OnNext(object obj, EventArgs e)
         {
             // Passing false keeps the popup open while stepping to the next item.
-            ApplyItemChanges(false);
-
-            if (OnNextItem != null)
+            if (ApplyItemChanges(false) && OnNextItem != null)
             {
                 OnNextItem();
             }
@@ -202,16 +200,21 @@ namespace BraneTro.Views.Components
         protected void OnPrevious(object obj, EventArgs e)
         {
             // Passing false keeps the popup open while stepping to the previous item.
-            ApplyItemChanges(false);
-
-            if (OnPreviousItem != null)
+            if (ApplyItemChanges(false) && OnPreviousItem != null)
             {
                 OnPreviousItem();
             }
         }
 
-        protected void ApplyItemChanges(bool dismissPopup = true)
+        protected bool ApplyItemChanges(bool dismissPopup = true)
         {
+            // The line's unit and its cost both come from the chosen measurement, so nothing is
+            // written until one is chosen.
+            if (_viewModel.Measurement == null)
+            {
+                Toaster.Toast("Please select a unit", ToastType.Warning);
+                return false;
+            }
             try
             {
                 if (ViewModel.IsEditingIngredient)
@@ -220,8 +223,6 @@ namespace BraneTro.Views.Components
                     _ingredient.StockWastage = _viewModel.Wastage;
                     _ingredient.CostPerUnit = _viewModel.CostPerUnit;
                     _ingredient.CostPerQty = _viewModel.IngredientCost;
-                    // If Measurement is null this throws, and the catch below skips the remaining
-                    // assignments and OnItemEdited.
                     _ingredient.UnitOfMeasurementId = _viewModel.Measurement.Id;
                     _ingredient.UnitOfMeasurementName = _viewModel.Measurement.Shortname;
                     _ingredient.UpdateView();
@@ -249,9 +250,11 @@ namespace BraneTro.Views.Components
                 {
                     OnItemEdited(dismissPopup);
                 }
+                return true;
             }
             catch (Exception)
             {
+                return false;
             }
         }
 

@@ -72,35 +72,43 @@ namespace BraneTro.Views.Components
         {
             // Saves the current line before the host moves on, and passes false so the popup stays
             // open.
-            ApplyItemChanges(false);
-            OnNextItem?.Invoke();
+            if (ApplyItemChanges(false))
+                OnNextItem?.Invoke();
         }
 
         protected void OnPrevious(object obj, EventArgs e)
         {
-            ApplyItemChanges(false);
-            OnPreviousItem?.Invoke();
+            if (ApplyItemChanges(false))
+                OnPreviousItem?.Invoke();
         }
 
         /// <summary>
         /// Copies the edited values onto the invoice line, then raises OnItemEdited with the flag
-        /// telling the host whether to close the popup. If any assignment throws, the exception is
-        /// swallowed, later fields keep their old values and OnItemEdited is not raised.
+        /// telling the host whether to close the popup. Every value is read before any is written,
+        /// so a value that will not parse leaves the line as it was; a warning is shown and false
+        /// is returned, so the calculator stays on the line.
         /// </summary>
-        protected void ApplyItemChanges(bool dismissPopup = true)
+        protected bool ApplyItemChanges(bool dismissPopup = true)
         {
             try
             {
-                _invoice.StockQty = _viewModel.Quantity;
-                _invoice.SupplierCost = _viewModel.Price;
-                _invoice.DiscountPercentage = _viewModel.Discount;
+                var quantity = _viewModel.Quantity;
+                var price = _viewModel.Price;
+                var discount = _viewModel.Discount;
+                var tax = _viewModel.Tax;
+                _invoice.StockQty = quantity;
+                _invoice.SupplierCost = price;
+                _invoice.DiscountPercentage = discount;
                 // Tax is loaded from InvoiceDetailTax in SetInvoice but written back to
                 // InputedTax.
-                _invoice.InputedTax = _viewModel.Tax;
+                _invoice.InputedTax = tax;
                 OnItemEdited?.Invoke(_invoice, dismissPopup);
+                return true;
             }
             catch (Exception)
             {
+                Toaster.Toast("Count is invalid", ToastType.Warning);
+                return false;
             }
         }
 

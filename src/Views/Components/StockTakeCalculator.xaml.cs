@@ -70,27 +70,27 @@ namespace BraneTro.Views.Components
         {
             // Save the current item before moving, with dismissPopup false so the panel stays open
             // for the next item.
-            ApplyItemChanges(false);
-            if (OnNextItem != null)
+            if (ApplyItemChanges(false) && OnNextItem != null)
                 OnNextItem();
         }
 
         protected void OnPrevious(object obj, EventArgs e)
         {
-            ApplyItemChanges(false);
-            if (OnPreviousItem != null)
+            if (ApplyItemChanges(false) && OnPreviousItem != null)
                 OnPreviousItem();
         }
 
-        protected void ApplyItemChanges(bool dismissPopup = true, bool scanAnother = false, bool reallocateBarcode = false)
+        protected bool ApplyItemChanges(bool dismissPopup = true, bool scanAnother = false, bool reallocateBarcode = false)
         {
             try
             {
                 // double.Parse throws on text that is not a plain number, such as an empty string.
-                // The catch then only logs and OnItemEdited is not raised. If the second parse
-                // fails, QtyCount has already been written.
-                _stock.QtyCount = double.Parse(_viewModel.CountUnitString);
-                _stock.QtyCountByMeasurement = double.Parse(_viewModel.CountMeasurementString);
+                // Both counts are parsed before either is written, so the catch leaves the item as
+                // it was, warns and returns false, and OnItemEdited is not raised.
+                var qtyCount = double.Parse(_viewModel.CountUnitString);
+                var qtyCountByMeasurement = double.Parse(_viewModel.CountMeasurementString);
+                _stock.QtyCount = qtyCount;
+                _stock.QtyCountByMeasurement = qtyCountByMeasurement;
                 // Take the delta before overwriting SubTotal, because the caller adds it to the
                 // running stocktake value. For example, an old subtotal of 12.50 and a new one of
                 // 20.00 give +7.50.
@@ -99,10 +99,13 @@ namespace BraneTro.Views.Components
 
                 if (OnItemEdited != null)
                     OnItemEdited(_stock, delta, dismissPopup, scanAnother, reallocateBarcode);
+                return true;
             }
             catch (Exception ex)
             {
                 Toaster.Log("Stocktake exception" + ex,"ApplyItemChanges");
+                Toaster.Toast("Count is invalid", ToastType.Warning);
+                return false;
             }
 
         }

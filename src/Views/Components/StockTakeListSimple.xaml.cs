@@ -94,11 +94,14 @@ namespace BraneTro.Views.Components
         }
 
         /// <summary>
-        /// Stock counts reload each time the parent changes.
+        /// Stock counts reload each time the list is given a parent, and not when it is taken off
+        /// one.
         /// </summary>
         protected override async void OnParentSet()
         {
             base.OnParentSet();
+            if (Parent == null)
+                return;
             await _viewModel.GetStockTakes();
             if (_selectedId.HasValue)
                 SelectItem(_selectedId.Value);

@@ -15,8 +15,9 @@ namespace BraneTro.Views.Interfaces
             if (arr.Length > 1) {
                 url = arr[1];
                 arr = arr[0].Split("?&".ToCharArray());
-                // Parts without '=' throw, and a repeated key throws too.
-                dict = arr.Skip(1).Select(p => p.Split('=')).ToDictionary(x => x[0], x => x[1]);
+                // A part without '=' gets an empty value, and a repeated key keeps its last value.
+                foreach (var p in arr.Skip(1).Select(x => x.Split('=')))
+                    dict[p[0]] = p.Length > 1 ? p[1] : "";
             }
 
             // Without a '#', the whole url is passed on with no arguments.
