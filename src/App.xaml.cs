@@ -188,7 +188,7 @@ namespace BraneTro
                 await LocalData.GetCurrentOutletId();
                 await LocalData.GetUserId();
                 var outlets = await OutletRepository.GetOutlets();
-                SingleOutlet = outlets.Count<1;
+                SingleOutlet = outlets.Count<2;
 
                 // A menu update failure is only logged, so preloading still completes.
                 try

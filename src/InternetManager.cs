@@ -30,6 +30,7 @@ namespace BraneTro
 
         public static async Task<bool> GoOnline(bool showConfirmations = true, bool showFailToast = true)
         {
+            var wasOffline = RunOffline;
             RunOffline = false;
 
             // Only the first 22 offline orders decide whether processing starts; SaveAllOrders then
@@ -37,19 +38,20 @@ namespace BraneTro
             var offlineOrders = await OfflineStockOrderRepository.Instance.GetStockOrders<StockOrderResponse>(0, 22, -1, "", true);
             var offlineWhiteboardOrders = await OfflineStockOrderRepository.Instance.GetWhiteboardOrders();
 
+            var processed = true;
             if (offlineOrders.Count > 0 || offlineWhiteboardOrders.Count > 0)
-                await ProcessOfflineOrders(offlineOrders, offlineWhiteboardOrders, showFailToast);
+                processed = await ProcessOfflineOrders(offlineOrders, offlineWhiteboardOrders, showFailToast);
 
-            // RunOffline can only still be true if another caller set it during the upload; only
-            // then are listeners told to refresh.
-            if (!RunOffline)
+            // Listeners are told to refresh only when this call ends a period offline; after
+            // offline orders, the save dialogs have told them already.
+            if (!wasOffline || offlineOrders.Count > 0)
             {
-                return true;
+                return processed;
             }
             RunOffline = false;
             MessagingCenter.Send(new InternetMessageManager(), InternetMessageManager.Refresh);
 
-            return true;
+            return processed;
         }
 
 
@@ -90,9 +92,9 @@ namespace BraneTro
                 CurrentlyProcessing = false;
                 return true;
             }
-            catch (Exception)
+            catch (Exception e)
             {
-                Toaster.Log("Error resending orders + e");
+                Toaster.Log("Error resending orders " + e);
                 CurrentlyProcessing = false;
                 return false;
             }

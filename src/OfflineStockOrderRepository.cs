@@ -200,11 +200,13 @@ namespace BraneTro
         public async Task<bool> SaveStockOrderTemplates(List<OrderTemplateResponse> templates, bool clearOld = true)
         {
             SQLiteAsyncConnection db = await OrderDatabase.GetConnection();
-            // Templates are replaced wholesale, so an empty list leaves the table empty.
-            await db.DropTableAsync<OrderTemplateResponse>();
+            // With clearOld, templates are replaced wholesale, so an empty list leaves the table
+            // empty; without it, stored templates stay and one with the same id is replaced.
+            if (clearOld)
+                await db.DropTableAsync<OrderTemplateResponse>();
             await db.CreateTableAsync<OrderTemplateResponse>();
 
-            await db.InsertAllAsync(templates);
+            await db.InsertAllAsync(templates, "OR REPLACE");
 
             return true;
         }

@@ -87,9 +87,9 @@ namespace BraneTro
                 {
                     Toaster.Log("Duplicate stocks" + e);
                     await Task.Delay(1000);
-                    // The retry uses the default clearOld, so the supplier's rows are deleted
-                    // again before inserting after the one-second pause.
-                    return await this.SaveStocks(stocks);
+                    // The retry inserts or replaces each row, so a key given twice or saved under
+                    // another supplier no longer fails it after the one-second pause.
+                    return await this.SaveStocks(stocks, false);
                 }
             }
             else

@@ -171,9 +171,9 @@ namespace BraneTro.Service
 
         public static void SetRootPageForRefresh(bool value)
         {
-            // This uses _nav, which is null between OpenPage and the queued main-thread update,
-            // and for Login.
-            if (_nav.RootPage is IRefreshablePage)
+            // _nav is null between OpenPage and the queued main-thread update, and for Login;
+            // then there is no root page to mark.
+            if (_nav?.RootPage is IRefreshablePage)
             {
                 ((IRefreshablePage)_nav.RootPage).NeedRefresh = value;
             }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 namespace BraneTro.Service
@@ -89,17 +90,17 @@ namespace BraneTro.Service
             var newTask = Task.Factory.StartNew(action, cts.Token, TaskCreationOptions.None, TaskScheduler.Default);
 
             // TryAdd does not replace an existing key. A second Run with the same name still
-            // starts, but it is not tracked, and its continuation can remove the first task's
-            // entries.
+            // starts, but it is not tracked.
             _cancellationTokens.TryAdd(key, cts);
             _tasks.TryAdd(key, newTask);
 
             // Unregisters the key once the task finishes for any reason: completed, faulted or
-            // cancelled.
+            // cancelled; only while the key still holds this task's entries, not those of a
+            // later Run with the same key.
             newTask.ContinueWith((t) =>
             {
-                _cancellationTokens.TryRemove(key, out cts);
-                _tasks.TryRemove(key, out newTask);
+                ((ICollection<KeyValuePair<string, CancellationTokenSource>>)_cancellationTokens).Remove(new KeyValuePair<string, CancellationTokenSource>(key, cts));
+                ((ICollection<KeyValuePair<string, Task>>)_tasks).Remove(new KeyValuePair<string, Task>(key, t));
             });
             return newTask;
         }

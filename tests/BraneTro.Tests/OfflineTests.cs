@@ -314,6 +314,52 @@ namespace BraneTro.Tests
         }
 
         [Fact]
+        public async Task BackOnline_WithNoOfflineOrders_TheListShowsTheServersOrdersAgain()
+        {
+            await using var app = await Synced();
+            try
+            {
+                await GoOffline(app);
+                var date = new DateTime(2035, 1, 23);
+                OrderTests.Arrange(1, ServerData.OrderSaved, date, (4, 2));
+
+                await TestApp.Server.ResumeAsync();
+
+                Assert.True(TestApp.WaitFor(app, () => Rows(app).Contains(Row(date, "Harbour Seafood Co", "SAVED", 64)), 45), "the list was not refreshed");
+            }
+            finally
+            {
+                await Restore(app);
+            }
+        }
+
+        [Fact]
+        public async Task Sync_AfterAStockItemMovedToAnotherSupplier_EndsWithTheItemUnderItsNewSupplier()
+        {
+            await using var app = await Synced();
+            var flour = Data.StockSuppliers.Single(s => s.StockSupplierId == 10);
+            try
+            {
+                flour.SupplierId = 3;
+                await OrderDatabase.SetLastFullSync(DateTime.Now.AddDays(-2));
+                var before = DateTime.Now;
+                app.Run("menu Dashboard");
+                app.Run("menu \"Electronic Order\"");
+                Assert.True(TestApp.WaitFor(app, () => OrderDatabase.GetLastFullSync().Result >= before), "the caches were not downloaded");
+                await GoOffline(app);
+
+                NewOrder(app, "Dairy Direct", new DateTime(2035, 1, 24), NewNumber());
+
+                Assert.Contains(Rows(app, "TheList"), r => r.StartsWith("Flour, Plain"));
+            }
+            finally
+            {
+                flour.SupplierId = 4;
+                await Restore(app);
+            }
+        }
+
+        [Fact]
         public async Task RequisitionOffline_IsQueued_AndSentWithTheRequisitionIdsOnTheNextRequest()
         {
             await using var app = await Synced("chef", "chef123");

@@ -61,6 +61,14 @@ namespace BraneTro.Tests
         }
 
         [Fact]
+        public async Task LogIn_WithOneOutlet_LeavesOutletOutOfTheMenu()
+        {
+            await using var app = await TestApp.LoggedIn("chef", "chef123");
+
+            Assert.DoesNotContain("Outlet", MenuNames(app));
+        }
+
+        [Fact]
         public async Task SideMenu_EachItemOpensItsPage()
         {
             await using var app = await TestApp.LoggedIn();
