@@ -193,7 +193,7 @@ namespace BraneTro
                 // A menu update failure is only logged, so preloading still completes.
                 try
                 {
-                  MasterPage.Current.UpdateMenu();
+                  Routing._masterPage?.UpdateMenu();
                 }
                 catch (Exception ex)
                 {

@@ -65,7 +65,7 @@ namespace BraneTro.Tests
         {
             await using var app = await TestApp.LoggedIn("chef", "chef123");
 
-            Assert.DoesNotContain("Outlet", MenuNames(app));
+            Assert.DoesNotContain("Outlet", app.Run("menu"));
         }
 
         [Fact]
