@@ -53,13 +53,14 @@ namespace BraneTro.Tests
         [Fact]
         public async Task SwitchOutlet_RefusedByTheServer_WarnsWithItsMessage()
         {
-            await using var app = await TestApp.LoggedIn("chef", "chef123");
+            // A user with one outlet has no Outlet item, so the refusal is of an outlet the head office does not hold.
+            await using var app = await TestApp.LoggedIn();
             app.Run("menu Outlet");
 
-            app.Run("web updateOutlet 3");
+            app.Run("web updateOutlet 99");
 
-            Assert.Equal(2, TestApp.Server.Data.FindSession(LocalData.Token).OutletId);
-            Assert.True(TestApp.WaitFor(app, () => app.Toasts.Any(t => t.Type == "Warning" && t.Description == "Outlet '3' is not available to chef.")));
+            Assert.Equal(1, TestApp.Server.Data.FindSession(LocalData.Token).OutletId);
+            Assert.True(TestApp.WaitFor(app, () => app.Toasts.Any(t => t.Type == "Warning" && t.Description == "Outlet '99' is not available to manager.")));
         }
     }
 }
