@@ -123,8 +123,8 @@ namespace BraneTro
             // Manual offline waits 300000 ms (5 minutes) before checking; automatic waits 20000 ms
             // (20 seconds).
             var retryAfter = triggeredManually ? 300000 : 20 * 1000;
-            var toast = Task.Run(() => CheckForReconnect(retryAfter, triggeredManually));
-            Toaster.Log($"{toast} is delibertately running in the background and not awaited");
+            var reconnectTask = Task.Run(() => CheckForReconnect(retryAfter, triggeredManually));
+            Toaster.Log($"{reconnectTask} is delibertately running in the background and not awaited");
         }
 
         public static void PromptForOffline()

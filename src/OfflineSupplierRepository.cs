@@ -97,8 +97,8 @@ namespace BraneTro
 
             // GetAsync throws when no row has that key, so this read-back fails the call if the
             // first supplier was not stored.
-            SupplierResponse ord = await db.GetAsync<SupplierResponse>(suppliers[0].SupId);
-            Toaster.Log(ord.SupName, "SaveAllSuppliers");
+            SupplierResponse supplier = await db.GetAsync<SupplierResponse>(suppliers[0].SupId);
+            Toaster.Log(supplier.SupName, "SaveAllSuppliers");
 
             return true;
         }

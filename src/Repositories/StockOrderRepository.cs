@@ -313,9 +313,9 @@ namespace BraneTro.Repositories
                     try
                     {
                         var json = await response.Content.ReadAsStringAsync();
-                        JObject stockOrderListAsJObjectCredential = JObject.Parse(json);
+                        JObject jObject = JObject.Parse(json);
                         JToken message;
-                        stockOrderListAsJObjectCredential.TryGetValue("Message", out message);
+                        jObject.TryGetValue("Message", out message);
 
                         if (message != null)
                             Toaster.Toast(message.ToString(), ToastType.Error);

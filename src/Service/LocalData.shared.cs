@@ -151,15 +151,15 @@ namespace BraneTro.Service
 
         public static async Task SetUserInfo(UserInfo userInfo)
         {
-            var cvs = JsonConvert.SerializeObject(userInfo);
-            await Settings.Set("user_info", cvs);
+            var json = JsonConvert.SerializeObject(userInfo);
+            await Settings.Set("user_info", json);
         }
 
         public static async Task<UserInfo> GetUserInfo()
         {
-            var cvs = await Settings.Get("user_info");
+            var json = await Settings.Get("user_info");
             // Holds the JSON written by SetUserInfo under the same key.
-            return JsonConvert.DeserializeObject<UserInfo>(cvs);
+            return JsonConvert.DeserializeObject<UserInfo>(json);
         }
 
         public static async Task<bool> GetOfflineOrdersEnabled()

@@ -77,13 +77,13 @@ namespace BraneTro.Service
 			await WebClient.Get(WebEndpoint.MeasurementGetAll, nameValueCollection, async (responseBody) 
 				=> {
 
-					List<JToken> recipesFromResponse = JObject.Parse(responseBody)["data"].Children().ToList();
+					List<JToken> measurementsFromResponse = JObject.Parse(responseBody)["data"].Children().ToList();
 					if(_measurements.Count > 0)
 						_measurements.Clear();
 
-					foreach (JToken recipeRaw in recipesFromResponse)
+					foreach (JToken measurementRaw in measurementsFromResponse)
 					{
-						MeasurementResponse measurementResponse = JsonConvert.DeserializeObject<MeasurementResponse>(recipeRaw.ToString());
+						MeasurementResponse measurementResponse = JsonConvert.DeserializeObject<MeasurementResponse>(measurementRaw.ToString());
 						// Keyed by the id as a string so the cached JSON round-trips to the same
 						// keys that GetById looks up.
 						_measurements.TryAdd(measurementResponse.Id.ToString(), measurementResponse);
@@ -139,9 +139,9 @@ namespace BraneTro.Service
                 Dictionary<string, List<MeasurementConversionResponse>> conversionsFromCache = JsonConvert.DeserializeObject<Dictionary<string, List<MeasurementConversionResponse>>>(allMeasurementConversionsCacheResult);
                 _conversions.Clear();
 
-                foreach (KeyValuePair<string, List<MeasurementConversionResponse>> measurementResponse in conversionsFromCache)
+                foreach (KeyValuePair<string, List<MeasurementConversionResponse>> conversionEntry in conversionsFromCache)
                 {
-                    _conversions.TryAdd(measurementResponse.Key, measurementResponse.Value);
+                    _conversions.TryAdd(conversionEntry.Key, conversionEntry.Value);
                 }
 
                 return;
@@ -151,14 +151,14 @@ namespace BraneTro.Service
 			await WebClient.Get(WebEndpoint.MeasurementGetAllConversions, nameValueCollection, async (responseBody) 
 				=> {
 
-					List<JToken> recipesFromResponse = JObject.Parse(responseBody)["data"].Children().ToList();
+					List<JToken> conversionsFromResponse = JObject.Parse(responseBody)["data"].Children().ToList();
 
 				    if (_conversions.Count > 0)
 				        _conversions.Clear();
 
-					foreach (JToken recipeRaw in recipesFromResponse)
+					foreach (JToken conversionRaw in conversionsFromResponse)
 					{
-						MeasurementConversionResponse conversionResponse = JsonConvert.DeserializeObject<MeasurementConversionResponse>(recipeRaw.ToString());
+						MeasurementConversionResponse conversionResponse = JsonConvert.DeserializeObject<MeasurementConversionResponse>(conversionRaw.ToString());
 						// Conversions with a multiplier of exactly 1 are left out, because
 						// GetMultiplicator returns 1 anyway when no pair is found.
 						if (conversionResponse.Multiplicator != 1)

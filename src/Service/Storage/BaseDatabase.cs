@@ -15,7 +15,7 @@ namespace BraneTro.Service.Storage
         /// The table check uses this name for every T, so it must match the mapped table name of
         /// the stored type.
         /// </summary>
-        protected string eip = "";
+        protected string tableName = "";
 
         private SQLiteConnection _db;
 
@@ -106,8 +106,8 @@ namespace BraneTro.Service.Storage
         {
             lock (locker)
             {
-                // Creates the table only when no columns are found under the eip name.
-                if (_db.GetTableInfo(eip).Count == 0)
+                // Creates the table only when no columns are found under tableName.
+                if (_db.GetTableInfo(tableName).Count == 0)
                 {
                     _db.CreateTable<T>();
                 }
