@@ -44,8 +44,8 @@ namespace BraneTro
             // from being added twice.
             if (!firstRun)
                 return;
-            internetContent.AddLocalCallback("csDebug", (Action<string>)CSDebug);
-            internetContent.AddLocalCallback("updateOutlet", (Action<string>)UpdateOutlet);
+            internetContent.AddLocalCallback("csDebug", CSDebug);
+            internetContent.AddLocalCallback("updateOutlet", UpdateOutlet);
             AddData();
             firstRun = false;
         }

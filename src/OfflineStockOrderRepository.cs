@@ -161,8 +161,7 @@ namespace BraneTro
 
         public async Task<StockOrderResponse> GetStockOrderById(int id)
         {
-            StockOrderResponse result = await (await OrderDatabase.GetConnection()).GetAsync<StockOrderResponse>(id);
-            return result;
+            return await (await OrderDatabase.GetConnection()).GetAsync<StockOrderResponse>(id);
         }
 
         public async Task<int> UpdateStockOrder(StockOrderResponse order)
@@ -216,9 +215,7 @@ namespace BraneTro
             SQLiteAsyncConnection db = await OrderDatabase.GetConnection();
             await db.CreateTableAsync<OrderTemplateResponse>();
 
-            List<OrderTemplateResponse> templates = await db.Table<OrderTemplateResponse>().Where(x => x.TemplateName.ToLower().Contains(keyword.ToLower())).ToListAsync();
-
-            return templates;
+            return await db.Table<OrderTemplateResponse>().Where(x => x.TemplateName.ToLower().Contains(keyword.ToLower())).ToListAsync();
         }
 
         /// <summary>

@@ -130,8 +130,7 @@ namespace BraneTro
 
                 if (keyInUse == null)
                 {
-                    int rowsUpdated = await db.InsertOrReplaceAsync(stock);
-                    noRowsUpdated += rowsUpdated;
+                    noRowsUpdated += await db.InsertOrReplaceAsync(stock);
                     Toaster.Log((await db.GetAsync<StockResponse>(stock.StockSupplierId)).StockSupplierId + "added");
                 }
                 else

@@ -73,14 +73,12 @@ namespace BraneTro
             SQLiteAsyncConnection db = await OrderDatabase.GetConnection();
             // Makes sure the table exists, so the query works before any supplier sync has run.
             await db.CreateTableAsync<SupplierResponse>();
-            var suppliers = await db.Table<SupplierResponse>().Where(x => x.SupName.ToLower().Contains(name.ToLower())).ToListAsync();
-            return suppliers;
+            return await db.Table<SupplierResponse>().Where(x => x.SupName.ToLower().Contains(name.ToLower())).ToListAsync();
         }
 
         public async Task<SupplierResponse> GetSupplierById(int id = -1)
         {
-            SupplierResponse result = await (await OrderDatabase.GetConnection()).GetAsync<SupplierResponse>(id);
-            return result;
+            return await (await OrderDatabase.GetConnection()).GetAsync<SupplierResponse>(id);
         }
 
         public async Task<bool> SaveAllSuppliers(List<SupplierResponse> suppliers, bool clearOld = true)
@@ -106,8 +104,7 @@ namespace BraneTro
         public async Task<bool> SaveSupplier(SupplierResponse supplier)
         {
             SQLiteAsyncConnection db = await OrderDatabase.GetConnection();
-            int res = await db.InsertOrReplaceAsync(supplier); 
-            return res > 0;
+            return await db.InsertOrReplaceAsync(supplier) > 0;
         }
 
         internal async Task<bool> SaveContacts(List<SupplierContactResponse> contacts)

@@ -27,9 +27,8 @@ namespace BraneTro
 
         private static async Task Init()
         {
-            var model = await InternetManager.CheckIfEnabled();
             // With offline ordering disabled the connection stays null and callers receive null.
-            if (!model)
+            if (!await InternetManager.CheckIfEnabled())
             {
                 _Connection = null;
                 return;

@@ -661,8 +661,7 @@ namespace BraneTro.Repositories
                 new Service.KeyValuePair("requisitionSupplierId", supId.ToString())
             };
 
-            string jsonConvert = JsonConvert.SerializeObject(itemStockSupplierIds);
-            await Service.WebClient.PostJSONWithQueryString(WebEndpoint.StockOrderGetRealStockSupplierId, keyValuePairList, jsonConvert,
+            await Service.WebClient.PostJSONWithQueryString(WebEndpoint.StockOrderGetRealStockSupplierId, keyValuePairList, JsonConvert.SerializeObject(itemStockSupplierIds),
                 (responseBody) =>
                 {
                     var jResult = JObject.Parse(responseBody);

@@ -148,10 +148,9 @@ namespace BraneTro.Repositories
                 ( obj )=>
                 {
                     var result =  JsonConvert.DeserializeObject<StockResponseWrapper>(obj);
-                    var x = result.data;
                     // Replaces the list rather than adding to it, so only the last successful
                     // response counts.
-                    stocks = x.Select((y) => y.data).ToList();
+                    stocks = result.data.Select((y) => y.data).ToList();
                 },
                 (obj)=>
                 {

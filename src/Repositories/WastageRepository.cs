@@ -38,7 +38,7 @@ namespace BraneTro.Repositories
                     var json = JObject.Parse(responseBody);
                     // Expects a top-level "data" array; each element is deserialized separately
                     // into a WastageResponse.
-                    var data = json["data"].Children().Cast<JToken>().ToList();
+                    var data = json["data"].Children().ToList();
                     foreach (JToken token in data)
                     {
                         var wastage = JsonConvert.DeserializeObject<WastageResponse>(token.ToString());
@@ -83,7 +83,7 @@ namespace BraneTro.Repositories
                 (responseBody) =>
                 {
                     var json = JObject.Parse(responseBody);
-                    var data = json["data"].Children().Cast<JToken>().ToList();
+                    var data = json["data"].Children().ToList();
                     foreach(JToken token in data)
                     {
                         var wastage = JsonConvert.DeserializeObject<TResult>(token.ToString());
