@@ -67,9 +67,9 @@ namespace BraneTro
                 var connected = CrossConnectivity.Current.IsConnected;
                 if (!connected)
                 {
-                    Toaster.Log("Could not reconnect");
+                    Toaster.Log(Toaster.COULDNOTCONNECT);
                     if (showFailToast)
-                        Toaster.Toast("Could not reconnect", ToastType.Error);
+                        Toaster.Toast(Toaster.COULDNOTCONNECT, ToastType.Error);
 
                     CurrentlyProcessing = false;
                     return false;

@@ -81,7 +81,7 @@ namespace BraneTro
 						"Some Offline Orders Could Not Be Saved",
 						OKAY);
 
-					MessagingCenter.Send<InternetMessageManager>(new InternetMessageManager(), "Refresh");
+					MessagingCenter.Send<InternetMessageManager>(new InternetMessageManager(), InternetMessageManager.Refresh);
 				});
 		}
 
@@ -90,9 +90,9 @@ namespace BraneTro
 		/// </summary>
 		public static void DisplaySaveSuccess()
 		{
-			Toaster.Toast("All Offline Orders Saved Successfully", ToastType.Success);
+			Toaster.Toast(Toaster.ALLSAVED, ToastType.Success);
 
-			MessagingCenter.Send<InternetMessageManager>(new InternetMessageManager(), "Refresh");
+			MessagingCenter.Send<InternetMessageManager>(new InternetMessageManager(), InternetMessageManager.Refresh);
 		}
 
 		#endregion

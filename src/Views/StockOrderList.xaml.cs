@@ -87,7 +87,7 @@ namespace BraneTro.Views
 			BindingContext = this;
 
 			// Subscribe method to refresh whiteboard order calculations after item confirm
-			MessagingCenter.Subscribe<InternetMessageManager>(this, "Refresh", (obj) => {
+			MessagingCenter.Subscribe<InternetMessageManager>(this, InternetMessageManager.Refresh, (obj) => {
 				Refresh();
 			});
 
