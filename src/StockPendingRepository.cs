@@ -31,7 +31,7 @@ namespace BraneTro
 
             }, (HttpResponseMessage obj) =>
             {
-                Toaster.Toast("Fail", ToastType.Error, "CheckIfTheProformaInvoiceHaveNewStockItems", "/Users/vsts/agent/2.134.2/work/1/s/BraneTro/BraneTro/Repositories/StockPendingRepository.cs", 26);
+                Toaster.Toast("Fail", ToastType.Error);
             });
 
             return exists;
@@ -54,10 +54,10 @@ namespace BraneTro
                 // callers may receive null.
                 result = thisResult.data;
 
-                Toaster.Log(thisResult, "GetPendingStock", "/Users/vsts/agent/2.134.2/work/1/s/BraneTro/BraneTro/Repositories/StockPendingRepository.cs", 42);
+                Toaster.Log(thisResult);
             }, (HttpResponseMessage response) =>
             {
-                Toaster.Log(response, "GetPendingStock", "/Users/vsts/agent/2.134.2/work/1/s/BraneTro/BraneTro/Repositories/StockPendingRepository.cs", 46);
+                Toaster.Log(response);
             });
 
             return result;
@@ -86,12 +86,12 @@ namespace BraneTro
 
                     if (obj?.message != null)
                     {
-                        Toaster.Toast(obj.message.Info, ToastType.Error, "DeleteTheNewStockItem", "/Users/vsts/agent/2.134.2/work/1/s/BraneTro/BraneTro/Repositories/StockPendingRepository.cs", 68);
+                        Toaster.Toast(obj.message.Info, ToastType.Error);
                     }
                 }
                 else
                 {
-                    Toaster.Toast("Could not delete item.", ToastType.Error, "DeleteTheNewStockItem", "/Users/vsts/agent/2.134.2/work/1/s/BraneTro/BraneTro/Repositories/StockPendingRepository.cs", 71);
+                    Toaster.Toast("Could not delete item.", ToastType.Error);
                 }
             });
 
@@ -119,12 +119,12 @@ namespace BraneTro
 
                     if (obj?.message != null)
                     {
-                        Toaster.Toast(obj.message.Info, ToastType.Error, "AddTheNewStockItem", "/Users/vsts/agent/2.134.2/work/1/s/BraneTro/BraneTro/Repositories/StockPendingRepository.cs", 92);
+                        Toaster.Toast(obj.message.Info, ToastType.Error);
                     }
                 }
                 else
                 {
-                    Toaster.Toast("Could not add item", ToastType.Error, "AddTheNewStockItem", "/Users/vsts/agent/2.134.2/work/1/s/BraneTro/BraneTro/Repositories/StockPendingRepository.cs", 95);
+                    Toaster.Toast("Could not add item", ToastType.Error);
 
                 }
             });
@@ -145,7 +145,7 @@ namespace BraneTro
             await WebClient.Get(WebEndpoint.LinkNewStockItemToExistingStockItem, kvpList, (string result) =>
             {
                 success = true;
-                Toaster.Toast("Item Linked Succesfully.", ToastType.Success, "LinkNewStockItemToExistingStockItem", "/Users/vsts/agent/2.134.2/work/1/s/BraneTro/BraneTro/Repositories/StockPendingRepository.cs", 109);
+                Toaster.Toast("Item Linked Succesfully.", ToastType.Success);
 
             }, async (HttpResponseMessage response) =>
             {
@@ -157,12 +157,12 @@ namespace BraneTro
 
                     if (obj?.message != null)
                     {
-                        Toaster.Toast(obj.message.Info, ToastType.Error, "LinkNewStockItemToExistingStockItem", "/Users/vsts/agent/2.134.2/work/1/s/BraneTro/BraneTro/Repositories/StockPendingRepository.cs", 118);
+                        Toaster.Toast(obj.message.Info, ToastType.Error);
                     }
                 }
                 else
                 {
-                    Toaster.Toast("Could not add item", ToastType.Error, "LinkNewStockItemToExistingStockItem", "/Users/vsts/agent/2.134.2/work/1/s/BraneTro/BraneTro/Repositories/StockPendingRepository.cs", 121);
+                    Toaster.Toast("Could not add item", ToastType.Error);
 
                 }
             });
@@ -188,21 +188,21 @@ namespace BraneTro
                 // success; the body's message object is dereferenced once the body is non-null.
                 if (obj != null && obj.message.IsSuccess)
                 {
-                    Toaster.Toast("Item Edited successfully", ToastType.Success, "EditTheNewStockItem", "/Users/vsts/agent/2.134.2/work/1/s/BraneTro/BraneTro/Repositories/StockPendingRepository.cs", 140);
+                    Toaster.Toast("Item Edited successfully", ToastType.Success);
                     success = true;
                 }
                 else if (obj != null && !obj.message.IsSuccess && !String.IsNullOrEmpty(obj.message.Info))
                 {
-                    Toaster.Toast(obj.message.Info, ToastType.Error, "EditTheNewStockItem", "/Users/vsts/agent/2.134.2/work/1/s/BraneTro/BraneTro/Repositories/StockPendingRepository.cs", 144);
+                    Toaster.Toast(obj.message.Info, ToastType.Error);
                 }
                 else
                 {
-                    Toaster.Toast("Could not save edited item.", ToastType.Error, "EditTheNewStockItem", "/Users/vsts/agent/2.134.2/work/1/s/BraneTro/BraneTro/Repositories/StockPendingRepository.cs", 146);
+                    Toaster.Toast("Could not save edited item.", ToastType.Error);
                 }
 
             }, (HttpResponseMessage obj) =>
             {
-                Toaster.Toast("Could not save edited item.", ToastType.Error, "EditTheNewStockItem", "/Users/vsts/agent/2.134.2/work/1/s/BraneTro/BraneTro/Repositories/StockPendingRepository.cs", 149);
+                Toaster.Toast("Could not save edited item.", ToastType.Error);
                 success = false;
             });
 
@@ -219,12 +219,12 @@ namespace BraneTro
                 // A non-success body returns false with no toast, unlike the edit call.
                 if (obj != null && obj.message.IsSuccess)
                 {
-                    Toaster.Toast("Item Allocated Successfully", ToastType.Success, "AllocateStocksToOutletsWrapper", "/Users/vsts/agent/2.134.2/work/1/s/BraneTro/BraneTro/Repositories/StockPendingRepository.cs", 166);
+                    Toaster.Toast("Item Allocated Successfully", ToastType.Success);
                     success = true;
                 }
             }, (HttpResponseMessage obj) =>
             {
-                Toaster.Toast("Could not allocate stock", ToastType.Error, "AllocateStocksToOutletsWrapper", "/Users/vsts/agent/2.134.2/work/1/s/BraneTro/BraneTro/Repositories/StockPendingRepository.cs", 171);
+                Toaster.Toast("Could not allocate stock", ToastType.Error);
                 success = false;
             });
 
