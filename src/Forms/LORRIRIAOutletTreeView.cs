@@ -1,6 +1,7 @@
 using System;
 using Xamarin.Forms;
 using System.Collections.Generic;
+using System.Linq;
 using BraneTro.Models.Response;
 using BraneTro.Views.Interfaces;
 using System.IO;
@@ -96,7 +97,7 @@ namespace BraneTro.Forms
 				case "selectOutlet":
                     // The first attribute's value is used as the outlet id whatever its key. First
                     // throws when attrs is empty.
-                    this.SelectOutlet(System.Linq.Enumerable.First(attrs).Value);
+                    this.SelectOutlet(attrs.First().Value);
 					return true;
 
 				default:
