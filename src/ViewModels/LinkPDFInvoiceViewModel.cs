@@ -78,10 +78,9 @@ namespace BraneTro.ViewModels
 				// Items are loaded one order at a time, at most 1000 per order. Each order is
 				// added only once its Items are set.
 				foreach (var order in orders) {
-					var order2 = order;
 					var items = await StockOrderRepository.GetOrderItems<StockOrderItemResponse> (order.StockOrderId, 0, 1000, false);
 				
-					order2.Items = items;
+					order.Items = items;
 
 					Orders.Add (order);
 				}

@@ -124,9 +124,7 @@ namespace BraneTro.ViewModels
 
         public async Task<List<SupplierContactResponse>> GetContacts()
         {
-            var result					= await SupplierRepository.GetContacts( _supplierId );
-
-            return result;
+            return await SupplierRepository.GetContacts( _supplierId );
         }
 
     }

@@ -43,8 +43,7 @@ namespace BraneTro.Models.Response
             {
                 // Each read deserializes a new copy, so changing properties on the returned object
                 // is lost until it is assigned back here.
-                var v = JsonConvert.SerializeObject(value);
-                SerializedReconnectEmail = v;
+                SerializedReconnectEmail = JsonConvert.SerializeObject(value);
             }
         }
 

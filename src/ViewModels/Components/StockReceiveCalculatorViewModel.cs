@@ -142,7 +142,7 @@ namespace BraneTro.ViewModels.Components
                 {
                     return double.Parse(this.PriceString, CultureInfo.InvariantCulture);
                 }
-                return (double)0;
+                return 0;
             }
         }
 
@@ -167,7 +167,7 @@ namespace BraneTro.ViewModels.Components
                 {
                     return double.Parse(this.QuantityString, CultureInfo.InvariantCulture);
                 }
-                return (double)0;
+                return 0;
             }
         }
         public string TaxString
@@ -193,7 +193,7 @@ namespace BraneTro.ViewModels.Components
                     return double.Parse(this.TaxString, CultureInfo.InvariantCulture);
 
                 }
-                return (double)0;
+                return 0;
             }
         }
         public string DiscountString
@@ -219,7 +219,7 @@ namespace BraneTro.ViewModels.Components
                     return double.Parse(this.DiscountString, CultureInfo.InvariantCulture);
 
                 }
-                return (double)0;
+                return 0;
 
             }
         }
@@ -228,8 +228,7 @@ namespace BraneTro.ViewModels.Components
             get
             {
                 // Discount is a percentage: 4 at 2.5 with 10 off gives 10 times 0.9, which is 9.
-                double total = (this.Quantity * this.Price) * (1 - (this.Discount / 100));
-                return total;
+                return (this.Quantity * this.Price) * (1 - (this.Discount / 100));
             }
         }
         public double SubTotal
@@ -238,14 +237,12 @@ namespace BraneTro.ViewModels.Components
             {
                 // Tax is added as an amount, not a rate, and the sum is rounded to 2 places; 9
                 // plus tax 1.234 gives 10.23.
-                double subTotal = Math.Round((this.SubTotalAfterDiscount + this.Tax), 2);
-                return subTotal;
+                return Math.Round((this.SubTotalAfterDiscount + this.Tax), 2);
             }
         }
         public void OnButtonClicked(object obj, EventArgs e)
         {
-            var btn = (obj as Button);
-            string clickedText = btn.Text;
+            string clickedText = (obj as Button).Text;
 
             // The keypad writes straight to the backing field, so ConvertToDouble is not applied
             // to keyed input.

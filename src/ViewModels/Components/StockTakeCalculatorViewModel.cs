@@ -255,7 +255,7 @@ namespace BraneTro.ViewModels.Components
                 {
                     return double.Parse(CountUnitString);
                 }
-                return (double)0;
+                return 0;
             }
         }
 
@@ -309,8 +309,7 @@ namespace BraneTro.ViewModels.Components
         {
             try
             {
-                var btn = (obj as Button);
-                string clickedText = btn.Text;
+                string clickedText = (obj as Button).Text;
 
                 if (this._isEnteringCountByUnit)
                 {
