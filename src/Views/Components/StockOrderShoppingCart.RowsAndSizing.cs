@@ -121,33 +121,33 @@ namespace BraneTro.Views.Components
 			// max is 208 and medium is 144.
 			mediumHeight = mediumHeight < minHeight ? minHeight : mediumHeight;
 			mediumHeight = mediumHeight > maxHeight ? maxHeight : mediumHeight;
-			var duration = 50;
+			var heightRequest = 50;
 
 			switch (viewSizeRequest)
 			{
 				case ViewSizes.Small:
-					duration = 5;
+					heightRequest = 5;
 					nextViewSize = ViewSizes.MediumPrevSmall;
 					ExpandButtonImage.Source = "Icons/ic_down";
 					break;
 				case ViewSizes.MediumPrevSmall:
-					duration = 100;
+					heightRequest = 100;
 					nextViewSize = ViewSizes.Large;
 					ExpandButtonImage.Source = "Icons/ic_down";
 					break;
 				case ViewSizes.MediumPrevLarge:
-					duration = 100;
+					heightRequest = 100;
 					nextViewSize = ViewSizes.Small;
 					ExpandButtonImage.Source = "Icons/ic_up";
 					break;
 				case ViewSizes.Large:
-					duration = 2000;
+					heightRequest = 2000;
 					nextViewSize = ViewSizes.MediumPrevLarge;
 					ExpandButtonImage.Source = "Icons/ic_up";
 					break;
 			}
 
-			StockList?.ResizeCart(duration);
+			StockList?.ResizeCart(heightRequest);
 		}
 
 		private void addExpandListener()

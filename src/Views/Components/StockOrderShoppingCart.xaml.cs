@@ -135,17 +135,17 @@ namespace BraneTro.Views.Components
                     }));
 
                 // Stock Description by Category
-                var OrderCostLBL = new Label();
-                // This label shows the description too, despite its name, in the top half of the
+                var CategoryDescLBL = new Label();
+                // This label shows the description too, in the top half of the
                 // row when grouped by category, with the supplier name in the bottom half.
-                OrderCostLBL.SetBinding(Label.TextProperty, new Binding("StockDesc"));
-                OrderCostLBL.TextColor = Color.Black;
-                OrderCostLBL.FontSize = (double)Application.Current.Resources["TableFont"];
-                OrderCostLBL.VerticalTextAlignment = TextAlignment.Center;
-                OrderCostLBL.SetBinding(Label.IsVisibleProperty, new Binding("IsByCategory"));
-                OrderCostLBL.Margin = new Thickness(10, 0, 0, 0);
+                CategoryDescLBL.SetBinding(Label.TextProperty, new Binding("StockDesc"));
+                CategoryDescLBL.TextColor = Color.Black;
+                CategoryDescLBL.FontSize = (double)Application.Current.Resources["TableFont"];
+                CategoryDescLBL.VerticalTextAlignment = TextAlignment.Center;
+                CategoryDescLBL.SetBinding(Label.IsVisibleProperty, new Binding("IsByCategory"));
+                CategoryDescLBL.Margin = new Thickness(10, 0, 0, 0);
 
-                grid.Children.Add(OrderCostLBL,
+                grid.Children.Add(CategoryDescLBL,
                     heightConstraint: Constraint.RelativeToParent((parent) =>
                     {
                         return parent.Height * 0.5;
@@ -834,7 +834,7 @@ namespace BraneTro.Views.Components
             Order.StockOrderId = _isCreatingOrder ? -1 : Order.StockOrderId;
 
             await StockOrderRepository.SaveStockOrderAsync(Order.StockOrderDate, items, Order.StockOrderId, Order.StockOrderNo, _proformaInvoiceId, false,
-                _order.TemplateName, Order.SupplierId, Order.Status, new Action<int>(async (int returnedStockOrderId) =>
+                _order.TemplateName, Order.SupplierId, Order.Status, async (int returnedStockOrderId) =>
                 {
                     // Callback after the save. It leaves the cart for the stock order page only
                     // when popToRoot is set.
@@ -864,7 +864,7 @@ namespace BraneTro.Views.Components
                         }
                     else if (success != null)
                         success.Invoke(returnedStockOrderId);
-                }), null);
+                }, null);
 
             // The flag is cleared only after SaveStockOrderAsync has been awaited.
             saveInProgress = false;
