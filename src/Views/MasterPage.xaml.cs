@@ -77,9 +77,9 @@ namespace BraneTro.Views
 				// silently keep it on phones.
 				if (Device.Idiom == TargetIdiom.Phone)
 				{
-					var disableRecieveOrder = result.FirstOrDefault(x => x.Name == "Recipe Book");
-					if (disableRecieveOrder != null)
-						result.Remove(disableRecieveOrder);
+					var recipeBookItem = result.FirstOrDefault(x => x.Name == "Recipe Book");
+					if (recipeBookItem != null)
+						result.Remove(recipeBookItem);
 				}
 
 				// Function Dependent Menu

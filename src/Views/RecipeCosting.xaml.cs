@@ -38,7 +38,7 @@ namespace BraneTro.Views
                 // colour. A null clickedButton greys every button.
                 if(child.GetType() == typeof(Button))
                 {
-                    var childButton = (Button)(child as Button);
+                    var childButton = child as Button;
                     childButton.TextColor = (clickedButton == childButton) ? Color.FromHex("333") : Color.FromHex("D4D1D6");
                 }
             }

@@ -146,8 +146,8 @@ namespace BraneTro.Views
                         Routing.NavPage.PushAsync(ViewFactory.CreatePage(typeof(ReportErrorViewModel),
                             (vm, page) =>
                             {
-                                var stockReceiveMetaViewModel = vm as ReportErrorViewModel;
-                                stockReceiveMetaViewModel.Init(this.ViewModel.ProformaInvoice, this.ViewModel.StockOrder.StockOrderId, pdfLink);
+                                var reportErrorViewModel = vm as ReportErrorViewModel;
+                                reportErrorViewModel.Init(this.ViewModel.ProformaInvoice, this.ViewModel.StockOrder.StockOrderId, pdfLink);
                             }) as ReportError);
                     })
                 });
@@ -202,7 +202,7 @@ namespace BraneTro.Views
             // "next" moves to row 0.
             int index = this.ViewModel.Items.IndexOf(val);
 
-            _calculator.OnNextItem = new Action(() =>
+            _calculator.OnNextItem = () =>
             {
                 // Clamps at the last row, so "next" on the final item re-sets the same item
                 // instead of wrapping or running past the end.
@@ -216,9 +216,9 @@ namespace BraneTro.Views
                     var nextValue = this.ViewModel.Items.ElementAt(index);
                     SetCalculatorItem(ref nextValue);
                 }
-            });
+            };
 
-            _calculator.OnPreviousItem = new Action(() =>
+            _calculator.OnPreviousItem = () =>
             {
                 // Clamps at row 0, so "previous" on the first item re-sets the same item.
                 if (index > 0)
@@ -231,7 +231,7 @@ namespace BraneTro.Views
                     var nextValue = this.ViewModel.Items.ElementAt(index);
                     SetCalculatorItem(ref nextValue);
                 }
-            });
+            };
 
             // Clearing the selection lets the same row be tapped again and raise ItemTapped a
             // second time.

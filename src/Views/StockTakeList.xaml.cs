@@ -174,7 +174,7 @@ namespace BraneTro.Views
                                ViewFactory.CreatePage(typeof(StockTakeDetailViewModel), (vm, view) =>
                                {
                                    (vm as StockTakeDetailViewModel).Init(
-                                       (StockTakeResponse)stockTake,
+                                       stockTake,
                                        template.StocktakeTemplateId
                                        );
                                }) as Page);

@@ -41,7 +41,7 @@ namespace BraneTro.Views
             };
             ToolbarItems.Add(new ToolbarItem
             {
-                Icon = (FileImageSource)"icnew.png",
+                Icon = "icnew.png",
                 Text = "New",
                 Order = ToolbarItemOrder.Secondary,
                 Command = new Command(async obj =>
