@@ -138,8 +138,7 @@ namespace BraneTro.Views
 				};
 
 				// Track screen changes
-				IDictionary<string, string> properties = data;
-				Analytics.TrackEvent("Page Opened", properties);
+				Analytics.TrackEvent("Page Opened", data);
 
 				await BraneTro.Service.Routing.OpenPageOrLogin(selectedMenu.Page.Value);
 			}

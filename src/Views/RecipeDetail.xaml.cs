@@ -78,13 +78,12 @@ namespace BraneTro.Views
 
         protected Image CreateRatingIcon(String path)
         {
-            var star = new Image
+            return new Image
             {
                 WidthRequest = 30,
                 HeightRequest = 30,
                 Source = path
             };
-            return star;
         }
     }
 }

@@ -612,8 +612,7 @@ namespace BraneTro.Views
 
 		public ObservableCollection<StockListItemViewModel> GetItems()
 		{
-			var x = this.TheList.ItemsSource as ObservableCollection<StockListItemViewModel>;
-			return x;
+			return this.TheList.ItemsSource as ObservableCollection<StockListItemViewModel>;
 		}
 
 		#endregion

@@ -68,8 +68,7 @@ namespace BraneTro.Views
                 Routing.NavPage.PushAsync(ViewFactory.CreatePage(typeof(StockListViewModel),
                     (vm, page) =>
                     {
-                        var v = page as StockList;
-                        v.InitReceiveOrder(this.ViewModel.ProformaInvoice, this.ViewModel);
+                        (page as StockList).InitReceiveOrder(this.ViewModel.ProformaInvoice, this.ViewModel);
                     }) as StockList);
             })
             });

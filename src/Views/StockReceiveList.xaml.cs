@@ -69,8 +69,7 @@ namespace BraneTro.Views
 					var objects = JObject.Parse(responseBody)["data"].Children().ToList();
 					foreach (var v in objects)
                     {
-                        var p = JsonConvert.DeserializeObject<StockReceiveResponse>(v.ToString());
-						StockReceives.Add(p);
+                        StockReceives.Add(JsonConvert.DeserializeObject<StockReceiveResponse>(v.ToString()));
 					}
 					PopupController.ShowIndicator(false);
             	}, response =>
@@ -96,8 +95,7 @@ namespace BraneTro.Views
                 new KeyValuePair("stockOrderId", (e.Item as StockReceiveResponse).StockOrderId.ToString()),
             };
             // Clearing the selection lets the same row be tapped again to repeat the lookup.
-            var sl = (sender as ListView);
-            sl.SelectedItem = null;
+            (sender as ListView).SelectedItem = null;
             var order = e.Item as StockReceiveResponse;
             // The indicator is hidden only in the two callbacks, in the failure one also when
             // showing the reason throws.

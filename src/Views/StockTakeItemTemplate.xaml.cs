@@ -152,11 +152,9 @@ namespace BraneTro.Views
 
 		protected void OnButtonClicked(int templateId)
 		{
-			var navPage = ViewFactory.CreatePage(typeof(StockTakeDetailViewModel),
+			NavPage.PushAsync(ViewFactory.CreatePage(typeof(StockTakeDetailViewModel),
 				(viewModel, view) => (viewModel as StockTakeDetailViewModel).Init(BindingContext as StockTakeResponse, templateId)
-			);
-
-			NavPage.PushAsync(navPage as Page);
+			) as Page);
 		}
 	}
 }

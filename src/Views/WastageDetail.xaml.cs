@@ -374,10 +374,7 @@ namespace BraneTro.Views
 	                // throws here.
 	                var message = JObject.Parse(responseBody)
 		                .GetValue("message");
-	                var response = message["IsSuccess"]
-		                .ToObject<bool>();
-
-	                if (response)
+	                if (message["IsSuccess"].ToObject<bool>())
 	                {
 		                try
 		                {
